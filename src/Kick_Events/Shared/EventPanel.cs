@@ -208,7 +208,7 @@ namespace Kick_Events.Shared
 
 			//Submit Ranked result which is not brackets and is an individual confirmed registration
 			if (ShowSubmitResultsButton
-				&& Event != null && Event.EventType != null && Event.EventType.EventStyle == EventStyleEnum.ProLeague
+				&& Event != null && Event.EventType != null && Event.EventType.EventStyle == EventStyleEnum.Ranked
 				&& !Event.EventType.AllowTeams && Event.StartDateTime <= DateTime.Now && !Event.EventCompleted
 				&& EventRegistration != null && EventRegistration.IsConfirmed)
 			{
@@ -217,7 +217,7 @@ namespace Kick_Events.Shared
 
 			//Submit Ranked result which is not brackets and is a joined team
 			if (ShowSubmitResultsButton
-				&& Event != null && Event.EventType != null && Event.EventType.EventStyle == EventStyleEnum.ProLeague
+				&& Event != null && Event.EventType != null && Event.EventType.EventStyle == EventStyleEnum.Ranked
 				&& Event.EventType.AllowTeams && TeamsJoined != null && TeamsJoined.Any(x => x.Event != null && x.Event.Id == Event.Id)
 				&& Event.StartDateTime <= DateTime.Now && !Event.EventCompleted)
 			{

@@ -12,6 +12,7 @@ namespace Kick_Events.Shared
     {
         [Inject] private HttpClient Http { get; set; }
         [Inject] private NavigationManager NavigationManager { get; set; }
+        [Inject] private IConfiguration Configuration { get; set; }
 
         /// <summary>
         /// This sets both the API lookup and the player and watch URLs; it is used unencoded in
@@ -100,7 +101,7 @@ namespace Kick_Events.Shared
         {
             // Any HTTP failure throws here and the component never sets streamIsLive, so no banner
             // renders.
-            var streamResult = await Http.GetStringAsync("https://kick.com/api/v1/channels/" + channel);
+            var streamResult = await Http.GetStringAsync(Configuration["KickChannelsAPI"] + channel);
 
             // parse json
             var streamJson = JsonDocument.Parse(streamResult);

@@ -7,7 +7,6 @@ using Microsoft.JSInterop;
 using System.Text;
 using System.Text.Json;
 using Kick_Events.Shared;
-using KickEvents.Models;
 using Microsoft.AspNetCore.Components.Authorization;
 using System.Linq;
 using Microsoft.AspNetCore.Components.Forms;

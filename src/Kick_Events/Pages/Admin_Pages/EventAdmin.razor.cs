@@ -238,7 +238,7 @@ namespace Kick_Events.Pages.Admin_Pages
 				// Assign takes you to league team assignment. It appears only when the type allows
 				// teams and its style is League, for example not for a solo league or a team type
 				// of another style.
-				if (showAssign && evt != null && evt.EventType != null && evt.EventType.AllowTeams && evt.EventType.EventStyle == EventStyleEnum.League)
+				if (showAssign && evt != null && evt.EventType != null && evt.EventType.AllowTeams && evt.EventType.EventStyle == EventStyleEnum.Brackets)
 				{
 					builder.OpenElement(33, "button");
 					builder.AddAttribute(34, "class", "btn btn-primary px-4 mx-1 rounded-5 col-auto");

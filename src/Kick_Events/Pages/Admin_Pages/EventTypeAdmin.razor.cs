@@ -514,8 +514,8 @@ namespace Kick_Events.Pages.Admin_Pages
                 }
 				else
 				{
-					// An unrecognised name falls back to FFA.
-					eventType.EventStyle = KickEventsDataTier.Enum.EventStyleEnum.FFA;
+					// An unrecognised name falls back to Ranked.
+					eventType.EventStyle = KickEventsDataTier.Enum.EventStyleEnum.Ranked;
 				}
 			}		
 		}

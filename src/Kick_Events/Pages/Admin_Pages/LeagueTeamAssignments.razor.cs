@@ -162,7 +162,7 @@ namespace Kick_Events.Pages.Admin_Pages
             // by name. This list is what the matchup editors offer as choices.
             if (theEvent?.EventType != null)
             {
-                teams = teams.Where(x => x.Members != null && x.Members.Count(y => y.TeamMemberType == TeamMemberTypeEnum.Competitor ||
+                teams = teams.Where(x => x.Members != null && x.Members.Count(y => y.TeamMemberType == TeamMemberTypeEnum.Normal ||
                     y.TeamMemberType == TeamMemberTypeEnum.Substitute) >= theEvent.EventType.MinNumberOfPlayersPerTeam).OrderBy(x => x.Name).ToList();
 
             }

@@ -212,7 +212,7 @@ public partial class LiveAdmin
                 return;
             }
 
-            if (selectedEvent.EventType != null && selectedEvent.EventType.EventStyle == EventStyleEnum.BracketOrLadderStyle)
+            if (selectedEvent.EventType != null && selectedEvent.EventType.EventStyle == EventStyleEnum.Brackets)
             {
 				// Rounds in a single-elimination bracket are log2 of the team count, truncated: 8
 				// teams gives 3 rounds, 6 teams gives 2 (log2 6 is about 2.58). A team count of 0
@@ -295,7 +295,7 @@ public partial class LiveAdmin
 
 		if (selectedEvent != null && selectedEvent.EventType != null)
 		{
-			if (selectedEvent.EventType.EventStyle == EventStyleEnum.RankedStyle)
+			if (selectedEvent.EventType.EventStyle == EventStyleEnum.Ranked)
 			{
 				strRankedMatchOrRound = "Match";
 			}
@@ -356,7 +356,7 @@ public partial class LiveAdmin
 
 
 
-        if (selectedEvent.EventType.EventStyle == EventStyleEnum.BracketOrLadderStyle)
+        if (selectedEvent.EventType.EventStyle == EventStyleEnum.Brackets)
         {
             var submissions = await Http.GetFromJsonAsync<List<LeaderboardResultsSubmission>>(
                 $"LeaderboardSubmission/event/{selectedEvent.Id}");

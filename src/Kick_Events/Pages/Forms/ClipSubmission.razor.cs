@@ -2,6 +2,7 @@ namespace Kick_Events.Pages.Forms;
 
 using System.Text;
 using System.Text.Json;
+using System.Net.Http.Json;
 using System.Linq.Expressions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

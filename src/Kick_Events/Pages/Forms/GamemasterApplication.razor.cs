@@ -1,6 +1,4 @@
-using KickEventsDataTier.Data;
 using Kick_Events.Services;
-using Kick_Events.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -14,7 +12,6 @@ using System.Linq.Expressions;
 using System.Net.Http.Json;
 using System.Security.Claims;
 using System.Text.Json.Serialization;
-using static KickEventsDataTier.Program;
 using KickEventsDataTier.Models;
 using System;
 

@@ -90,9 +90,9 @@ namespace Kick_Events.Pages.Forms
 				{
 					NavigationManager.NavigateTo("/",forceLoad:false);
 				}
-				// Score-leaderboard events are sent to the ranked submission page instead; bracket
+				// Ranked events are sent to the ranked submission page instead; bracket
 				// results are only taken for other event styles.
-				if (theEvent != null && theEvent.EventType != null && theEvent.EventType.EventStyle == KickEventsDataTier.Enum.EventStyleEnum.GameScoreLeaderboard)
+				if (theEvent != null && theEvent.EventType != null && theEvent.EventType.EventStyle == KickEventsDataTier.Enum.EventStyleEnum.Ranked)
 				{
 					NavigationManager.NavigateTo($"/SubmitRankedResults?eventId={eventId}", forceLoad: false);
 				}

@@ -1,6 +1,5 @@
 using Blazored.LocalStorage;
 using KickEventsDataTier.DTO;
-using KickEventsDataTier.Enums;
 using KickEventsDataTier.Models;
 using Kick_Events.Services;
 using Kick_Events.Shared;
@@ -654,10 +653,10 @@ namespace Kick_Events.Pages.Main_Pages
                 ToId = newTeamMember.AccountId,
                 ToType = NewNotificationToType.User,
                 ActionButton1Text = "Accept",
-                ActionButton1Method = NotificationButtonMethodType.NavigateTo,
+                ActionButton1Method = NotificationButtonMethodType.Route,
                 ActionButton1Url = $"/register?teamid={ownedTeam.Id}",
                 ActionButton2Text = "Decline",
-                ActionButton2Method = NotificationButtonMethodType.HttpDelete,
+                ActionButton2Method = NotificationButtonMethodType.Delete,
                 ActionButton2Url = $"team/{ownedTeam.Id}/members/{newTeamMember.AccountId}/declineinvite",
             });
 
@@ -688,10 +687,10 @@ namespace Kick_Events.Pages.Main_Pages
                 ToId = team.TeamOwner.Id,
                 ToType = NewNotificationToType.User,
                 ActionButton1Text = "Profile",
-                ActionButton1Method = NotificationButtonMethodType.NavigateTo,
+                ActionButton1Method = NotificationButtonMethodType.Route,
                 ActionButton1Url = $"/profile?userid={loggedInUser.Id}",
                 ActionButton2Text = "Manage",
-                ActionButton2Method = NotificationButtonMethodType.NavigateTo,
+                ActionButton2Method = NotificationButtonMethodType.Route,
                 ActionButton2Url = $"/teammanagement",
             });
 

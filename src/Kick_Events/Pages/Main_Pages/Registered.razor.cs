@@ -207,7 +207,7 @@ public class Registered : ComponentBase
                     builder.OpenElement(89, "td");
 
                     // Members that count towards the team size (ringers excluded).
-                    IEnumerable<TeamMember> countingMembers = team.Members?.Where(x => x.AcceptedInvite && (x.TeamMemberType == TeamMemberTypeEnum.Member || x.TeamMemberType == TeamMemberTypeEnum.Captain));
+                    IEnumerable<TeamMember> countingMembers = team.Members?.Where(x => x.AcceptedInvite && (x.TeamMemberType == TeamMemberTypeEnum.Normal || x.TeamMemberType == TeamMemberTypeEnum.Captain));
                     int? memberCount = countingMembers?.Count();
                     // countingMembers is a lazy Where, so it is re-enumerated by Count, All and
                     // Count again. A member counts as confirmed only when a registration with the
@@ -387,7 +387,7 @@ public class Registered : ComponentBase
         {
             if (theEvent.EventType.AllowTeams)
             {
-                if (theEvent.EventType.EventStyle == EventStyleEnum.Ladder)
+                if (theEvent.EventType.EventStyle == EventStyleEnum.Brackets)
                 {
                     // This starts as an empty list, so the filter below has a non-null value if
                     // the cutoff is not reached.

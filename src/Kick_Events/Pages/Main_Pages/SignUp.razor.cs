@@ -14,6 +14,8 @@ public partial class SignUp : ComponentBase
     private HttpClient Http { get; set; }
     [Inject]
     private NavigationManager NavigationManager { get; set; }
+    [Inject]
+    private IConfiguration Configuration { get; set; }
     private RegModel reg = new RegModel()
     {
         FirstName = string.Empty,
@@ -36,7 +38,7 @@ public partial class SignUp : ComponentBase
             {
                 // Only the platform at enum value 0 gets a profile lookup; the username is
                 // appended unescaped, so an empty handle requests the bare channels path.
-                KickEventsDataTier.Models.Kick.Channel response = await Http.GetFromJsonAsync<Channel>($"{"https://kick.com/api/v1/channels/"}" + reg.PlatformUsername);
+                KickEventsDataTier.Models.Kick.Channel response = await Http.GetFromJsonAsync<Channel>($"{Configuration["KickChannelsAPI"]}" + reg.PlatformUsername);
                 if (response != null)
                 {
                     reg.ProfilePicURL = response.user.profile_pic;

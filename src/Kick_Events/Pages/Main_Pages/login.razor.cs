@@ -30,6 +30,7 @@ namespace Kick_Events.Pages.Main_Pages
         [Inject] HttpClient Http { get; set; }
         [Inject] IJSRuntime jsr { get; set; }
         [Inject] private NavigationManager NavigationManager { get; set; }
+        [Inject] private IConfiguration Configuration { get; set; }
 
         /// <summary>
         /// Both fields start empty rather than null, so the bound inputs and the reset check in
@@ -240,7 +241,7 @@ namespace Kick_Events.Pages.Main_Pages
                         // block sign-in.
                         try
                         {
-                            if (result.StreamingPlatform == StreamingPlatformEnum.kick)
+                            if (result.StreamingPlatform == StreamingPlatformEnum.Kick)
                             {
                                 Channel? kickUserDetails = null;
                                 //Use Cache serice to load requested accounts and content
@@ -249,7 +250,7 @@ namespace Kick_Events.Pages.Main_Pages
                                 // The cache is checked first. Only a miss calls the external
                                 // channel API, and only a non-null result is cached, for 12 hours.
                                 if (kickUserDetails == null) {
-                                    kickUserDetails = await Http.GetFromJsonAsync<Channel>("https://kick.com/api/v1/channels/" + result.PlatformUsername);
+                                    kickUserDetails = await Http.GetFromJsonAsync<Channel>(Configuration["KickChannelsAPI"] + result.PlatformUsername);
 
                                     if(kickUserDetails != null)
                                         await cacheService.SetCacheItemAsync<Channel>("KickUser-" + result.PlatformUsername, kickUserDetails, TimeSpan.FromHours(12));

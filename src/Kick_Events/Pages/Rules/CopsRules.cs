@@ -15,12 +15,10 @@ using Polly.Retry;
 using Microsoft.AspNetCore.Components.QuickGrid;
 using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Components.Web;
-using KickEventsDataTier.Models.URLInfo;
 using System.Net.NetworkInformation;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.ComponentModel.DataAnnotations;
-using KickEventsDataTier.Models.Users;
 
 #pragma warning disable 1591
 

@@ -16,14 +16,12 @@ using Microsoft.AspNetCore.Components.QuickGrid;
 using System.Reflection;
 using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Components.Web;
-using KickEventsDataTier.Models.URLInfo;
 using System.Net.NetworkInformation;
 using System.IdentityModel.Tokens.Jwt;
 using System;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using System.ComponentModel.DataAnnotations;
-using KickEventsDataTier.Models.Users;
 
 #pragma warning disable 1591
 

@@ -199,9 +199,9 @@ namespace Kick_Events.Pages.Scoreboards
 					// Handle the case when the event is not found
 					return;
 				}
-				// Single-elimination events use the bracket scoreboard, so the page leaves before
+				// Ranked events use the ranked scoreboard, so the page leaves before
 				// loading any team or result data.
-				if (theEvent.EventType.EventStyle == EventStyleEnum.SingleElimination)
+				if (theEvent.EventType.EventStyle == EventStyleEnum.Ranked)
 				{
 					NavigationManager.NavigateTo($"/scoreboard?eventId={eventId}");
 					return;

@@ -10,7 +10,6 @@ using System.Text.Json;
 using System.Net.Http.Json;
 using System.Security.Claims;
 using Blazored.LocalStorage;
-using KickEventsDataTier.Model;
 using Microsoft.AspNetCore.SignalR.Client;
 using Kick_Events.Models;
 
@@ -102,7 +101,7 @@ namespace Kick_Events.Pages.Scoreboards
 					return;
 				}
 
-				if (theEvent.EventType.EventStyle == EventStyleEnum.League)
+				if (theEvent.EventType.EventStyle == EventStyleEnum.Brackets)
 				{
 					NavigationManager.NavigateTo($"/LeagueScoreboard?eventId={eventId}");
 					return;

@@ -101,14 +101,12 @@ using Kick_Events;
 #nullable disable
 #nullable restore
 #line 19 "D:\Visual Studio 2022\Kick_Events\Kick_Events\_Imports.razor"
-using Kick_Events.Components;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 20 "D:\Visual Studio 2022\Kick_Events\Kick_Events\_Imports.razor"
-using Kick_Events.Components.Shared;
 
 #line default
 #line hidden

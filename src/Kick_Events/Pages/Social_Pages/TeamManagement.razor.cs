@@ -1052,12 +1052,12 @@ namespace Kick_Events.Pages.Social_Pages
 					Message = "You have been invited to join the team: '" + teamItem.Name + "'." + Environment.NewLine + Environment.NewLine +
 					"Select an option below to accept or decline the invitation. If you choose to accept the invitation you will be redirected to the event registration page. You must complete the registration to accept the team invite. ",
 					ToId = newTeamMember.AccountId,
-					ToType = KickEventsDataTier.DTO.NewNotificationToType.Individual,
+					ToType = KickEventsDataTier.DTO.NewNotificationToType.User,
 					ActionButton1Text = "Accept",
-					ActionButton1Method = NotificationButtonMethodType.POST,
+					ActionButton1Method = NotificationButtonMethodType.Route,
 					ActionButton1Url = "/register?teamid=" + teamItem.Id + "",
 					ActionButton2Text = "Decline",
-					ActionButton2Method = NotificationButtonMethodType.DELETE,
+					ActionButton2Method = NotificationButtonMethodType.Delete,
 					ActionButton2Url = "team/" + teamItem.Id + "/members/" + newTeamMember.AccountId + "/declineinvite"
 				});
 

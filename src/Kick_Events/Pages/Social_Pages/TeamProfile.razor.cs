@@ -361,9 +361,9 @@ namespace Kick_Events.Pages.Social_Pages
                         {
                             // The captain goes into the Team Members table along with the players.
                             // Only members of type Ringer go into the Ringers table.
-                            TeamMembers = members.Where(x => x.TeamMemberType == TeamMemberTypeEnum.Captain || x.TeamMemberType == TeamMemberTypeEnum.Player).ToList();
+                            TeamMembers = members.Where(x => x.TeamMemberType == TeamMemberTypeEnum.Captain || x.TeamMemberType == TeamMemberTypeEnum.Normal).ToList();
 
-                            TeamRingers = members.Where(x => x.TeamMemberType == TeamMemberTypeEnum.Ringer).ToList();
+                            TeamRingers = members.Where(x => x.TeamMemberType == TeamMemberTypeEnum.Substitute).ToList();
                         }
 
                         if (teamInfo.Event != null)

@@ -1,0 +1,11 @@
+namespace KickEventsDataTier.DTO;
+
+/// <summary>
+/// A file (image) uploaded to the API.
+/// </summary>
+public class FileUploadDTO
+{
+    public Guid Id { get; set; }
+    public string Name { get; set; }
+    public byte[] FileData { get; set; }
+}

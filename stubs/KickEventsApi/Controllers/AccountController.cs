@@ -1,0 +1,66 @@
+// Stand-in for the missing Kick_Events backend API: accounts and profiles.
+using KickEventsDataTier.Enum;
+using KickEventsDataTier.Models;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+
+namespace KickEventsApi.Controllers;
+
+[Route("Account")]
+public partial class AccountController : ApiControllerBase
+{
+    [Authorize]
+    [HttpGet("me")]
+    public async Task<ActionResult<Account>> Me()
+    {
+        var account = await Db.Accounts.FindAsync(CurrentAccountId);
+        return account == null ? NotFound() : account;
+    }
+
+    [HttpGet("{accountId:guid}")]
+    public async Task<ActionResult<Account>> Get(Guid accountId)
+    {
+        var account = await Db.Accounts.FindAsync(accountId);
+        return account == null ? NotFound() : account;
+    }
+
+    /// <summary>
+    /// An account saves its own profile; an Admin saves any, and only an Admin changes the role,
+    /// the lock and the ban.
+    /// </summary>
+    [Authorize]
+    [HttpPatch]
+    public async Task<IActionResult> Patch([FromBody] Account changed)
+    {
+        var isAdmin = User.IsInRole(nameof(AccountPermissionRolesEnum.Admin));
+        if (changed == null)
+            return BadRequest("No account was sent.");
+        if (changed.Id != CurrentAccountId && !isAdmin)
+            return Forbid();
+        var account = await Db.Accounts.FindAsync(changed.Id);
+        if (account == null)
+            return NotFound("Account not found.");
+        if (!string.IsNullOrWhiteSpace(changed.Email) && !string.Equals(changed.Email, account.Email, StringComparison.OrdinalIgnoreCase)
+            && await Db.Accounts.AnyAsync(a => a.Id != account.Id && a.Email.ToLower() == changed.Email.ToLower()))
+            return BadRequest("Another account already uses this e-mail.");
+
+        var role = account.Role;
+        var locked = account.IsLocked;
+        var banned = account.IsBanned;
+        var attempts = account.LoginAttempts;
+        Db.Entry(account).CurrentValues.SetValues(changed);
+        if (string.IsNullOrWhiteSpace(changed.Email))
+            account.Email = Db.Entry(account).OriginalValues.GetValue<string>(nameof(Account.Email));
+        if (!isAdmin)
+        {
+            account.Role = role;
+            account.IsLocked = locked;
+            account.IsBanned = banned;
+            account.LoginAttempts = attempts;
+        }
+        await Db.SaveChangesAsync();
+        await Hub.ClearCachePath("/account/me", account.Id);
+        return Ok();
+    }
+}

@@ -18,6 +18,36 @@ public partial class AccountController : ApiControllerBase
         return account == null ? NotFound() : account;
     }
 
+    [Authorize(Roles = "Admin")]
+    [HttpGet]
+    public async Task<List<Account>> List() => await Db.Accounts.OrderBy(a => a.Email).ToListAsync();
+
+    /// <summary>
+    /// Accounts whose platform name contains the text, ignoring case (the nav bar's search).
+    /// </summary>
+    [HttpGet("AccountFilter/{filter}")]
+    public async Task<List<Account>> Filter(string filter) =>
+        await Db.Accounts.Where(a => a.PlatformUsername.ToLower().Contains(filter.ToLower()))
+            .OrderBy(a => a.PlatformUsername).ToListAsync();
+
+    /// <summary>
+    /// An Admin deletes an account with its sign-in data and game accounts; records that name it
+    /// lose the reference or go with it (see ApiDbContext).
+    /// </summary>
+    [Authorize(Roles = "Admin")]
+    [HttpDelete("{accountId:guid}")]
+    public async Task<IActionResult> Delete(Guid accountId)
+    {
+        var account = await Db.Accounts.FindAsync(accountId);
+        if (account == null)
+            return NotFound("Account not found.");
+        Db.Credentials.RemoveRange(Db.Credentials.Where(c => c.AccountId == accountId));
+        Db.UserGameAccounts.RemoveRange(Db.UserGameAccounts.Where(g => g.Account.Id == accountId));
+        Db.Accounts.Remove(account);
+        await Db.SaveChangesAsync();
+        return Ok();
+    }
+
     [HttpGet("{accountId:guid}")]
     public async Task<ActionResult<Account>> Get(Guid accountId)
     {

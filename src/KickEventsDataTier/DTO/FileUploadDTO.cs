@@ -5,7 +5,7 @@ namespace KickEventsDataTier.DTO;
 /// </summary>
 public class FileUploadDTO
 {
-    public Guid Id { get; set; }
+    public Guid Id { get; set; } = Guid.NewGuid();
     public string Name { get; set; }
     public byte[] FileData { get; set; }
 }

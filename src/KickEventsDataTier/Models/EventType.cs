@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using KickEventsDataTier.Enum;
 
 namespace KickEventsDataTier.Models;
@@ -8,6 +9,7 @@ namespace KickEventsDataTier.Models;
 public class EventType
 {
     public Guid Id { get; set; }
+    [Required]
     public string Name { get; set; }
     public string Description { get; set; }
 

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace KickEventsDataTier.Models;
 
 /// <summary>
@@ -6,6 +8,7 @@ namespace KickEventsDataTier.Models;
 public class Tag
 {
     public Guid Id { get; set; }
+    [Required]
     public string Name { get; set; }
     public TagType TagType { get; set; }
 }

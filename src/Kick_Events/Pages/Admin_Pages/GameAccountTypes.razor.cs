@@ -273,6 +273,7 @@ public class GamesAccountTypes : ComponentBase {
 		isEdit = false;
 		this.addEditButtonText = "Add Account Type";
 		this.addEditHeaderText = "Add";
+		upload = new FileUploadDTO();
 	}
 
 	private async void OnDelete(GameAccountType gameAccountType) {

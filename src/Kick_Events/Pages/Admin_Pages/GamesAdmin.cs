@@ -383,6 +383,7 @@ namespace Kick_Events.Pages.Admin_Pages
 			addEditHeaderText = "ADD";
 			game = new();
 			widgets = new();
+			upload = new();
 
 			// clear the tag checkboxes
 			if (tags != null)

@@ -196,9 +196,9 @@ public class NotifPopup : ComponentBase
 	}
 
 	/// <summary>
-	/// async void: callers go on before this finishes, and a failed GET is not caught here.
+	/// Show goes on before this finishes, and a failed GET is not caught here.
 	/// </summary>
-	private async void RefreshNotifications()
+	private async Task RefreshNotifications()
 	{
 		//Attempt to get a new authentication token
 		this.bearer = await authStateProvider.GetTokenAsync();
@@ -317,9 +317,8 @@ public class NotifPopup : ComponentBase
 		HttpResponseMessage response = await Http.DeleteAsync($"notification/{id}");
 		if (response.IsSuccessStatusCode)
 		{
-			// RefreshNotifications is not awaited, so the Count test below reads the list from
-			// before the delete finished.
-			RefreshNotifications();
+			// The list is fetched again first, so the toast closes after the last one is deleted.
+			await RefreshNotifications();
 
 			if(notifications.Count == 0)
 			{

@@ -25,6 +25,7 @@ public class AmbassadorApplication : ComponentBase
 	
     [Inject]
     private HttpClient Http { get; set; } = null!;
+    [Inject] private IConfiguration Configuration { get; set; }
     [Inject]
     private NavigationManager NavigationManager { get; set; }
     [Inject]
@@ -328,7 +329,6 @@ public class AmbassadorApplication : ComponentBase
             {
                 form.OpenElement(200, "button");
                 form.AddAttribute(201, "class", "btn btn-primary px-4 mx-4 my-3 rounded-5 col-auto");
-                form.AddAttribute(202, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, SendApplication));
                 form.AddContent(203, "Send");
                 form.CloseElement();
             }
@@ -393,7 +393,7 @@ public class AmbassadorApplication : ComponentBase
         };
 
         var httpClient = new HttpClient();
-        var webhookURL = "https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN";
+        var webhookURL = Configuration["DiscordWebhookUrl"];
          
         var content = new StringContent(JsonSerializer.Serialize(embed), Encoding.UTF8, "application/json");
 
@@ -401,6 +401,7 @@ public class AmbassadorApplication : ComponentBase
     }
     private async Task HandleValidSubmit()
     { 
+       await SendApplication();
        NavigationManager.NavigateTo("/", forceLoad: false);
        await JSRuntime.InvokeVoidAsync("alert", "Your Ambassador application has been successfully submitted.");
     }

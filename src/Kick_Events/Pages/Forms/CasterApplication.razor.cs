@@ -46,6 +46,7 @@ namespace Kick_Events.Pages.Forms
 
 		[Inject]
 		private HttpClient Http { get; set; }
+		[Inject] private IConfiguration Configuration { get; set; }
 
 		[Inject]
 		private NavigationManager NavigationManager { get; set; }
@@ -128,7 +129,7 @@ namespace Kick_Events.Pages.Forms
 				} 
 			};
 			var httpClient = new HttpClient();
-			var httpClientWebhookEvents = ("https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN");
+			var httpClientWebhookEvents = (Configuration["DiscordWebhookUrl"]);
 			var httpClientSendMessage = new StringContent(JsonSerializer.Serialize(message), Encoding.UTF8, "application/json");
 			var httpResponse = await httpClient.PostAsync(httpClientWebhookEvents, httpClientSendMessage);
 
@@ -144,6 +145,7 @@ namespace Kick_Events.Pages.Forms
 		}
 		private async Task HandleValidSubmit()
 		{
+			await SendApplication();
 			//Navigate to the home page.
 			NavigationManager.NavigateTo("/", false);
 			// Show a confirmation alert

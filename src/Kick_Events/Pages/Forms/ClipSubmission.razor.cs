@@ -24,6 +24,8 @@ public class ClipSubmission : ComponentBase
     [Inject]
 	private HttpClient Http { get; set; }
     [Inject]
+	private IConfiguration Configuration { get; set; }
+    [Inject]
 	private NavigationManager NavigationManager { get; set; }
     [Inject]
 	private CustomAuthenticationStateProvider authStateProvider { get; set; }
@@ -279,7 +281,7 @@ public class ClipSubmission : ComponentBase
         };
         
         var httpClient = new HttpClient();  
-            var discordWebhookUrl = "https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN";
+            var discordWebhookUrl = Configuration["DiscordWebhookUrl"];
             var content = new StringContent(JsonSerializer.Serialize(postData), Encoding.UTF8, "application/json");
             var response = await httpClient.PostAsync(discordWebhookUrl, content);
 

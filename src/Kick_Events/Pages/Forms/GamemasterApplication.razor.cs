@@ -28,6 +28,7 @@ namespace Kick_Events.Pages.Forms
         private AuthenticationStateProvider AuthenticationStateProvider { get; set; }
         [Inject]
         private HttpClient Http { get; set; }
+        [Inject] private IConfiguration Configuration { get; set; }
         [Inject]
         private NavigationManager NavigationManager { get; set; }
         [Inject]
@@ -172,7 +173,6 @@ namespace Kick_Events.Pages.Forms
             {
                 builder.OpenElement(45, "button");
                 builder.AddAttribute(46, "class", "btn btn-primary px-4 mx-4 my-3 rounded-5 col-auto");
-                builder.AddAttribute(47, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, SendApplication));
                 builder.AddContent(48, "Send");
                 builder.CloseElement();
             }
@@ -315,7 +315,7 @@ namespace Kick_Events.Pages.Forms
             };
 
             HttpClient client = new HttpClient();
-            string webhookUrl = "https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN";
+            string webhookUrl = Configuration["DiscordWebhookUrl"];
             // The anonymous object is serialized with default System.Text.Json settings, so its
             // property names (content, username, avatar_url, embeds) go out exactly as written.
             // They must keep those lowercase spellings to match the webhook's JSON fields.
@@ -326,11 +326,12 @@ namespace Kick_Events.Pages.Forms
         }
 
         /// <summary>
-        /// Only runs through EditForm's OnValidSubmit. The Send button is a plain button with its
-        /// own onclick, so it posts the webhook without going through form validation.
+        /// Only runs through EditForm's OnValidSubmit, so the webhook is posted only for a form
+        /// the browser's validation let through.
         /// </summary>
         private async Task HandleValidSubmit()
         {
+            await SendApplication();
             // Navigation comes before the alert, so the user already sees the home page while the
             // blocking browser alert is open.
             NavigationManager.NavigateTo("/", false);

@@ -27,6 +27,7 @@ namespace Kick_Events.Pages.Forms
         [Inject] private IJSRuntime JSRuntime { get; set; }
         [Inject] private AuthenticationStateProvider AuthenticationStateProvider { get; set; }
         [Inject] private HttpClient Http { get; set; }
+        [Inject] private IConfiguration Configuration { get; set; }
         [Inject] private NavigationManager NavigationManager { get; set; }
 
         [Inject] private CustomAuthenticationStateProvider authStateProvider { get; set; }
@@ -94,7 +95,7 @@ namespace Kick_Events.Pages.Forms
                         title = "New User Report",
                         description = $"**__From:__**" +
                             $"\n" +
-                            $"Platform Username: {DiscordName}\n" +
+                            $"Platform Username: {profileAccount?.PlatformUsername}\n" +
                             $"Discord Username: {DiscordName}\n" +
                             $"\n" +
                             $"**__Reported User:__**" +
@@ -112,7 +113,7 @@ namespace Kick_Events.Pages.Forms
             };
 
             HttpClient httpClient = new HttpClient();
-            string url = "https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN";
+            string url = Configuration["DiscordWebhookUrl"];
             StringContent jsonContent = new StringContent(JsonSerializer.Serialize(payload), Encoding.UTF8, "application/json");
 
             var response = await httpClient.PostAsync(url, jsonContent);
@@ -120,6 +121,7 @@ namespace Kick_Events.Pages.Forms
 
         private async Task HandleValidSubmit()
         {
+            await SendApplication();
             NavigationManager.NavigateTo("/", false, false);
             await JSRuntime.InvokeVoidAsync("alert", "Your user report has been successfully submitted.");
         }

@@ -23,6 +23,7 @@ public partial class SponsorApplication
     [Inject] private IJSRuntime? JSRuntime { get; set; }
     [Inject] private AuthenticationStateProvider? AuthenticationStateProvider { get; set; }
     [Inject] private HttpClient Http { get; set; } = null!;
+    [Inject] private IConfiguration Configuration { get; set; }
     [Inject] private NavigationManager NavigationManager { get; set; } = null!;
     [Inject] private CustomAuthenticationStateProvider authStateProvider { get; set; }
     
@@ -85,7 +86,7 @@ public partial class SponsorApplication
             }
         };
 
-        var webhookURL = "https://discord.com/api/webhooks/YOUR_WEBHOOK_ID/YOUR_WEBHOOK_TOKEN";
+        var webhookURL = Configuration["DiscordWebhookUrl"];
 
         var httpClient = new HttpClient();
 
@@ -100,8 +101,9 @@ public partial class SponsorApplication
 
     private async Task HandleValidSubmit()
     {
+        await SendApplication();
         NavigationManager.NavigateTo("/", forceLoad: false);
-        await JSRuntime.InvokeVoidAsync("alert", "Your Ambassador application has been successfully submitted.");
+        await JSRuntime.InvokeVoidAsync("alert", "Your Sponsor application has been successfully submitted.");
     }
 
         public class CasterApplicationFormData

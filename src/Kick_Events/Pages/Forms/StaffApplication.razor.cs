@@ -26,6 +26,7 @@ namespace Kick_Events.Pages.Forms
 
 		[Inject] private AuthenticationStateProvider AuthenticationStateProvider { get; set; }
 		[Inject] private HttpClient Http { get; set; }
+		[Inject] private IConfiguration Configuration { get; set; }
 		[Inject] private NavigationManager NavigationManager { get; set; }
 		[Inject] private CustomAuthenticationStateProvider authStateProvider { get; set; }
 
@@ -105,7 +106,7 @@ namespace Kick_Events.Pages.Forms
 
 #nullable disable warnings
 			HttpClient httpClient = new HttpClient();
-			string url = "https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN";
+			string url = Configuration["DiscordWebhookUrl"];
 			var jsonContent = new StringContent(JsonSerializer.Serialize(requestBody), Encoding.UTF8, "application/json");
 			await httpClient.PostAsync(url, jsonContent);
 		}
@@ -113,9 +114,10 @@ namespace Kick_Events.Pages.Forms
 
 		private async Task HandleValidSubmit()
 		{
+			await SendApplication();
 			// Redirect to the home page
 			NavigationManager.NavigateTo("/", forceLoad: false, replace: false);
-			await JSRuntime.InvokeVoidAsync("alert", "Your Caster application has been successfully submitted.");
+			await JSRuntime.InvokeVoidAsync("alert", "Your Staff application has been successfully submitted.");
 		}
 
 		protected override async Task OnInitializedAsync()

@@ -1,4 +1,5 @@
 // Stand-in for the missing Kick_Events backend API: the Admin page's test accounts.
+using KickEventsApi.Data;
 using KickEventsDataTier.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -18,12 +19,14 @@ public class TestAccountsController : ApiControllerBase
     public async Task<IActionResult> Generate([FromServices] IConfiguration config)
     {
         var password = config["TestAccounts:Password"] ?? "TEST_ACCOUNT_PASSWORD";
+        // One salted hash serves all fifty: hashing is slow on purpose.
+        var hash = AuthController.Hasher.HashPassword(null, password);
         for (var i = 0; i < 50; i++)
         {
             var email = $"testuser{i}@tournaments.example";
             if (await Db.Accounts.AnyAsync(a => a.Email == email))
                 continue;
-            AuthController.AddAccount(Db, new Account
+            var account = new Account
             {
                 Id = Guid.NewGuid(),
                 Email = email,
@@ -31,7 +34,9 @@ public class TestAccountsController : ApiControllerBase
                 LastName = $"User {i}",
                 PlatformUsername = $"TestUser{i}",
                 DiscordName = $"testuser{i}"
-            }, password);
+            };
+            Db.Accounts.Add(account);
+            Db.Credentials.Add(new Credential { Id = Guid.NewGuid(), AccountId = account.Id, PasswordHash = hash });
         }
         await Db.SaveChangesAsync();
         return Ok();

@@ -33,12 +33,6 @@ public class ProfileJobTests : ClientTestBase
     public ProfileJobTests(ApiFactory api) : base(api)
     {
         api.Services.GetRequiredService<ILoggerFactory>().AddProvider(mail);
-        // GET GameAccountType (#76) belongs to the catalogue area; where this tree lacks it, the
-        // client's HttpClient gets the stand-in's game account types here instead of a 404.
-        Services.AddScoped(sp => new HttpClient(new CustomMessageHandler(sp.GetRequiredService<NavigationManager>(),
-                sp.GetRequiredService<HubConnection>(), sp.GetRequiredService<CustomAuthenticationStateProvider>(),
-                sp.GetRequiredService<IAsyncPolicy<HttpResponseMessage>>()) { InnerHandler = new GameAccountTypesWhenMissing(api) })
-            { BaseAddress = new Uri(ApiBase) });
     }
 
     /// <summary>Password hashing makes the stand-in's sign-in calls slow on purpose.</summary>
@@ -474,22 +468,5 @@ public class ProfileJobTests : ClientTestBase
             lock (Lines) Lines.Add(formatter(state, exception));
         }
         public void Dispose() { }
-    }
-
-    /// <summary>Answers GET GameAccountType from the stand-in's records when the stand-in has no such route.</summary>
-    private sealed class GameAccountTypesWhenMissing : DelegatingHandler
-    {
-        private readonly ApiFactory api;
-
-        public GameAccountTypesWhenMissing(ApiFactory api) : base(api.Server.CreateHandler()) => this.api = api;
-
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            var response = await base.SendAsync(request, cancellationToken);
-            if (response.StatusCode != HttpStatusCode.NotFound || request.Method != HttpMethod.Get || request.RequestUri.AbsolutePath.Trim('/') != "GameAccountType")
-                return response;
-            var types = api.WithDb(db => db.GameAccountTypes.AsNoTracking().ToList());
-            return new HttpResponseMessage(HttpStatusCode.OK) { Content = JsonContent.Create(types, options: new JsonSerializerOptions(JsonSerializerDefaults.Web)) };
-        }
     }
 }

@@ -352,6 +352,7 @@ public class ProfileJobTests : ClientTestBase
 
         Button("Delete").Click();
         await Eventually(() => Assert.Null(Api.WithDb(db => db.Accounts.Find(id))));
+        await Eventually(() => Assert.DoesNotContain(page.FindAll("tbody tr"), r => r.TextContent.Contains("managed@example.com")));
         Assert.Empty(Api.WithDb(db => db.Credentials.Where(c => c.AccountId == id).ToList()));
         Assert.False(await CanSignInAsync("managed@example.com", "Passw0rd!"));
     }

@@ -622,6 +622,12 @@ public class AccountsAdmin : ComponentBase
 			{
 				await jsr.InvokeVoidAsync("alert", $"There was a problem deleting the account: '{account.Email}'.  Error: {response.ReasonPhrase}, {await response.Content.ReadAsStringAsync()}");
 			}
+			else
+			{
+				accounts.Remove(account);
+				FilterAccounts();
+				StateHasChanged();
+			}
 		}
 		catch (Exception ex)
 		{

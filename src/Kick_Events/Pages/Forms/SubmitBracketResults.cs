@@ -99,7 +99,7 @@ namespace Kick_Events.Pages.Forms
 				if (theEvent != null && theEvent.GameAccountType != null)
 				{
 					//get user game account
-					userGameAccount = await Http.GetFromJsonAsync<UserGameAccount>($"/UserGameAccount/user/{account.Id}/gameaccounttype/{theEvent.GameAccountType.Id}");
+					userGameAccount = await Http.GetFromJsonAsync<UserGameAccount>($"/UserGameAccounts/user/{account.Id}/gameaccounttype/{theEvent.GameAccountType.Id}");
 					// When the player has no linked game account of the required type, a
 					// placeholder with an empty name is built so the gamertag box renders blank
 					// instead of failing.
@@ -499,7 +499,6 @@ namespace Kick_Events.Pages.Forms
 			builder.AddContent(171, "Submit Form");
 			builder.CloseElement();
 
-			builder.CloseElement();
 			builder.CloseElement();
 			builder.CloseElement();
 			builder.CloseElement();

@@ -1,0 +1,438 @@
+using System.Net;
+using System.Net.Http.Json;
+using AngleSharp.Dom;
+using Bunit;
+using Kick_Events.Pages.Admin_Pages;
+using Kick_Events.Pages.Forms;
+using Kick_Events.Pages.Scoreboards;
+using Kick_Events.Tests.Support;
+using KickEventsApi.Data;
+using KickEventsDataTier.Auth;
+using KickEventsDataTier.Enum;
+using KickEventsDataTier.Models;
+using Microsoft.AspNetCore.Components;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Kick_Events.Tests;
+
+/// <summary>
+/// Results and live events: bracket assignments, live admin, score submission and approval,
+/// scoreboards, overlays and the Discord stand-in, through the real pages and the in-process stand-in.
+/// </summary>
+public class ResultsJobTests : ClientTestBase, IClassFixture<ResultsApiFactory>
+{
+    private const string Script = "return results[\"Kills\"] * 2 + results[\"Wins\"] * 10;";
+
+    public ResultsJobTests(ResultsApiFactory api) : base(api)
+    {
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+    }
+
+    // ---- data of other areas (events, teams, registrations), inserted straight into the stand-in ----
+
+    private Guid NewEvent(EventStyleEnum style, int teams = 4, int rankedMatches = 2, bool allowTeams = true) => Api.WithDb(db =>
+    {
+        var type = new EventType
+        {
+            Id = Guid.NewGuid(), Name = style + " type", EventStyle = style, AllowTeams = allowTeams, NumberOfTeams = teams,
+            MinNumberOfPlayersPerTeam = 1, RankedMatches = rankedMatches, ScoringScript = Script,
+            Game = new Game { Id = Guid.NewGuid(), Name = "Game" }
+        };
+        var ev = new Event { Id = Guid.NewGuid(), Name = style + " cup " + Guid.NewGuid().ToString()[..4], StartDateTime = DateTime.Now.AddHours(-1), EventType = type };
+        db.Events.Add(ev);
+        if (style == EventStyleEnum.Ranked)
+            foreach (var (name, order) in new[] { ("Kills", 1), ("Wins", 2) })
+                db.RankedFields.Add(new RankedEventTypeResultFields { Id = Guid.NewGuid(), EventType = type, FieldName = name, DisplayOrder = order });
+        db.SaveChanges();
+        return ev.Id;
+    });
+
+    private async Task<Guid> NewTeamAsync(Guid eventId, string name, Guid? ownerId = null)
+    {
+        var owner = ownerId ?? await CreateAccountAsync($"{name.ToLower()}.{Guid.NewGuid():N}@example.com");
+        return Api.WithDb(db =>
+        {
+            var team = new Team
+            {
+                Id = Guid.NewGuid(), Name = name, CreatedDateTime = DateTime.Now, Event = db.Events.Find(eventId), TeamOwner = db.Accounts.Find(owner),
+                Members = { new TeamMember { Id = Guid.NewGuid(), AccountId = owner, TeamMemberType = TeamMemberTypeEnum.Normal, AcceptedInvite = true } }
+            };
+            db.Teams.Add(team);
+            db.SaveChanges();
+            return team.Id;
+        });
+    }
+
+    private void Assign(Guid eventId, int round, int match, Guid teamA, Guid teamB) => Api.WithDb(db =>
+    {
+        foreach (var (team, position) in new[] { (teamA, 0), (teamB, 1) })
+            db.TeamAssignments.Add(new TeamAssignment { Id = Guid.NewGuid(), Event = db.Events.Find(eventId), Team = db.Teams.Find(team), Round = round, Match = match, Position = position });
+        return db.SaveChanges();
+    });
+
+    private void OpenScoring(Guid eventId, int round, LiveEventState state = LiveEventState.InProgress) => Api.WithDb(db =>
+    {
+        db.LiveEventConfigs.Add(new LiveEventConfig { Id = Guid.NewGuid(), EventId = eventId, CurrentEventState = state, CurrentRound = round, ScoringRound = round });
+        return db.SaveChanges();
+    });
+
+    private Guid RankedResult(Guid eventId, Guid competitor, int match, string json, decimal score, bool approved) => Api.WithDb(db =>
+    {
+        var result = new RankedEventResult
+        {
+            Id = Guid.NewGuid(), Event = db.Events.Find(eventId), Competitor = db.Accounts.Find(competitor), Match = match,
+            SubmittedResultsJson = json, CalculatedScore = score, IsApproved = approved, ProofUrl = "https://clips.example/1", DateSubmitted = DateTime.Now
+        };
+        db.RankedEventResults.Add(result);
+        db.SaveChanges();
+        return result.Id;
+    });
+
+    private Task SignInAdminAsync() => SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
+
+    private async Task<HttpClient> ApiClientAsync(string email, string password = "Passw0rd!")
+    {
+        var http = Api.CreateClient();
+        var login = await (await http.PostAsJsonAsync("api/auth/login", new LoginModel { email = email, password = password })).Content.ReadFromJsonAsync<LoginResult>();
+        http.DefaultRequestHeaders.Authorization = new("Bearer", login.jwtBearer);
+        return http;
+    }
+
+    private IRenderedComponent<T> RenderAt<T>(string uri) where T : IComponent
+    {
+        Services.GetRequiredService<NavigationManager>().NavigateTo(uri);
+        return Render<T>();
+    }
+
+    private static IElement Row<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
+        page.FindAll("tr").Last(r => r.TextContent.Contains(text));
+
+    /// <summary>The buttons labelled <paramref name="text"/>, in the table row showing <paramref name="row"/> when given.</summary>
+    private static List<IElement> Buttons<T>(IRenderedComponent<T> page, string text, string row = null) where T : IComponent =>
+        (row == null ? page.FindAll("button") : Row(page, row).QuerySelectorAll("button")).Where(b => b.TextContent.Trim() == text).ToList();
+
+    private static IElement Button<T>(IRenderedComponent<T> page, string text, string row = null) where T : IComponent => Buttons(page, text, row).First();
+
+    /// <summary>Clicks the button once the page has settled; a list reloading in the background re-renders it.</summary>
+    private static async Task ClickAsync<T>(IRenderedComponent<T> page, string text, string row = null) where T : IComponent
+    {
+        for (var i = 0; ; i++)
+        {
+            try
+            {
+                Button(page, text, row).Click();
+                return;
+            }
+            catch (Exception e) when (i < 50 && e is Bunit.Rendering.UnknownEventHandlerIdException or InvalidOperationException)
+            {
+                await Task.Delay(100);
+            }
+        }
+    }
+
+    private IEnumerable<string> Alerts => JSInterop.Invocations["alert"].Select(i => i.Arguments[0]?.ToString());
+
+    /// <summary>Polls a stored state that changes without a render (fire-and-forget calls).</summary>
+    private static async Task EventuallyAsync(Func<bool> check)
+    {
+        for (var i = 0; i < 100 && !check(); i++) await Task.Delay(100);
+        Assert.True(check());
+    }
+
+    /// <summary>
+    /// Stops the hub once the page has connected it. The pages' hub handlers re-render from the hub's
+    /// thread, which the browser allows but bUnit's renderer refuses (and an async void handler then
+    /// ends the test host), so pushes are checked in the browser instead.
+    /// </summary>
+    private async Task QuietHubAsync()
+    {
+        var hub = Services.GetRequiredService<Microsoft.AspNetCore.SignalR.Client.HubConnection>();
+        for (var i = 0; i < 100 && hub.State != Microsoft.AspNetCore.SignalR.Client.HubConnectionState.Connected; i++) await Task.Delay(100);
+        await hub.StopAsync();
+    }
+
+    private int alertsSeen;
+
+    /// <summary>Waits for an alert containing <paramref name="text"/> since the alerts last marked as seen.</summary>
+    private async Task WaitForAlertAsync(string text)
+    {
+        await EventuallyAsync(() => Alerts.Skip(alertsSeen).Any(a => a.Contains(text)));
+        alertsSeen = Alerts.Count();
+    }
+
+    // ---- one test per job ----
+
+    [Fact]
+    public async Task Bracket_editor_seeds_round_one_saves_scores_and_teams_deletes_all_and_reaches_the_Discord_stand_in()
+    {
+        await SignInAdminAsync();
+        var eventId = NewEvent(EventStyleEnum.Brackets);
+        var teams = new List<Guid>();
+        foreach (var name in new[] { "Alpha", "Bravo", "Charlie", "Delta" })
+            teams.Add(await NewTeamAsync(eventId, name));
+        var page = RenderAt<LeagueTeamAssignment>($"/LeagueTeamAssignment?eventId={eventId}");
+        await QuietHubAsync();
+        page.WaitForAssertion(() => Assert.Contains("Round 2", page.Markup));
+
+        await ClickAsync(page, "Assign");
+        await WaitForAlertAsync("Team assignments updated.");
+        page.Render(); // in the browser the LeaderboardResultsUpdated push reloads the page's lists
+        var stored = Api.WithDb(db => db.TeamAssignments.Where(a => a.Event.Id == eventId).Select(a => new { a.Round, a.Match, a.Position, a.Team.Name }).ToList());
+        Assert.Equal(new[] { "Alpha", "Bravo", "Charlie", "Delta" }, stored.OrderBy(a => a.Match).ThenBy(a => a.Position).Select(a => a.Name));
+
+        // Round 1 match 1 is won by Alpha 3-1, and Alpha is placed in the final.
+        page.WaitForAssertion(() => Assert.Equal(teams[0].ToString(), page.FindAll("select")[0].GetAttribute("value")));
+        page.FindAll("input[type=number]")[0].Change("3");
+        page.FindAll("input[type=number]")[1].Change("1");
+        page.FindAll("select")[4].Change(teams[0].ToString());
+        alertsSeen = Alerts.Count();
+        await ClickAsync(page, "Save All");
+        await WaitForAlertAsync("Team assignments updated.");
+        var result = Api.WithDb(db => db.LeaderboardResults.Include(r => r.TeamA).Include(r => r.TeamB).Single(r => r.Event.Id == eventId));
+        Assert.Equal((1, 1, "Alpha", 3, "Bravo", 1), (result.Round, result.Match, result.TeamA.Name, result.TeamAScore, result.TeamB.Name, result.TeamBScore));
+        Assert.True(Api.WithDb(db => db.TeamAssignments.Any(a => a.Event.Id == eventId && a.Round == 2 && a.Team.Id == teams[0])));
+
+        await ClickAsync(page, "Clear Competitors");
+        page.WaitForAssertion(() => Assert.Contains("Stand-in Discord bot", page.Markup));
+        await WaitForAlertAsync("Discord clear complete");
+
+        await ClickAsync(page, "Delete");
+        await EventuallyAsync(() => !Api.WithDb(db => db.TeamAssignments.Any(a => a.Event.Id == eventId)));
+    }
+
+    [Fact]
+    public async Task Live_admin_starts_rounds_opens_scoring_and_approves_a_bracket_submission_into_a_result()
+    {
+        await SignInAdminAsync();
+        var eventId = NewEvent(EventStyleEnum.Brackets);
+        var alpha = await NewTeamAsync(eventId, "Alpha");
+        var bravo = await NewTeamAsync(eventId, "Bravo");
+        Assign(eventId, 1, 1, alpha, bravo);
+        Api.WithDb(db =>
+        {
+            foreach (var (a, b) in new[] { (2, 0), (0, 2) })
+                db.LeaderboardSubmissions.Add(new LeaderboardResultsSubmission
+                {
+                    Id = Guid.NewGuid(), Event = db.Events.Find(eventId), Round = 1, Match = 1, TeamA = db.Teams.Find(alpha), TeamAScore = a,
+                    TeamB = db.Teams.Find(bravo), TeamBScore = b, ProofURL = "https://clips.example/" + a, SubmittedDateTime = DateTime.Now
+                });
+            return db.SaveChanges();
+        });
+        var page = Render<LiveAdmin>();
+        await QuietHubAsync();
+        page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
+        page.Find("select").Change(eventId.ToString());
+        page.WaitForAssertion(() => Assert.Contains("Total Rounds: 2", page.Markup));
+        page.WaitForAssertion(() => Assert.Equal(2, Buttons(page, "Approve").Count));
+        Assert.Equal(LiveEventState.NotStarted, Api.WithDb(db => db.LiveEventConfigs.Single(c => c.EventId == eventId)).CurrentEventState);
+
+        await ClickAsync(page, "Start Event");
+        await EventuallyAsync(() => Api.WithDb(db => db.LiveEventConfigs.Any(c => c.EventId == eventId && c.CurrentRound == 1 && c.CurrentEventState == LiveEventState.InProgress)));
+        page.Find("input[type=number]").Change("1");
+        await ClickAsync(page, "Update");
+        await WaitForAlertAsync("Scoring round updated.");
+        Assert.Equal(1, Api.WithDb(db => db.LiveEventConfigs.Single(c => c.EventId == eventId)).ScoringRound);
+
+        await ClickAsync(page, "Approve");
+        page.WaitForAssertion(() => Assert.Empty(Buttons(page, "Approve")));
+        var result = Api.WithDb(db => db.LeaderboardResults.Single(r => r.Event.Id == eventId));
+        Assert.Equal((2, 0), (result.TeamAScore, result.TeamBScore));
+        Assert.False(Api.WithDb(db => db.LeaderboardSubmissions.Any(s => s.Event.Id == eventId)));
+    }
+
+    [Fact]
+    public async Task Live_admin_approves_edits_and_deletes_ranked_submissions()
+    {
+        await SignInAdminAsync();
+        var eventId = NewEvent(EventStyleEnum.Ranked, allowTeams: false);
+        OpenScoring(eventId, 1);
+        var ids = new List<Guid>();
+        foreach (var name in new[] { "ann", "ben", "cid" })
+            ids.Add(RankedResult(eventId, await CreateAccountAsync($"{name}.{Guid.NewGuid():N}@example.com", platformUsername: name), 1, "{\"Kills\":1,\"Wins\":0}", 2, false));
+        var page = Render<LiveAdmin>();
+        await QuietHubAsync();
+        page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
+        page.Find("select").Change(eventId.ToString());
+        page.WaitForAssertion(() => Assert.Equal(3, Buttons(page, "Approve").Count));
+
+        await ClickAsync(page, "Approve", "ann");
+        page.WaitForAssertion(() => Assert.True(Api.WithDb(db => db.RankedEventResults.Find(ids[0]).IsApproved)));
+        page.WaitForAssertion(() => Assert.Equal(2, Buttons(page, "Approve").Count));
+
+        await ClickAsync(page, "Edit", "ben");
+        page.WaitForAssertion(() => Assert.Contains("Competitor: ben", page.Markup));
+        page.FindAll("input[type=number][placeholder='0']")[0].Input("4");
+        page.FindAll("input[type=number][placeholder='0']")[1].Input("1");
+        await ClickAsync(page, "Submit");
+        page.WaitForAssertion(() => Assert.Equal(18m, Api.WithDb(db => db.RankedEventResults.Find(ids[1]).CalculatedScore)));
+
+        await ClickAsync(page, "Delete", "cid");
+        page.WaitForAssertion(() => Assert.Null(Api.WithDb(db => db.RankedEventResults.Find(ids[2]))));
+    }
+
+    [Fact]
+    public async Task A_team_owner_submits_the_match_score_with_proof_and_is_refused_without_proof_or_an_open_round()
+    {
+        var owner = await CreateAccountAsync($"owner.{Guid.NewGuid():N}@example.com");
+        var eventId = NewEvent(EventStyleEnum.Brackets);
+        var alpha = await NewTeamAsync(eventId, "Alpha", owner);
+        var bravo = await NewTeamAsync(eventId, "Bravo");
+        Assign(eventId, 1, 2, bravo, alpha);
+        await SignInAsync(Api.WithDb(db => db.Accounts.Find(owner).Email));
+
+        var closed = RenderAt<SubmitBracketResults>($"/SubmitResults?eventId={eventId}");
+        await WaitForAlertAsync("This event is not currently accepting score submissions.");
+        OpenScoring(eventId, 1);
+        alertsSeen = Alerts.Count();
+
+        var page = RenderAt<SubmitBracketResults>($"/SubmitResults?eventId={eventId}");
+        page.WaitForAssertion(() => Assert.Contains("Match: 2", page.Markup));
+        Assert.Contains("Bravo", page.Markup);
+        page.Find("input[name=TeamAScore]").Change("1");
+        page.Find("input[name=TeamBScore]").Change("4");
+        await ClickAsync(page, "Submit Form");
+        await WaitForAlertAsync("You must provide a URL to a clip");
+        page.Find("input[name$=ProofURL]").Change("https://clips.example/final");
+        await ClickAsync(page, "Submit Form");
+        await WaitForAlertAsync("Results submitted successfully.");
+        var sent = Api.WithDb(db => db.LeaderboardSubmissions.Include(s => s.TeamA).Include(s => s.SubmittedBy).Single(s => s.Event.Id == eventId));
+        Assert.Equal((1, 2, "Bravo", 1, 4, owner, "https://clips.example/final"),
+            (sent.Round, sent.Match, sent.TeamA.Name, sent.TeamAScore, sent.TeamBScore, sent.SubmittedBy.Id, sent.ProofURL));
+    }
+
+    [Fact]
+    public async Task A_competitor_submits_ranked_fields_which_are_scored_and_an_admin_may_submit_for_an_account()
+    {
+        var player = await CreateAccountAsync($"ranked.{Guid.NewGuid():N}@example.com");
+        var eventId = NewEvent(EventStyleEnum.Ranked, allowTeams: false);
+        OpenScoring(eventId, 2);
+        await SignInAsync(Api.WithDb(db => db.Accounts.Find(player).Email));
+        var page = RenderAt<SubmitRankedResults>($"/SubmitRankedResults?eventId={eventId}");
+        page.WaitForAssertion(() => Assert.Contains("Match 2 Submission", page.Markup));
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("input[type=number]").Count));
+        page.FindAll("input[type=number]")[0].Input("3");
+        page.FindAll("input[type=number]")[1].Input("1");
+        page.Find("input:not([disabled]):not([type=number])").Change("https://clips.example/r");
+        await ClickAsync(page, "Submit Form");
+        await WaitForAlertAsync("Results submitted successfully.");
+        var mine = Api.WithDb(db => db.RankedEventResults.Single(r => r.Event.Id == eventId && r.Competitor.Id == player));
+        Assert.Equal((2, 16m, false), (mine.Match, mine.CalculatedScore, mine.IsApproved));
+
+        var other = await CreateAccountAsync($"ranked.other.{Guid.NewGuid():N}@example.com");
+        await SignInAdminAsync();
+        var forOther = RenderAt<SubmitRankedResults>($"/SubmitRankedResults?eventId={eventId}&accountId={other}");
+        forOther.WaitForAssertion(() => Assert.Equal(2, forOther.FindAll("input[type=number]").Count));
+        forOther.FindAll("input[type=number]")[0].Input("5");
+        forOther.Find("input:not([disabled]):not([type=number])").Change("https://clips.example/o");
+        await ClickAsync(forOther, "Submit Form");
+        forOther.WaitForAssertion(() => Assert.Equal(10m, Api.WithDb(db => db.RankedEventResults.Single(r => r.Event.Id == eventId && r.Competitor.Id == other).CalculatedScore)));
+    }
+
+    [Fact]
+    public async Task Missing_score_page_creates_a_score_for_a_competitor_who_did_not_submit_edits_one_and_deletes_one()
+    {
+        await SignInAdminAsync();
+        var eventId = NewEvent(EventStyleEnum.Ranked, rankedMatches: 1, allowTeams: false);
+        OpenScoring(eventId, 1);
+        var absent = await CreateAccountAsync($"absent.{Guid.NewGuid():N}@example.com", platformUsername: "absent");
+        var present = await CreateAccountAsync($"present.{Guid.NewGuid():N}@example.com", platformUsername: "present");
+        Api.WithDb(db =>
+        {
+            foreach (var account in new[] { absent, present })
+                db.EventRegistrations.Add(new EventRegistration { Id = Guid.NewGuid(), Event = db.Events.Find(eventId), Account = db.Accounts.Find(account), IsApproved = true });
+            return db.SaveChanges();
+        });
+        var submitted = RankedResult(eventId, present, 1, "{\"Kills\":1,\"Wins\":1}", 12, true);
+        JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
+
+        var page = RenderAt<RankedCompetitorsMissingScore>($"/RankedCompetitorScores?eventId={eventId}");
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+        Row(page, "absent").QuerySelector("input").Change("{\"Kills\":2,\"Wins\":0}");
+        await ClickAsync(page, "Update", "absent");
+        await WaitForAlertAsync("Successfully updated for absent");
+        Assert.Equal(4m, Api.WithDb(db => db.RankedEventResults.Single(r => r.Event.Id == eventId && r.Competitor.Id == absent).CalculatedScore));
+
+        page.WaitForAssertion(() => Assert.Contains("4", Row(page, "absent").TextContent));
+        Row(page, "present").QuerySelector("input").Change("{\"Kills\":3,\"Wins\":2}");
+        await ClickAsync(page, "Update", "present");
+        page.WaitForAssertion(() => Assert.Equal(26m, Api.WithDb(db => db.RankedEventResults.Find(submitted).CalculatedScore)));
+
+        await ClickAsync(page, "Delete", "present");
+        await WaitForAlertAsync("Deleted submission for present");
+        Assert.Null(Api.WithDb(db => db.RankedEventResults.Find(submitted)));
+    }
+
+    [Fact]
+    public async Task League_scoreboard_shows_the_bracket_with_the_approved_results()
+    {
+        var eventId = NewEvent(EventStyleEnum.Brackets);
+        var alpha = await NewTeamAsync(eventId, "Alpha");
+        var bravo = await NewTeamAsync(eventId, "Bravo");
+        Assign(eventId, 1, 1, alpha, bravo);
+        var admin = await ApiClientAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
+        (await admin.PostAsJsonAsync("LeaderboardResult", new LeaderboardResult
+        {
+            Event = new Event { Id = eventId }, Round = 1, Match = 1, TeamA = new Team { Id = alpha }, TeamAScore = 1, TeamB = new Team { Id = bravo }, TeamBScore = 5
+        })).EnsureSuccessStatusCode();
+
+        var page = RenderAt<LeagueScoreboard>($"/LeagueScoreboard?eventId={eventId}");
+        page.WaitForAssertion(() => Assert.Contains("Bravo", page.Markup));
+        Assert.Equal(new[] { "Alpha", "Bravo" }, page.FindAll("a[href^='/TeamProfile']").Select(a => a.TextContent).Where(n => n != "").Take(2));
+        Assert.Equal(new[] { "1", "5" }, page.FindAll("span[style='font-size: 16px;']").Select(s => s.TextContent));
+        Assert.Equal(new[] { "bi bi-x-lg", "bi bi-check-lg" }, page.FindAll("i").Select(i => i.GetAttribute("class")).Where(c => c != "").Take(2));
+    }
+
+    [Fact]
+    public async Task Ranked_scoreboard_totals_approved_scores_and_the_admin_Discord_setup_answers_with_a_note()
+    {
+        var eventId = NewEvent(EventStyleEnum.Ranked, allowTeams: false);
+        var ann = await CreateAccountAsync($"sb.ann.{Guid.NewGuid():N}@example.com", platformUsername: "annie");
+        var bob = await CreateAccountAsync($"sb.bob.{Guid.NewGuid():N}@example.com", platformUsername: "bobby");
+        RankedResult(eventId, ann, 1, "{}", 10, true);
+        RankedResult(eventId, bob, 1, "{}", 8, true);
+        RankedResult(eventId, bob, 2, "{}", 7, true);
+        RankedResult(eventId, ann, 2, "{}", 50, false);
+        Api.WithDb(db =>
+        {
+            db.EventRegistrations.Add(new EventRegistration { Id = Guid.NewGuid(), Event = db.Events.Find(eventId), Account = db.Accounts.Find(ann) });
+            return db.SaveChanges();
+        });
+        await SignInAdminAsync();
+
+        var page = RenderAt<Scoreboard>($"/Scoreboard?eventId={eventId}");
+        await QuietHubAsync();
+        page.WaitForAssertion(() => Assert.Equal(new[] { 15m, 10m }, page.FindAll("h5.scoreboard-score").Select(h => decimal.Parse(h.TextContent.Replace("Score:", "")))));
+        Assert.Contains("bobby", page.FindAll("h2.scoreboard-name")[0].TextContent);
+
+        await ClickAsync(page, "Setup");
+        await WaitForAlertAsync("Discord setup complete");
+        page.WaitForAssertion(() => Assert.Contains("Competitor&quot; role to: sb.ann", page.Markup.Replace("\"", "&quot;")));
+    }
+
+    [Fact]
+    public async Task Admin_overlay_sends_to_an_account_a_team_and_everyone_and_the_overlay_reads_the_latest()
+    {
+        await SignInAdminAsync();
+        var player = await CreateAccountAsync($"overlay.{Guid.NewGuid():N}@example.com", platformUsername: "overlayplayer");
+        var page = Render<AdminOverlay>();
+        page.FindAll("input.rounded-end")[0].Input("overlayplay");
+        page.WaitForAssertion(() => page.Find("li.option").Click());
+        await ClickAsync(page, "Victor");
+        await ClickAsync(page, "Send");
+        await WaitForAlertAsync("Overlay update sent to overlayplayer.");
+        var http = Api.CreateClient();
+        Assert.Contains("VICTOR", (await http.GetFromJsonAsync<OverlayMessage>($"Overlay/account/{player}")).Html);
+        Assert.Equal(HttpStatusCode.OK, (await http.GetAsync("overlays/CompetitorOverlay.html")).StatusCode);
+
+        var eventId = NewEvent(EventStyleEnum.Brackets);
+        var team = await NewTeamAsync(eventId, "Overlayteam", player);
+        page.FindAll("input[type=radio]")[1].Change("2");
+        page.FindAll("input.rounded-end")[1].Input("overlayteam");
+        page.WaitForAssertion(() => page.Find("li.option").Click());
+        await ClickAsync(page, "Eliminated");
+        await ClickAsync(page, "Send");
+        await WaitForAlertAsync("Overlay update sent to Overlayteam.");
+        Assert.Contains("ELIMINATED", (await http.GetFromJsonAsync<OverlayMessage>($"Overlay/account/{player}")).Html);
+    }
+}

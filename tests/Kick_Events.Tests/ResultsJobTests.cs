@@ -435,4 +435,87 @@ public class ResultsJobTests : ClientTestBase, IClassFixture<ResultsApiFactory>
         await WaitForAlertAsync("Overlay update sent to Overlayteam.");
         Assert.Contains("ELIMINATED", (await http.GetFromJsonAsync<OverlayMessage>($"Overlay/account/{player}")).Html);
     }
+
+    // ---- the rules the jobs rest on ----
+
+    [Fact]
+    public async Task Submissions_are_taken_only_in_the_open_round_from_an_owner_with_proof_and_are_scored_by_the_event_script()
+    {
+        var ownerEmail = $"rule.owner.{Guid.NewGuid():N}@example.com";
+        var owner = await CreateAccountAsync(ownerEmail);
+        var outsiderEmail = $"rule.out.{Guid.NewGuid():N}@example.com";
+        await CreateAccountAsync(outsiderEmail);
+        var eventId = NewEvent(EventStyleEnum.Brackets);
+        var alpha = await NewTeamAsync(eventId, "Alpha", owner);
+        var bravo = await NewTeamAsync(eventId, "Bravo");
+        Assign(eventId, 1, 1, alpha, bravo);
+        var ownerHttp = await ApiClientAsync(ownerEmail);
+        LeaderboardResultsSubmission Score(int round, string proof) => new()
+        {
+            Event = new Event { Id = eventId }, Round = round, Match = 1, TeamA = new Team { Id = alpha }, TeamB = new Team { Id = bravo }, TeamAScore = 2, ProofURL = proof
+        };
+        async Task<string> Refusal(HttpClient http, LeaderboardResultsSubmission sent)
+        {
+            var reply = await http.PostAsJsonAsync("LeaderboardSubmission", sent);
+            return reply.IsSuccessStatusCode ? null : await reply.Content.ReadAsStringAsync();
+        }
+
+        Assert.Equal("null", await ownerHttp.GetStringAsync($"LiveEventConfig/event/{eventId}"));
+        var admin = await ApiClientAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
+        Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"LiveEventConfig/event/{eventId}")).StatusCode);
+        Assert.Contains("not currently accepting", await Refusal(ownerHttp, Score(1, "https://clips.example/a")));
+        OpenScoring(eventId, 1, LiveEventState.NotStarted);
+        Assert.Contains("not currently accepting", await Refusal(ownerHttp, Score(1, "https://clips.example/a")));
+        Api.WithDb(db => { db.LiveEventConfigs.Single(c => c.EventId == eventId).CurrentEventState = LiveEventState.InProgress; return db.SaveChanges(); });
+        Assert.Contains("Only round 1", await Refusal(ownerHttp, Score(2, "https://clips.example/a")));
+        Assert.Contains("proof URL is required", await Refusal(ownerHttp, Score(1, " ")));
+        Assert.Contains("Only an owner", await Refusal(await ApiClientAsync(outsiderEmail), Score(1, "https://clips.example/a")));
+        Assert.Null(await Refusal(ownerHttp, Score(1, "https://clips.example/a")));
+
+        var ranked = NewEvent(EventStyleEnum.Ranked, allowTeams: false);
+        OpenScoring(ranked, 1);
+        RankedEventResult Stats(Guid competitor, string json) => new()
+        {
+            Event = new Event { Id = ranked }, Competitor = new Account { Id = competitor }, Match = 1, SubmittedResultsJson = json, ProofUrl = "https://clips.example/r"
+        };
+        Assert.Equal(HttpStatusCode.Forbidden, (await ownerHttp.PostAsJsonAsync("RankedSubmission", Stats((await admin.GetFromJsonAsync<Account>("Account/me")).Id, "{\"Kills\":1,\"Wins\":1}"))).StatusCode);
+        var missing = await ownerHttp.PostAsJsonAsync("RankedSubmission", Stats(owner, "{\"Kills\":1}"));
+        Assert.Contains("The field Wins was not submitted.", await missing.Content.ReadAsStringAsync());
+        var stored = await (await ownerHttp.PostAsJsonAsync("RankedSubmission", Stats(owner, "{\"Kills\":3,\"Wins\":1}"))).Content.ReadFromJsonAsync<RankedEventResult>();
+        Assert.Equal(16m, stored.CalculatedScore);
+        Assert.Equal(HttpStatusCode.Forbidden, (await ownerHttp.PatchAsJsonAsync("RankedSubmission", stored)).StatusCode);
+        stored.SubmittedResultsJson = "{\"Kills\":0,\"Wins\":2}";
+        stored.IsApproved = true;
+        var approved = await (await admin.PatchAsJsonAsync("RankedSubmission", stored)).Content.ReadFromJsonAsync<RankedEventResult>();
+        Assert.Equal((20m, true, ApiFactory.AdminEmail), (approved.CalculatedScore, approved.IsApproved, approved.Approver.Email));
+        Assert.Single(await Api.CreateClient().GetFromJsonAsync<List<RankedEventResult>>($"RankedSubmission/event/{ranked}/approved"));
+    }
+
+    [Fact]
+    public async Task Live_admin_refuses_to_approve_a_bracket_submission_for_a_match_that_already_has_a_result()
+    {
+        await SignInAdminAsync();
+        var eventId = NewEvent(EventStyleEnum.Brackets);
+        var alpha = await NewTeamAsync(eventId, "Alpha");
+        var bravo = await NewTeamAsync(eventId, "Bravo");
+        Assign(eventId, 1, 1, alpha, bravo);
+        OpenScoring(eventId, 1);
+        Api.WithDb(db =>
+        {
+            db.LeaderboardResults.Add(new LeaderboardResult { Id = Guid.NewGuid(), Event = db.Events.Find(eventId), Round = 1, Match = 1, TeamA = db.Teams.Find(alpha), TeamB = db.Teams.Find(bravo), TeamAScore = 1 });
+            db.LeaderboardSubmissions.Add(new LeaderboardResultsSubmission
+            {
+                Id = Guid.NewGuid(), Event = db.Events.Find(eventId), Round = 1, Match = 1, TeamA = db.Teams.Find(alpha), TeamB = db.Teams.Find(bravo), TeamBScore = 3, ProofURL = "https://clips.example/x"
+            });
+            return db.SaveChanges();
+        });
+        var page = Render<LiveAdmin>();
+        await QuietHubAsync();
+        page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
+        page.Find("select").Change(eventId.ToString());
+        await ClickAsync(page, "Approve");
+        await WaitForAlertAsync("A result already exists");
+        Assert.Equal((1, 0), Api.WithDb(db => db.LeaderboardResults.Where(r => r.Event.Id == eventId).Select(r => new { r.TeamAScore, r.TeamBScore }).AsEnumerable().Select(r => (r.TeamAScore, r.TeamBScore)).Single()));
+        Assert.True(Api.WithDb(db => db.LeaderboardSubmissions.Any(s => s.Event.Id == eventId)));
+    }
 }

@@ -70,10 +70,17 @@ public class AccountJobTests : ClientTestBase
         for (var i = 0; i < 100 && hub.State != HubConnectionState.Connected; i++) await Task.Delay(100);
         Assert.Equal(HubConnectionState.Connected, hub.State);
 
+        var cache = Services.GetRequiredService<Kick_Events.Services.CacheService>();
+        await cache.SetCacheItemAsync("/Account/me", new KickEventsDataTier.Models.Account { Id = id }, TimeSpan.FromMinutes(10));
+        Assert.NotNull(Services.GetRequiredService<HttpClient>().DefaultRequestHeaders.Authorization);
+
         Render<Logout>();
         nav.WaitForAssertion(() => Assert.Contains("Log In", nav.Markup));
         Assert.False((await Services.GetRequiredService<CustomAuthenticationStateProvider>().GetAuthenticationStateAsync()).User.Identity.IsAuthenticated);
         Assert.Equal(HubConnectionState.Disconnected, Services.GetRequiredService<HubConnection>().State);
+        // The next account on this browser gets neither the cached profile nor the old header.
+        Assert.Null(await cache.GetCacheItemAsync<KickEventsDataTier.Models.Account>("/Account/me"));
+        Assert.Null(Services.GetRequiredService<HttpClient>().DefaultRequestHeaders.Authorization);
     }
 
     [Fact]

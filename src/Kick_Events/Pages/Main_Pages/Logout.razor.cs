@@ -1,3 +1,4 @@
+using Kick_Events.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.JSInterop;
@@ -14,6 +15,8 @@ namespace Kick_Events.Pages.Main_Pages
         [Inject] private CustomAuthenticationStateProvider authStateProvider { get; set; }
         [Inject] NavigationManager nav { get; set; }
         [Inject] IJSRuntime jsr { get; set; }
+        [Inject] CacheService cacheService { get; set; }
+        [Inject] HttpClient Http { get; set; }
        
 
         protected override async Task OnInitializedAsync()
@@ -24,6 +27,9 @@ namespace Kick_Events.Pages.Main_Pages
 
             // An empty token with the default DateTime is used as the signed-out state.
             await authStateProvider.SetTokenAsync(string.Empty, new DateTime());
+            // The next account on this browser must not get this one's cached profile or header.
+            await cacheService.RemoveCacheItemByPathAsync("/account/me");
+            Http.DefaultRequestHeaders.Authorization = null;
 
             nav.NavigateTo("/");
         }

@@ -589,10 +589,9 @@ namespace Kick_Events.Pages.Admin_Pages
                             }
                         }
 
-                        // After an add, team is replaced without a new TeamOwner, unlike
-                        // CancelEdit; the owner field then binds to a null TeamOwner on the next
-                        // render.
-                        team = new Team();
+                        // After an add, team is replaced with a new TeamOwner, as in CancelEdit,
+                        // since the owner field binds to team.TeamOwner on the next render.
+                        team = new Team { TeamOwner = new Account() };
                         await RefreshTeamsList();
                     }
                     else

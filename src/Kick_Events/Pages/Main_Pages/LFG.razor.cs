@@ -487,8 +487,8 @@ namespace Kick_Events.Pages.Main_Pages
                     alreadyInTeam = teams.Any(x => x.Members.Any(y => y.Account.Id == loggedInUser.Id));
                 }
 
-                // Fetch game accounts for free agents
-                if (freeAgents.Count > 0)
+                // Fetch game accounts for free agents (an event may have no game account type)
+                if (freeAgents.Count > 0 && theEvent.GameAccountType != null)
                 {
                     Console.WriteLine("Fetching user game accounts for free agents");
                     // Joins the free agents' account ids with commas, for example two agents with
@@ -641,7 +641,7 @@ namespace Kick_Events.Pages.Main_Pages
             {
                 Console.WriteLine("Error: " + result.ReasonPhrase);
                 var message = await result.Content.ReadAsStringAsync();
-                await jsr.InvokeVoidAsync("alert", $"There was a problem adding team member: '{newTeamMember.Account.PlatformUsername}'.  Error: {result.ReasonPhrase}, {message}");
+                await jsr.InvokeVoidAsync("alert", $"There was a problem adding team member: '{freeAgent.Account.PlatformUsername}'.  Error: {result.ReasonPhrase}, {message}");
                 return;
             }
 

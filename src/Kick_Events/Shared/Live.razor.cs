@@ -50,7 +50,7 @@ namespace Kick_Events.Shared
                 builder.OpenElement(15, "iframe");
                 builder.AddAttribute(16, "class", "watch-competitor rounded");
                 // The embed URL is the player host followed by the channel name.
-                builder.AddAttribute(17, "src", "https://player.kick.com/" + channel);
+                builder.AddAttribute(17, "src", Configuration["KickPlayerURL"] + channel);
                 builder.AddAttribute(18, "width");
                 builder.AddAttribute(19, "height");
                 builder.AddAttribute(20, "frameborder", "0");

@@ -856,6 +856,17 @@ namespace Kick_Events.Pages.Admin_Pages
 							}
 						}
 
+						//Save Staff
+						foreach (EventStaffDTO staff in eventStaff)
+						{
+							staff.EventId = eventItem.Id;
+						}
+						HttpResponseMessage responseStaff = await Http.PostAsJsonAsync($"event/{eventItem.Id}/replacestaff", eventStaff);
+						if (!responseStaff.IsSuccessStatusCode)
+						{
+							await jsr.InvokeVoidAsync("alert", "There was a problem associating the staff with the event.  Error: " + responseStaff.ReasonPhrase + ", " + await responseStaff.Content.ReadAsStringAsync());
+						}
+
 						// Setting a new eventItem here and then calling CancelEdit both leave the
 						// form in add mode with an empty event.
 						eventItem = new();
@@ -970,6 +981,8 @@ namespace Kick_Events.Pages.Admin_Pages
 				// The name is set before the stream is read. If the read fails, upload keeps this
 				// new name alongside the data from any earlier file.
 				upload.Name = e.File.Name;
+				// Each picked file gets its own id, so one event's logo never overwrites another's.
+				upload.Id = Guid.NewGuid();
 				var ms = new MemoryStream();
 				// OpenReadStream throws when the file is larger than 512000 bytes. That exception
 				// is caught below and only written to the console.

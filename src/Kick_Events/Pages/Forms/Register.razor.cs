@@ -579,7 +579,7 @@ namespace Kick_Events.Pages.Forms
                     }
                     // Both successful paths end here, including the team-creation path.
                     await JSRuntime.InvokeVoidAsync("alert", "You have been registered for the " + theEvent.Name + " event");
-					NavigationManager.NavigateTo("/Events", false, false);
+					NavigationManager.NavigateTo($"/Registered?eventid={theEvent.Id}", false, false);
                 }
 				else
 				{

@@ -45,7 +45,7 @@ namespace Kick_Events.Pages.Main_Pages
             builder.AddMarkupContent(8,
                 "<div class=\"row px-5 mx-5\">" +
                 "<div class=\"col-lg-12 d-flex justify-content-center ratio ratio-16x9\">" +
-                "<iframe class=\"watch-competitor rounded\" src=\"https://player.kick.com/belrovo\" frameborder=\"0\" scrolling=\"no\" allowfullscreen=\"true\"></iframe>" +
+                "<iframe class=\"watch-competitor rounded\" src=\"" + Configuration["KickPlayerURL"] + "belrovo\" frameborder=\"0\" scrolling=\"no\" allowfullscreen=\"true\"></iframe>" +
                 "</div></div>\r\n\r\n\t");
 
             //Competitor streams
@@ -72,7 +72,7 @@ namespace Kick_Events.Pages.Main_Pages
                 builder.AddAttribute(22, "class", "watch-competitor rounded");
                 // The username is appended to the player URL as is, so each tile embeds that
                 // account's Kick channel.
-                builder.AddAttribute(23, "src", "https://player.kick.com/" + competitor.PlatformUsername);
+                builder.AddAttribute(23, "src", Configuration["KickPlayerURL"] + competitor.PlatformUsername);
                 builder.AddAttribute(24, "frameborder", "0");
                 builder.AddAttribute(25, "scrolling", "no");
                 builder.AddAttribute(26, "allowfullscreen", "true");
@@ -206,6 +206,9 @@ namespace Kick_Events.Pages.Main_Pages
 
         [Inject]
         private NavigationManager NavigationManager { get; set; }
+
+        [Inject]
+        private IConfiguration Configuration { get; set; }
 
 
 

@@ -1,0 +1,413 @@
+using System.IdentityModel.Tokens.Jwt;
+using System.Net;
+using System.Net.Http.Json;
+using Bunit;
+using Kick_Events.Pages;
+using Kick_Events.Pages.Admin_Pages;
+using Kick_Events.Pages.Forms;
+using Kick_Events.Pages.Main_Pages;
+using RulesPage = Kick_Events.Pages.Rules.Rules;
+using Kick_Events.Pages.Rules;
+using Kick_Events.Shared;
+using Kick_Events.Tests.Support;
+using KickEventsApi.Data;
+using KickEventsDataTier.DTO;
+using KickEventsDataTier.Enum;
+using KickEventsDataTier.Models;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.AspNetCore.Routing.Template;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
+using Polly;
+
+namespace Kick_Events.Tests;
+
+/// <summary>
+/// Events and registration through the real pages and the in-process stand-in: Admin/Events, the
+/// home page, the rules pages, EventPanel, Register, Registered and Watch.
+/// </summary>
+public class EventJobTests : ClientTestBase
+{
+    public EventJobTests(ApiFactory api) : base(api)
+    {
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["APIBaseAddress"] = ApiBase,
+            ["KickChannelsAPI"] = ApiBase + "api/v1/channels/",
+            ["KickPlayerURL"] = ApiBase + "player/"
+        }).Build());
+        Services.AddScoped(sp => new HttpClient(new CustomMessageHandler(sp.GetRequiredService<NavigationManager>(),
+            sp.GetRequiredService<HubConnection>(), sp.GetRequiredService<CustomAuthenticationStateProvider>(),
+            sp.GetRequiredService<IAsyncPolicy<HttpResponseMessage>>())
+        { InnerHandler = new OtherAreas(api) })
+        { BaseAddress = new Uri(ApiBase) });
+    }
+
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private record Catalogue(EventType Solo, EventType Teams, GameAccountType Platform, Tag Tag);
+
+    private Catalogue AddCatalogue() => Api.WithDb(db =>
+    {
+        var game = new Game { Id = Guid.NewGuid(), Name = "Overwatch 2" };
+        var platform = new GameAccountType { Id = Guid.NewGuid(), Name = "Battle.net " + Guid.NewGuid().ToString()[..4] };
+        var solo = new EventType { Id = Guid.NewGuid(), Name = "Solo " + platform.Name, Game = game, EventStyle = EventStyleEnum.Ranked };
+        var teams = new EventType { Id = Guid.NewGuid(), Name = "Teams " + platform.Name, Game = game, AllowTeams = true, MinNumberOfPlayersPerTeam = 5 };
+        var tag = new Tag { Id = Guid.NewGuid(), Name = "Tag " + platform.Name, TagType = TagType.Event };
+        db.AddRange(game, platform, solo, teams, tag);
+        db.SaveChanges();
+        return new Catalogue(solo, teams, platform, tag);
+    });
+
+    private Event AddEvent(string name, DateTime start, EventType type = null, GameAccountType platform = null, bool completed = false, string video = null) => Api.WithDb(db =>
+    {
+        var evt = new Event
+        {
+            Id = Guid.NewGuid(), Name = name, StartDateTime = start, EventCompleted = completed, BackgroundYouTubeVideo = video,
+            EventRules = "<b>Play fair</b> in " + name, Description = "About " + name,
+            EventType = type == null ? null : db.EventTypes.Find(type.Id), GameAccountType = platform == null ? null : db.GameAccountTypes.Find(platform.Id)
+        };
+        db.Events.Add(evt);
+        db.SaveChanges();
+        return evt;
+    });
+
+    private Guid AddRegistration(Guid accountId, Guid eventId, bool confirmed = false) => Api.WithDb(db =>
+    {
+        var registration = new EventRegistration { Id = Guid.NewGuid(), Account = db.Accounts.Find(accountId), Event = db.Events.Find(eventId), RegistrationDateTime = DateTime.Now, IsApproved = confirmed };
+        db.EventRegistrations.Add(registration);
+        db.Entry(registration).Property(Shadow.IsConfirmed).CurrentValue = confirmed;
+        db.SaveChanges();
+        return registration.Id;
+    });
+
+    private string Alerts => string.Join("|", JSInterop.Invocations["alert"].Select(i => i.Arguments[0]));
+
+    private void NavigateTo(string uri) => Services.GetRequiredService<NavigationManager>().NavigateTo(uri);
+
+    [Fact]
+    public async Task EventAdmin_adds_an_event_with_type_platform_logo_tags_staff_and_video_then_edits_and_deletes_it()
+    {
+        var cat = AddCatalogue();
+        Api.WithDb(db => { db.YouTubeVideos.Add(new YouTubeVideo { Id = "hero" + cat.Tag.Id.ToString()[..4], Title = "Hype reel" }); return db.SaveChanges(); });
+        var adminId = await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
+        JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
+
+        var page = Render<EventAdmin>();
+        page.WaitForAssertion(() => Assert.Contains("Hype reel", page.Markup), Wait);
+        page.WaitForAssertion(() => Assert.Contains(cat.Tag.Name, page.Markup), Wait);
+        page.Find("input[placeholder='Event Name']").Change("Spring Cup");
+        page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 1, 2, 3 }, "logo.png"));
+        page.FindAll("select.form-select")[0].Change(cat.Solo.Id.ToString());
+        page.FindAll("select.form-select")[1].Change(cat.Platform.Id.ToString());
+        page.Find("input[type=datetime-local]").Change("2031-05-01T18:30:00");
+        page.Find("textarea[placeholder='Event Rules']").Change("<b>No cheating</b>");
+        page.FindAll("label").Single(l => l.TextContent.Contains(cat.Tag.Name)).QuerySelector("input").Change(true);
+        page.Find("select.form-control").Change("hero" + cat.Tag.Id.ToString()[..4]);
+        page.Find("td .autocomplete input").Input("SiteA");
+        page.WaitForElement("li.option", Wait).Click();
+        page.FindAll("td button").Single(b => b.TextContent == "Add").Click();
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.Contains("Spring Cup", page.Find(".col-8").TextContent), Wait);
+        var saved = Api.WithDb(db => db.Events.Include(e => e.EventType).Include(e => e.GameAccountType).Include(e => e.Tags).ThenInclude(t => t.Tag).Single(e => e.Name == "Spring Cup"));
+        Assert.Equal(cat.Solo.Id, saved.EventType.Id);
+        Assert.Equal(cat.Platform.Id, saved.GameAccountType.Id);
+        Assert.Equal(new DateTime(2031, 5, 1, 18, 30, 0), saved.StartDateTime);
+        Assert.Equal(cat.Tag.Id, Assert.Single(saved.Tags).Tag.Id);
+        Assert.Equal("hero" + cat.Tag.Id.ToString()[..4], saved.BackgroundYouTubeVideo);
+        Assert.Matches("/uploads/images/[0-9a-f-]{36}\\.png$", saved.EventLogoURL);
+        Assert.DoesNotContain(Guid.Empty.ToString(), saved.EventLogoURL);
+        Assert.Equal(adminId, Api.WithDb(db => Assert.Single(db.EventStaff.Where(s => s.EventId == saved.Id)).AccountId));
+
+        page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup")).QuerySelector("button").Click();
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("form button"), b => b.TextContent == "Update Event"), Wait);
+        page.Find("input[placeholder='Event Name']").Change("Spring Cup Finals");
+        page.Find("form").Submit();
+        // The row shows the typed name at once; the form returns to adding once the PATCH is saved.
+        page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("form button"), b => b.TextContent == "Update Event"), Wait);
+        Assert.True(Api.WithDb(db => db.Events.Any(e => e.Id == saved.Id && e.Name == "Spring Cup Finals" && e.EventType.Id == cat.Solo.Id)));
+
+        page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup Finals")).QuerySelectorAll("button").Single(b => b.TextContent == "Delete").Click();
+        page.WaitForAssertion(() => Assert.DoesNotContain("Spring Cup Finals", page.Markup), Wait);
+        Assert.False(Api.WithDb(db => db.Events.Any(e => e.Id == saved.Id) || db.EventStaff.Any(s => s.EventId == saved.Id)));
+    }
+
+    [Fact]
+    public void Home_page_plays_the_next_upcoming_events_video_and_shows_the_three_latest_completed_events()
+    {
+        var module = new RecordingModule();
+        JSInterop.Setup<IJSInProcessObjectReference>("import", "/js/YouTubeBackground.js").SetResult(module);
+        Api.WithDb(db => { db.Events.RemoveRange(db.Events); return db.SaveChanges(); });
+        // Upcoming: not completed and starting today or later, soonest first.
+        AddEvent("Completed future cup", DateTime.Today.AddDays(1), completed: true, video: "completedvid");
+        AddEvent("Started yesterday cup", DateTime.Today.AddDays(-1), video: "yesterdayvid");
+        AddEvent("Later cup", DateTime.Today.AddDays(9), video: "latervid");
+        AddEvent("Today cup", DateTime.Today, video: "todayvid");
+        // Completed: the completed flag, newest first, three of them.
+        AddEvent("Oldest done", DateTime.Today.AddDays(-30), completed: true);
+        AddEvent("Done A", DateTime.Today.AddDays(-3), completed: true);
+        AddEvent("Done B", DateTime.Today.AddDays(-10), completed: true);
+
+        var page = Render<Pages.Index>();
+
+        Eventually(() => module.Calls.Any(c => c.Identifier == "setYouTubeVideo"));
+        Assert.Equal("todayvid", module.Calls.Single(c => c.Identifier == "setYouTubeVideo").Args[0]);
+        page.WaitForAssertion(() => Assert.Contains("Done B", page.Markup), Wait);
+        var text = page.Find(".carousel-inner").TextContent;
+        Assert.True(text.IndexOf("Completed future cup") < text.IndexOf("Done A") && text.IndexOf("Done A") < text.IndexOf("Done B"));
+        Assert.DoesNotContain("Oldest done", text);
+        Assert.Empty(JSInterop.Invocations["alert"]);
+    }
+
+    [Fact]
+    public async Task Rules_pages_show_the_event_panel_and_its_rules_in_the_browsers_time_zone_and_report_an_unknown_event()
+    {
+        JSInterop.Setup<string>("getBrowserTimeZone").SetResult("Europe/Paris");
+        var evt = AddEvent("Rules cup", new DateTime(2031, 6, 2, 20, 15, 0), AddCatalogue().Solo);
+
+        NavigateTo($"/Rules?eventid={evt.Id}");
+        var rules = Render<RulesPage>();
+        rules.WaitForAssertion(() => Assert.Contains("<b>Play fair</b> in Rules cup", rules.Markup), Wait);
+        Assert.Contains($"{evt.StartDateTime.ToShortDateString()} {evt.StartDateTime.ToShortTimeString()} Europe/Paris", rules.Markup);
+
+        NavigateTo($"/CopsRules?eventid={evt.Id}");
+        var cops = Render<CopsRules>();
+        cops.WaitForAssertion(() => Assert.Contains("<b>Play fair</b> in Rules cup", cops.Markup), Wait);
+        Assert.Contains("COPS", cops.Markup);
+        NavigateTo($"/ConfirmedRules?eventid={evt.Id}");
+        var confirmed = Render<ConfirmedRules>();
+        confirmed.WaitForAssertion(() => Assert.Contains("<b>Play fair</b> in Rules cup", confirmed.Markup), Wait);
+
+        NavigateTo($"/Rules?eventid={Guid.NewGuid()}");
+        Render<RulesPage>();
+        await Task.Delay(1);
+        WaitForAlert("Event was not found.");
+    }
+
+    private void WaitForAlert(string text)
+    {
+        Eventually(() => Alerts.Contains(text));
+        Assert.Contains(text, Alerts);
+    }
+
+    /// <summary>Polls for work that ends without a render (JS calls, alerts).</summary>
+    private static void Eventually(Func<bool> done)
+    {
+        for (var i = 0; i < 200 && !done(); i++) Thread.Sleep(50);
+    }
+
+    /// <summary>Changes an input once the page has stopped re-rendering under it (no render for 300 ms).</summary>
+    private static void ChangeWhenSteady<T>(IRenderedComponent<T> page, Func<AngleSharp.Dom.IElement> find, object value) where T : IComponent
+    {
+        for (var i = 0; i < 50; i++)
+        {
+            var renders = page.RenderCount;
+            Thread.Sleep(300);
+            if (renders == page.RenderCount) break;
+        }
+        find().Change(value);
+    }
+
+    [Fact]
+    public async Task EventPanel_buttons_lead_to_pages_that_exist_and_confirm_attendance_in_the_window()
+    {
+        var cat = AddCatalogue();
+        var accountId = await CreateAccountAsync("panel.player@example.com");
+        await SignInAsync("panel.player@example.com");
+        var evt = AddEvent("Panel cup", DateTime.Now.AddDays(3), cat.Solo, cat.Platform);
+        var routes = typeof(Program).Assembly.GetTypes()
+            .SelectMany(t => t.GetCustomAttributes(typeof(RouteAttribute), false).Cast<RouteAttribute>())
+            .Select(r => r.Template.ToLowerInvariant()).ToHashSet();
+        var navigation = Services.GetRequiredService<NavigationManager>();
+
+        var panel = Render<EventPanel>(p => p.Add(x => x.Event, evt).Add(x => x.ShowRegisterButton, true).Add(x => x.ShowWatchButton, true)
+            .Add(x => x.ShowRulesButton, true).Add(x => x.ShowScoreboardButton, true).Add(x => x.ShowRegisteredButton, true).Add(x => x.ShowLFGButton, true));
+        panel.WaitForAssertion(() => Assert.Equal(6, panel.FindAll("button:not([disabled])").Count), Wait);
+        foreach (var label in new[] { "Watch Party", "Signup", "Rules", "Scoreboard", "Registered", "LFG" })
+        {
+            panel.FindAll("button").Single(b => b.TextContent == label).Click();
+            Assert.Contains(new Uri(navigation.Uri).AbsolutePath.ToLowerInvariant(), routes);
+            Assert.Contains(evt.Id.ToString(), navigation.Uri);
+        }
+
+        // Inside the 24 hours before the start a registrant confirms attendance.
+        var soon = AddEvent("Soon cup", DateTime.Now.AddHours(10), cat.Solo, cat.Platform);
+        var registrationId = AddRegistration(accountId, soon.Id);
+        var dto = new EventRegistrationDTO { Id = registrationId, EventId = soon.Id, AccountId = accountId };
+        var confirm = Render<EventPanel>(p => p.Add(x => x.Event, soon).Add(x => x.EventRegistration, dto));
+        confirm.FindAll("button").Single(b => b.TextContent == "Confirm Attendance").Click();
+        WaitForAlert("You have confirmed your availability");
+        confirm.WaitForAssertion(() => Assert.Contains("Your attendance has been confirmed", confirm.Markup), Wait);
+        Assert.True(Api.WithDb(db => db.EventRegistrations.Any(r => r.Id == registrationId && EF.Property<bool>(r, Shadow.IsConfirmed))));
+    }
+
+    [Fact]
+    public async Task Register_records_a_solo_registration_with_profile_fixes_and_shows_it_on_Registered()
+    {
+        var cat = AddCatalogue();
+        var accountId = await CreateAccountAsync("solo.player@example.com", platformUsername: "soloplays");
+        await SignInAsync("solo.player@example.com");
+        var evt = AddEvent("Solo cup", DateTime.Now.AddDays(4), cat.Solo, cat.Platform);
+
+        NavigateTo($"/Register?eventid={evt.Id}");
+        var page = Render<Register>();
+        page.WaitForAssertion(() => Assert.Contains("PayPal account email", page.Markup), Wait);
+        // Each edit starts a check of its own, which renders before it sets the button; the next
+        // field is typed once the page is steady, and ticking the agreement renders the result.
+        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[1], "Solo#1234");
+        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[2], "solo@paypal.example");
+        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[0], "solo_discord");
+        ChangeWhenSteady(page, () => page.Find("input[type=checkbox]"), true);
+        page.WaitForAssertion(() => Assert.NotNull(page.Find("button.btn-primary")), Wait);
+        page.Find("button.btn-primary").Click();
+
+        WaitForAlert("You have been registered for the Solo cup event");
+        Assert.EndsWith($"/Registered?eventid={evt.Id}", Services.GetRequiredService<NavigationManager>().Uri);
+        Assert.True(Api.WithDb(db => db.EventRegistrations.Any(r => r.Account.Id == accountId && r.Event.Id == evt.Id)));
+        var account = Api.WithDb(db => db.Accounts.Find(accountId));
+        Assert.Equal(("solo_discord", "solo@paypal.example"), (account.DiscordName, account.PayPalAccount));
+
+        NavigateTo($"/Register?eventid={evt.Id}");
+        var again = Render<Register>();
+        again.WaitForAssertion(() => Assert.Contains("You have already registered for this event.", again.Markup), Wait);
+
+        NavigateTo($"/Registered?eventId={evt.Id}");
+        var registered = Render<Registered>();
+        registered.WaitForAssertion(() => Assert.Contains("soloplays", registered.Markup), Wait);
+        Assert.Contains("Solo#1234", registered.Markup);
+    }
+
+    [Fact]
+    public async Task One_registration_per_account_and_event_and_a_team_event_needs_a_team()
+    {
+        var cat = AddCatalogue();
+        var accountId = await CreateAccountAsync("rules.player@example.com");
+        await SignInAsync("rules.player@example.com");
+        var solo = AddEvent("Once cup", DateTime.Now.AddDays(4), cat.Solo, cat.Platform);
+        var teamEvent = AddEvent("Team cup", DateTime.Now.AddDays(4), cat.Teams, cat.Platform);
+        var http = Services.GetRequiredService<HttpClient>();
+        EventRegistration Body(Event e) => new() { Event = new Event { Id = e.Id }, Account = new Account { Id = accountId }, RegistrationDateTime = DateTime.Now };
+
+        Assert.True((await http.PostAsJsonAsync("/EventRegistration", Body(solo))).IsSuccessStatusCode);
+        var second = await http.PostAsJsonAsync("/EventRegistration", Body(solo));
+        Assert.Equal(HttpStatusCode.BadRequest, second.StatusCode);
+        Assert.Contains("already registered", await second.Content.ReadAsStringAsync());
+        Assert.Equal(1, Api.WithDb(db => db.EventRegistrations.Count(r => r.Account.Id == accountId && r.Event.Id == solo.Id)));
+        var other = await CreateAccountAsync("other.rules@example.com");
+        Assert.Equal(HttpStatusCode.Forbidden, (await http.PostAsJsonAsync("/EventRegistration", new EventRegistration { Event = new Event { Id = teamEvent.Id }, Account = new Account { Id = other } })).StatusCode);
+
+        NavigateTo($"/Register?eventid={teamEvent.Id}");
+        var page = Render<Register>();
+        page.WaitForAssertion(() => Assert.Contains("You must be part of a team to register for this event.", page.Markup), Wait);
+        Assert.Empty(page.FindAll("button.btn-primary"));
+        var refused = await http.PostAsJsonAsync("/EventRegistration", Body(teamEvent));
+        Assert.Contains("must be part of a team", await refused.Content.ReadAsStringAsync());
+
+        Api.WithDb(db =>
+        {
+            var team = new Team { Id = Guid.NewGuid(), Name = "Rulers", Event = db.Events.Find(teamEvent.Id), TeamOwner = db.Accounts.Find(other) };
+            db.Teams.Add(team);
+            db.TeamMembers.Add(new TeamMember { Id = Guid.NewGuid(), TeamId = team.Id, AccountId = accountId, AcceptedInvite = true });
+            return db.SaveChanges();
+        });
+        Assert.True((await http.PostAsJsonAsync("/EventRegistration", Body(teamEvent))).IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public async Task Watch_shows_the_main_stream_and_the_confirmed_competitors_streams()
+    {
+        var cat = AddCatalogue();
+        var confirmed = await CreateAccountAsync("watch.one@example.com", platformUsername: "watchone");
+        var unconfirmed = await CreateAccountAsync("watch.two@example.com", platformUsername: "watchtwo");
+        var evt = AddEvent("Watch cup", DateTime.Now.AddHours(2), cat.Solo, cat.Platform);
+        AddRegistration(confirmed, evt.Id, confirmed: true);
+        AddRegistration(unconfirmed, evt.Id);
+
+        NavigateTo($"/Watch?eventId={evt.Id}");
+        var page = Render<Watch>();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("iframe").Count), Wait);
+        Assert.Equal(new[] { ApiBase + "player/belrovo", ApiBase + "player/watchone" }, page.FindAll("iframe").Select(f => f.GetAttribute("src")));
+        Assert.Contains("watchone", (await Api.CreateClient().GetStringAsync("player/watchone")));
+    }
+
+    [Fact]
+    public void Forms_and_the_user_agreement_show()
+    {
+        Assert.Contains("FORMS", Render<Kick_Events.Pages.Main_Pages.Forms>().Markup);
+        Assert.Contains("USER AGREEMENTS", Render<MelveNex.Pages.Main_Pages.Policy>().Markup);
+    }
+
+    /// <summary>The imported YouTube background module, recording what the page asks of it.</summary>
+    private sealed class RecordingModule : IJSInProcessObjectReference
+    {
+        public List<(string Identifier, object[] Args)> Calls { get; } = new();
+        public TValue Invoke<TValue>(string identifier, params object[] args) { Calls.Add((identifier, args)); return default; }
+        public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object[] args) { Calls.Add((identifier, args)); return ValueTask.FromResult<TValue>(default); }
+        public ValueTask<TValue> InvokeAsync<TValue>(string identifier, CancellationToken cancellationToken, object[] args) => InvokeAsync<TValue>(identifier, args);
+        public void Dispose() { }
+        public ValueTask DisposeAsync() => ValueTask.CompletedTask;
+    }
+
+    /// <summary>
+    /// The routes of other areas (catalogue, Discord, game accounts, teams, staff, files) that the
+    /// event pages call, answered from the stand-in's database only while the stand-in has no
+    /// endpoint for them; once it has one, the request goes to it.
+    /// </summary>
+    private sealed class OtherAreas : DelegatingHandler
+    {
+        private readonly ApiFactory api;
+        private readonly List<(string Method, TemplateMatcher Matcher)> endpoints;
+
+        public OtherAreas(ApiFactory api) : base(api.Server.CreateHandler())
+        {
+            this.api = api;
+            endpoints = api.Services.GetRequiredService<EndpointDataSource>().Endpoints.OfType<RouteEndpoint>()
+                .SelectMany(e => (e.Metadata.GetMetadata<HttpMethodMetadata>()?.HttpMethods ?? new[] { "*" })
+                    .Select(m => (m, new TemplateMatcher(TemplateParser.Parse(e.RoutePattern.RawText), new RouteValueDictionary()))))
+                .ToList();
+        }
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var path = request.RequestUri.AbsolutePath;
+            var method = request.Method.Method;
+            if (endpoints.Any(e => (e.Method == "*" || e.Method == method) && e.Matcher.TryMatch(path, new RouteValueDictionary())))
+                return await base.SendAsync(request, cancellationToken);
+            var parts = path.Trim('/').Split('/');
+            var caller = request.Headers.Authorization == null ? Guid.Empty : Guid.Parse(new JwtSecurityTokenHandler().ReadJwtToken(request.Headers.Authorization.Parameter).Id);
+            object answer = (method, parts[0].ToLowerInvariant(), parts.Length > 1 ? parts[1].ToLowerInvariant() : "") switch
+            {
+                ("GET", "eventtype", _) => api.WithDb(db => db.EventTypes.Include(t => t.Game).ToList()),
+                ("GET", "gameaccounttype", _) => api.WithDb(db => db.GameAccountTypes.ToList()),
+                ("GET", "tag", "event") => api.WithDb(db => db.Tags.Where(t => t.TagType == TagType.Event).ToList()),
+                ("GET", "youtubevideo", _) => api.WithDb(db => db.YouTubeVideos.ToList()),
+                ("GET", "staff", _) => api.WithDb(db => db.Staff.ToList()),
+                ("GET", "account", "accountfilter") => api.WithDb(db => db.Accounts.Where(a => a.PlatformUsername.StartsWith(parts[2])).ToList()),
+                ("GET", "discord", "users") => new { username = parts[2] },
+                ("GET", "team", "joined") => api.WithDb(db => db.Teams.Include(t => t.Event).Where(t => t.TeamOwner.Id == caller || t.Members.Any(m => m.AccountId == caller && m.AcceptedInvite)).ToList()),
+                ("GET", "team", "invited") => api.WithDb(db => db.Teams.Include(t => t.Event).Where(t => t.Members.Any(m => m.AccountId == caller && !m.AcceptedInvite)).ToList()),
+                ("GET", "usergameaccounts", "user") => api.WithDb(db => db.UserGameAccounts.Include(g => g.GameAccountType)
+                    .FirstOrDefault(g => g.Account.Id == Guid.Parse(parts[2]) && g.GameAccountType.Id == Guid.Parse(parts[4]))),
+                ("PATCH", "usergameaccounts", _) => SaveGameAccounts(await request.Content.ReadFromJsonAsync<List<UserGameAccount>>(cancellationToken)),
+                ("POST", "file", _) or ("DELETE", "widget", _) => "",
+                _ => null
+            };
+            return answer == null
+                ? new HttpResponseMessage(HttpStatusCode.NotFound) { RequestMessage = request }
+                : new HttpResponseMessage(HttpStatusCode.OK) { Content = JsonContent.Create(answer), RequestMessage = request };
+        }
+
+        private object SaveGameAccounts(List<UserGameAccount> accounts) => api.WithDb(db =>
+        {
+            foreach (var sent in accounts)
+                db.UserGameAccounts.Add(new UserGameAccount { Id = Guid.NewGuid(), Account = db.Accounts.Find(sent.Account.Id), GameAccountType = db.GameAccountTypes.Find(sent.GameAccountType.Id), GameAccountName = sent.GameAccountName });
+            return db.SaveChanges();
+        });
+    }
+}

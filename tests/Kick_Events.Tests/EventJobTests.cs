@@ -252,6 +252,7 @@ public class EventJobTests : ClientTestBase
     {
         var cat = AddCatalogue();
         var accountId = await CreateAccountAsync("solo.player@example.com", platformUsername: "soloplays");
+        await CreateAccountAsync("solo_discord@example.com"); // the Discord member the player names
         await SignInAsync("solo.player@example.com");
         var evt = AddEvent("Solo cup", DateTime.Now.AddDays(4), cat.Solo, cat.Platform);
 

@@ -1,0 +1,103 @@
+using Bunit;
+using Kick_Events.Pages.Admin_Pages;
+using Kick_Events.Tests.Support;
+using KickEventsApi.Data;
+using KickEventsDataTier.Models;
+using Microsoft.EntityFrameworkCore;
+
+namespace Kick_Events.Tests;
+
+/// <summary>
+/// The Discord announcement, Guardian and SQL admin pages through the real pages and the
+/// in-process stand-in.
+/// </summary>
+public class AdminToolJobTests : ClientTestBase
+{
+    public AdminToolJobTests(ApiFactory api) : base(api) { }
+
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private IEnumerable<string> Alerts => JSInterop.Invocations["alert"].Select(c => (string)c.Arguments[0]);
+
+    [Fact]
+    public async Task Discord_announcement_reaches_the_stand_in_and_an_empty_one_is_refused()
+    {
+        await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
+        var page = Render<AdminDiscordNotifs>();
+        page.Find("button").Click();
+        await NotificationJobTests.Eventually(() => Assert.Contains("Error sending notification", Alerts));
+
+        page.Find("textarea").Change("Finals start Saturday & everyone is welcome");
+        page.Find("button").Click();
+        await NotificationJobTests.Eventually(() => Assert.Contains("Notification sent successfully", Alerts));
+        var kept = Api.WithDb(db => db.WebhookMessages.Single(m => m.Channel.StartsWith("announcement:")));
+        Assert.Equal(("announcement:DISCORD_CHANNEL_ID", "Finals start Saturday & everyone is welcome"), (kept.Channel, kept.Body));
+    }
+
+    [Fact]
+    public async Task Guardian_lists_waiting_reports_with_download_links_validates_deletes_and_sorts_a_pasted_process_list()
+    {
+        var player = await CreateAccountAsync("guarded@example.com", platformUsername: "GuardedOne");
+        var (first, second) = Api.WithDb(db =>
+        {
+            var account = db.Accounts.Find(player);
+            var a = new GuardianValidation { Id = Guid.NewGuid(), Account = account, FileName = "report-a.zip", SubmitDateTime = DateTime.UtcNow.AddHours(-2) };
+            var b = new GuardianValidation { Id = Guid.NewGuid(), Account = account, FileName = "report-b.zip", SubmitDateTime = DateTime.UtcNow.AddHours(-1) };
+            db.GuardianValidations.AddRange(a, b);
+            db.SaveChanges();
+            return (a.Id, b.Id);
+        });
+        await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
+        JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
+        var page = Render<GuardianAdmin>();
+        page.WaitForAssertion(() => Assert.Contains("report-a.zip", page.Markup), Wait);
+        Assert.Contains("GuardedOne", page.Markup);
+        Assert.Contains(page.FindAll("a"), a => a.GetAttribute("href") == ApiBase + "/uploads/guardian/report-b.zip");
+
+        // Newest first: the first Validate button is report-b's.
+        page.FindAll("button").First(b => b.TextContent == "Validate").Click();
+        await NotificationJobTests.Eventually(() => Assert.Contains("Validation Successful", Alerts));
+        Assert.True(Api.WithDb(db => db.Entry(db.GuardianValidations.Find(second)).Property<bool>(Shadow.IsValidated).CurrentValue));
+
+        page.FindAll("button").First(b => b.TextContent == "Delete").Click();
+        page.WaitForAssertion(() => Assert.DoesNotContain("report-b.zip", page.Markup), Wait);
+        Assert.Contains("report-a.zip", page.Markup);
+        Assert.Equal(new[] { first }, Api.WithDb(db => db.GuardianValidations.Select(v => v.Id).ToList()));
+
+        page.FindAll("textarea").Last().Change("[{\"processName\":\"cheatengine\",\"id\":9},{\"ProcessName\":\"explorer\",\"Id\":4},{\"ProcessName\":\"Discord\",\"Id\":7}]");
+        page.FindAll("button").Single(b => b.TextContent == "Process JSON").Click();
+        string Column(string heading) => string.Join(",", page.FindAll("div.col-4").Single(d => d.TextContent.Contains(heading)).QuerySelectorAll("tbody td:first-child").Select(td => td.TextContent));
+        Assert.Equal(("Discord,explorer", "", "cheatengine"), (Column("Safe"), Column("Unsafe"), Column("Unknown")));
+        page.FindAll("div.col-4").Single(d => d.TextContent.Contains("Unknown")).QuerySelectorAll("button")[1].Click();
+        Assert.Equal(("Discord,explorer", "cheatengine", ""), (Column("Safe"), Column("Unsafe"), Column("Unknown")));
+    }
+
+    [Fact]
+    public async Task SQL_runs_on_the_stand_in_database_and_shows_the_rows_and_errors_and_other_roles_are_refused()
+    {
+        await CreateAccountAsync("sql.user@example.com", platformUsername: "SqlUser");
+        await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
+        var page = Render<SQLAdmin>();
+        page.Find("textarea").Change("select PlatformUsername from Accounts where PlatformUsername like 'Sql%'");
+        page.Find("button").Click();
+        page.WaitForAssertion(() => Assert.Contains("<td>SqlUser</td>", page.Markup), Wait);
+        Assert.Contains("<th>PlatformUsername</th>", page.Markup);
+        Assert.Contains("1 row(s).", page.Markup);
+
+        page.Find("textarea").Change("update Accounts set Bio = 'Edited' where PlatformUsername = 'SqlUser'");
+        page.Find("button").Click();
+        page.WaitForAssertion(() => Assert.Contains("1 row(s) affected.", page.Markup), Wait);
+        Assert.Equal("Edited", Api.WithDb(db => db.Accounts.AsNoTracking().Single(a => a.PlatformUsername == "SqlUser").Bio));
+
+        page.Find("textarea").Change("select * from NoSuchTable");
+        page.Find("button").Click();
+        await NotificationJobTests.Eventually(() => Assert.Contains("Error running query", Alerts));
+        page.WaitForAssertion(() => Assert.Contains("no such table", page.Markup), Wait);
+
+        await SignInAsync("sql.user@example.com");
+        page.Find("textarea").Change("delete from Accounts");
+        page.Find("button").Click();
+        await NotificationJobTests.Eventually(() => Assert.Equal(2, Alerts.Count(a => a == "Error running query")));
+        Assert.True(Api.WithDb(db => db.Accounts.Count()) >= 2);
+    }
+}

@@ -1,0 +1,110 @@
+using System.Net;
+using System.Net.Sockets;
+using Bunit;
+using Kick_Events.Pages.Forms;
+using Kick_Events.Tests.Support;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Kick_Events.Tests;
+
+/// <summary>
+/// The application forms, Report and ClipSubmission post to the webhook stand-in. They use a
+/// HttpClient of their own, so the webhook url points at a local listener that passes each
+/// request on to the in-process stand-in.
+/// </summary>
+public class ApplicationFormJobTests : ClientTestBase
+{
+    private readonly HttpListener relay = new();
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    public ApplicationFormJobTests(ApiFactory api) : base(api)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        relay.Prefixes.Add($"http://127.0.0.1:{port}/");
+        relay.Start();
+        _ = RelayAsync();
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["APIBaseAddress"] = ApiBase,
+            ["DiscordWebhookUrl"] = $"http://127.0.0.1:{port}/api/webhooks/applications/token"
+        }).Build());
+    }
+
+    private async Task RelayAsync()
+    {
+        var api = Api.CreateClient();
+        while (relay.IsListening)
+        {
+            HttpListenerContext context;
+            try { context = await relay.GetContextAsync(); } catch (Exception) { return; }
+            var forward = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), context.Request.Url.PathAndQuery)
+            {
+                Content = new StreamContent(context.Request.InputStream)
+            };
+            forward.Content.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType ?? "application/json");
+            var reply = await api.SendAsync(forward);
+            context.Response.StatusCode = (int)reply.StatusCode;
+            await reply.Content.CopyToAsync(context.Response.OutputStream);
+            context.Response.Close();
+        }
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        relay.Close();
+        base.Dispose(disposing);
+    }
+
+    private List<string> Received() => Api.WithDb(db => db.WebhookMessages.Where(m => m.Channel == "applications").OrderBy(m => m.ReceivedUtc).Select(m => m.Body).ToList());
+
+    public static TheoryData<Type, string> Forms => new()
+    {
+        { typeof(CasterApplication), "Your Caster application has been successfully submitted." },
+        { typeof(StaffApplication), "Your Staff application has been successfully submitted." },
+        { typeof(GamemasterApplication), "Your Gamemaster application has been successfully submitted." },
+        { typeof(AmbassadorApplication), "Your Ambassador application has been successfully submitted." },
+        { typeof(MelveNex.Pages.Forms.SponsorApplication), "Your Sponsor application has been successfully submitted." },
+        { typeof(Report), "Your user report has been successfully submitted." },
+        { typeof(ClipSubmission), "Your clip has been successfully submitted. It will be reviewed, and if approved, added into the clip rotation." }
+    };
+
+    [Theory]
+    [MemberData(nameof(Forms))]
+    public async Task A_filled_form_reaches_the_webhook_stand_in_and_Send_goes_through_the_form(Type form, string confirmation)
+    {
+        var email = $"{form.Name.ToLower()}@example.com";
+        await CreateAccountAsync(email, platformUsername: "plat" + form.Name.ToLower());
+        await SignInAsync(email);
+        var page = Render(b => { b.OpenComponent(0, form); b.CloseComponent(); });
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("input[disabled]"), i => i.GetAttribute("value") == form.Name.ToLower()), Wait);
+        var before = Received().Count;
+
+        // Send only submits the form, so a form the browser's validation stops posts nothing.
+        if (page.FindAll("form").Count > 0)
+            Assert.False(page.FindAll("button").Single(b => b.TextContent.Trim() == "Send").HasAttribute("blazor:onclick"));
+
+        const string fields = "input:not([disabled]):not([type=checkbox]), textarea";
+        for (var i = 0; i < page.FindAll(fields).Count; i++)
+            page.FindAll(fields)[i].Change("Typed answer");
+        for (var i = 0; i < page.FindAll("select").Count; i++)
+            page.FindAll("select")[i].Change(page.FindAll("select")[i].QuerySelectorAll("option")[1].GetAttribute("value"));
+        if (page.FindAll("form").Count > 0)
+            page.Find("form").Submit();
+        else
+            page.FindAll("button").Single(b => b.TextContent.Trim() == "Send").Click();
+
+        await NotificationJobTests.Eventually(() => Assert.Equal(before + 1, Received().Count));
+        var body = Received().Last();
+        Assert.Contains("Typed answer", body);
+        Assert.Contains(form.Name.ToLower(), body);
+        await NotificationJobTests.Eventually(() => Assert.Contains(JSInterop.Invocations["alert"], c => (string)c.Arguments[0] == confirmation));
+        Assert.Equal("http://localhost/", Services.GetRequiredService<NavigationManager>().Uri);
+        if (form == typeof(Report))
+            Assert.Contains($"Platform Username: plat{form.Name.ToLower()}", body);
+    }
+}

@@ -33,20 +33,7 @@ namespace Kick_Events.Tests;
 /// </summary>
 public class EventJobTests : ClientTestBase
 {
-    public EventJobTests(ApiFactory api) : base(api)
-    {
-        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["APIBaseAddress"] = ApiBase,
-            ["KickChannelsAPI"] = ApiBase + "api/v1/channels/",
-            ["KickPlayerURL"] = ApiBase + "player/"
-        }).Build());
-        Services.AddScoped(sp => new HttpClient(new CustomMessageHandler(sp.GetRequiredService<NavigationManager>(),
-            sp.GetRequiredService<HubConnection>(), sp.GetRequiredService<CustomAuthenticationStateProvider>(),
-            sp.GetRequiredService<IAsyncPolicy<HttpResponseMessage>>())
-        { InnerHandler = new OtherAreas(api) })
-        { BaseAddress = new Uri(ApiBase) });
-    }
+    public EventJobTests(ApiFactory api) : base(api) { }
 
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
@@ -353,62 +340,5 @@ public class EventJobTests : ClientTestBase
         public ValueTask<TValue> InvokeAsync<TValue>(string identifier, CancellationToken cancellationToken, object[] args) => InvokeAsync<TValue>(identifier, args);
         public void Dispose() { }
         public ValueTask DisposeAsync() => ValueTask.CompletedTask;
-    }
-
-    /// <summary>
-    /// The routes of other areas (catalogue, Discord, game accounts, teams, staff, files) that the
-    /// event pages call, answered from the stand-in's database only while the stand-in has no
-    /// endpoint for them; once it has one, the request goes to it.
-    /// </summary>
-    private sealed class OtherAreas : DelegatingHandler
-    {
-        private readonly ApiFactory api;
-        private readonly List<(string Method, TemplateMatcher Matcher)> endpoints;
-
-        public OtherAreas(ApiFactory api) : base(api.Server.CreateHandler())
-        {
-            this.api = api;
-            endpoints = api.Services.GetRequiredService<EndpointDataSource>().Endpoints.OfType<RouteEndpoint>()
-                .SelectMany(e => (e.Metadata.GetMetadata<HttpMethodMetadata>()?.HttpMethods ?? new[] { "*" })
-                    .Select(m => (m, new TemplateMatcher(TemplateParser.Parse(e.RoutePattern.RawText), new RouteValueDictionary()))))
-                .ToList();
-        }
-
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            var path = request.RequestUri.AbsolutePath;
-            var method = request.Method.Method;
-            if (endpoints.Any(e => (e.Method == "*" || e.Method == method) && e.Matcher.TryMatch(path, new RouteValueDictionary())))
-                return await base.SendAsync(request, cancellationToken);
-            var parts = path.Trim('/').Split('/');
-            var caller = request.Headers.Authorization == null ? Guid.Empty : Guid.Parse(new JwtSecurityTokenHandler().ReadJwtToken(request.Headers.Authorization.Parameter).Id);
-            object answer = (method, parts[0].ToLowerInvariant(), parts.Length > 1 ? parts[1].ToLowerInvariant() : "") switch
-            {
-                ("GET", "eventtype", _) => api.WithDb(db => db.EventTypes.Include(t => t.Game).ToList()),
-                ("GET", "gameaccounttype", _) => api.WithDb(db => db.GameAccountTypes.ToList()),
-                ("GET", "tag", "event") => api.WithDb(db => db.Tags.Where(t => t.TagType == TagType.Event).ToList()),
-                ("GET", "youtubevideo", _) => api.WithDb(db => db.YouTubeVideos.ToList()),
-                ("GET", "staff", _) => api.WithDb(db => db.Staff.ToList()),
-                ("GET", "account", "accountfilter") => api.WithDb(db => db.Accounts.Where(a => a.PlatformUsername.StartsWith(parts[2])).ToList()),
-                ("GET", "discord", "users") => new { username = parts[2] },
-                ("GET", "team", "joined") => api.WithDb(db => db.Teams.Include(t => t.Event).Where(t => t.TeamOwner.Id == caller || t.Members.Any(m => m.AccountId == caller && m.AcceptedInvite)).ToList()),
-                ("GET", "team", "invited") => api.WithDb(db => db.Teams.Include(t => t.Event).Where(t => t.Members.Any(m => m.AccountId == caller && !m.AcceptedInvite)).ToList()),
-                ("GET", "usergameaccounts", "user") => api.WithDb(db => db.UserGameAccounts.Include(g => g.GameAccountType)
-                    .FirstOrDefault(g => g.Account.Id == Guid.Parse(parts[2]) && g.GameAccountType.Id == Guid.Parse(parts[4]))),
-                ("PATCH", "usergameaccounts", _) => SaveGameAccounts(await request.Content.ReadFromJsonAsync<List<UserGameAccount>>(cancellationToken)),
-                ("POST", "file", _) or ("DELETE", "widget", _) => "",
-                _ => null
-            };
-            return answer == null
-                ? new HttpResponseMessage(HttpStatusCode.NotFound) { RequestMessage = request }
-                : new HttpResponseMessage(HttpStatusCode.OK) { Content = JsonContent.Create(answer), RequestMessage = request };
-        }
-
-        private object SaveGameAccounts(List<UserGameAccount> accounts) => api.WithDb(db =>
-        {
-            foreach (var sent in accounts)
-                db.UserGameAccounts.Add(new UserGameAccount { Id = Guid.NewGuid(), Account = db.Accounts.Find(sent.Account.Id), GameAccountType = db.GameAccountTypes.Find(sent.GameAccountType.Id), GameAccountName = sent.GameAccountName });
-            return db.SaveChanges();
-        });
     }
 }

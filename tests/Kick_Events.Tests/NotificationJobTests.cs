@@ -37,8 +37,6 @@ public class NotificationJobTests : ClientTestBase
             db.SaveChanges();
             return added.Id;
         });
-        var events = Api.WithDb(db => db.Events.AsNoTracking().ToList());
-        await Services.GetRequiredService<CacheService>().SetCacheItemAsync("Event/upcoming", events, TimeSpan.FromMinutes(10));
         return id;
     }
 

@@ -20,11 +20,11 @@ namespace Kick_Events.Tests;
 /// Results and live events: bracket assignments, live admin, score submission and approval,
 /// scoreboards, overlays and the Discord stand-in, through the real pages and the in-process stand-in.
 /// </summary>
-public class ResultsJobTests : ClientTestBase, IClassFixture<ResultsApiFactory>
+public class ResultsJobTests : ClientTestBase
 {
     private const string Script = "return results[\"Kills\"] * 2 + results[\"Wins\"] * 10;";
 
-    public ResultsJobTests(ResultsApiFactory api) : base(api)
+    public ResultsJobTests(ApiFactory api) : base(api)
     {
         DefaultWaitTimeout = TimeSpan.FromSeconds(10);
     }

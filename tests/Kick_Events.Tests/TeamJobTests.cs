@@ -41,13 +41,6 @@ public class TeamJobTests : ClientTestBase
         return evt.Id;
     });
 
-    /// <summary>Puts events where TeamManagement and TeamsAdmin look first (the list Event/upcoming/team would give).</summary>
-    private async Task CacheTeamEvents(params Guid[] ids)
-    {
-        var events = Api.WithDb(db => db.Events.Include(e => e.EventType).Where(e => ids.Contains(e.Id)).ToList());
-        await Services.GetRequiredService<CacheService>().SetCacheItemAsync("Event/upcoming/team", events, TimeSpan.FromMinutes(10));
-    }
-
     private async Task SignInAs(string email, string password = "Passw0rd!")
     {
         await Services.GetRequiredService<CacheService>().RemoveCacheItemAsync("/Account/me");
@@ -112,7 +105,6 @@ public class TeamJobTests : ClientTestBase
         var owner = await CreateAccountAsync("tm.create@example.com");
         var evt = SeedEvent("Spring Cup");
         await SignInAs("tm.create@example.com");
-        await CacheTeamEvents(evt);
 
         var page = Render<TeamManagement>();
         page.WaitForAssertion(() => Assert.Contains("Spring Cup", page.Find("select").TextContent), Long);
@@ -144,7 +136,6 @@ public class TeamJobTests : ClientTestBase
         var teamId = await CreateTeamAsync("tm.invite@example.com", "Inviters", evt);
         await CreateTeamAsync("tm.taken@example.com", "Others", evt);
         await SignInAs("tm.invite@example.com");
-        await CacheTeamEvents(evt);
 
         var page = Render<TeamManagement>();
         page.WaitForAssertion(() => Button(page, "Edit").Click(), Long);
@@ -180,7 +171,6 @@ public class TeamJobTests : ClientTestBase
             await AcceptAsync(email, teamId, id);
         }
         await SignInAs("tm.roles@example.com");
-        await CacheTeamEvents(evt);
         JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
 
         var page = Render<TeamManagement>();
@@ -242,7 +232,6 @@ public class TeamJobTests : ClientTestBase
         var upcoming = SeedEvent("Admin Cup");
         await CreateTeamAsync("ta.owner@example.com", "Veterans", SeedEvent("Old Cup", daysAhead: -30));
         await SignInAs(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
-        await CacheTeamEvents(upcoming);
         JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
 
         var page = Render<TeamsAdmin>();
@@ -276,8 +265,6 @@ public class TeamJobTests : ClientTestBase
     private async Task<IRenderedComponent<LFG>> RenderLfgAs(string email, Guid eventId)
     {
         await SignInAs(email);
-        var evt = Api.WithDb(db => db.Events.Include(e => e.EventType).Single(e => e.Id == eventId));
-        await Services.GetRequiredService<CacheService>().SetCacheItemAsync($"event/{eventId}", evt, TimeSpan.FromMinutes(10));
         Services.GetRequiredService<NavigationManager>().NavigateTo($"/LFG?eventId={eventId}");
         var page = Render<LFG>();
         page.WaitForAssertion(() => Assert.DoesNotContain("placeholder-glow", page.Markup), Long);

@@ -27,7 +27,9 @@ public abstract class ClientTestBase : BunitContext, IClassFixture<ApiFactory>, 
         Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
         {
             ["APIBaseAddress"] = ApiBase,
-            ["KickChannelsAPI"] = ApiBase + "api/v1/channels/"
+            ["KickChannelsAPI"] = ApiBase + "api/v1/channels/",
+            ["KickPlayerURL"] = ApiBase + "player/",
+            ["DiscordWebhookUrl"] = ApiBase + "api/webhooks/applications/stand-in-token"
         }).Build());
         Program.AddServices(Services, ApiBase, () => api.Server.CreateHandler());
         Services.AddSingleton<ILocalStorageService, MemoryLocalStorage>();

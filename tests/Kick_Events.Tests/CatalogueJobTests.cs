@@ -180,6 +180,8 @@ public class CatalogueJobTests : ClientTestBase
         }
         Act(page, () => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains("Ranked Solo", page.Find("tbody").TextContent));
+        // The next type starts without this one's widgets.
+        page.WaitForAssertion(() => Assert.Single(page.Find("form table").QuerySelectorAll("tbody tr")));
         var typeId = Api.WithDb(db => db.EventTypes.Single().Id);
         Assert.Equal(new[] { "Kills", "Placement" }, Api.WithDb(db => db.RankedFields.Where(f => f.EventType.Id == typeId).Select(f => f.FieldName).OrderBy(n => n).ToList()));
 

@@ -806,9 +806,9 @@ namespace Kick_Events.Pages.Admin_Pages
 
 
 
-                        // Only the model is reset. The form stays in add mode, and the widgets and
-                        // rankedFields lists are not cleared here.
-                        eventType = new EventType();
+                        // The model and the widgets and rankedFields lists are reset, so the next
+                        // type does not take this one's widgets and fields.
+                        CancelEdit();
 						await RefreshEventTypesList();
 					}
 					else

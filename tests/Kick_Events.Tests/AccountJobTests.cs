@@ -21,11 +21,11 @@ public class AccountJobTests : ClientTestBase
 
     private static void Fill(IRenderedComponent<SignUp> page, string email, string password, string confirm)
     {
-        page.Find("input[placeholder=Username][type=test]").Change("newplayer");
-        page.Find("input[type=email]").Change(email);
-        page.FindAll("input[type=password]")[0].Change(password);
-        page.FindAll("input[type=password]")[1].Change(confirm);
-        page.Find("form").Submit();
+        Act(() => page.Find("input[placeholder=Username][type=test]").Change("newplayer"));
+        Act(() => page.Find("input[type=email]").Change(email));
+        Act(() => page.FindAll("input[type=password]")[0].Change(password));
+        Act(() => page.FindAll("input[type=password]")[1].Change(confirm));
+        Act(() => page.Find("form").Submit());
     }
 
     [Fact]
@@ -57,9 +57,9 @@ public class AccountJobTests : ClientTestBase
         var navigation = Services.GetRequiredService<NavigationManager>();
         navigation.NavigateTo("/Login");
         var page = Render<Login>();
-        page.Find("input[type=email]").Change("login.player@example.com");
-        page.Find("input[type=password]").Change("Passw0rd!");
-        page.Find("form").Submit();
+        Act(() => page.Find("input[type=email]").Change("login.player@example.com"));
+        Act(() => page.Find("input[type=password]").Change("Passw0rd!"));
+        Act(() => page.Find("form").Submit());
 
         page.WaitForAssertion(() => Assert.Equal("http://localhost/", navigation.Uri), TimeSpan.FromSeconds(10));
         var user = (await Services.GetRequiredService<CustomAuthenticationStateProvider>().GetAuthenticationStateAsync()).User;
@@ -79,6 +79,7 @@ public class AccountJobTests : ClientTestBase
         Assert.False((await Services.GetRequiredService<CustomAuthenticationStateProvider>().GetAuthenticationStateAsync()).User.Identity.IsAuthenticated);
         Assert.Equal(HubConnectionState.Disconnected, Services.GetRequiredService<HubConnection>().State);
         // The next account on this browser gets neither the cached profile nor the old header.
+        for (var i = 0; i < 50 && await cache.GetCacheItemAsync<KickEventsDataTier.Models.Account>("/Account/me") != null; i++) await Task.Delay(100);
         Assert.Null(await cache.GetCacheItemAsync<KickEventsDataTier.Models.Account>("/Account/me"));
         Assert.Null(Services.GetRequiredService<HttpClient>().DefaultRequestHeaders.Authorization);
     }
@@ -90,9 +91,9 @@ public class AccountJobTests : ClientTestBase
         foreach (var (email, password) in new[] { ("wrong.password@example.com", "nope"), ("nobody@example.com", "Passw0rd!") })
         {
             var page = Render<Login>();
-            page.Find("input[type=email]").Change(email);
-            page.Find("input[type=password]").Change(password);
-            page.Find("form").Submit();
+            Act(() => page.Find("input[type=email]").Change(email));
+            Act(() => page.Find("input[type=password]").Change(password));
+            Act(() => page.Find("form").Submit());
             page.WaitForAssertion(() => Assert.Contains("Incorrect e-mail or password.", page.Markup));
             Assert.False((await Services.GetRequiredService<CustomAuthenticationStateProvider>().GetAuthenticationStateAsync()).User.Identity.IsAuthenticated);
         }

@@ -24,11 +24,11 @@ public class AdminToolJobTests : ClientTestBase
     {
         await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
         var page = Render<AdminDiscordNotifs>();
-        page.Find("button").Click();
+        Act(() => page.Find("button").Click());
         await NotificationJobTests.Eventually(() => Assert.Contains("Error sending notification", Alerts));
 
-        page.Find("textarea").Change("Finals start Saturday & everyone is welcome");
-        page.Find("button").Click();
+        Act(() => page.Find("textarea").Change("Finals start Saturday & everyone is welcome"));
+        Act(() => page.Find("button").Click());
         await NotificationJobTests.Eventually(() => Assert.Contains("Notification sent successfully", Alerts));
         var kept = Api.WithDb(db => db.WebhookMessages.Single(m => m.Channel.StartsWith("announcement:")));
         Assert.Equal(("announcement:DISCORD_CHANNEL_ID", "Finals start Saturday & everyone is welcome"), (kept.Channel, kept.Body));
@@ -55,20 +55,20 @@ public class AdminToolJobTests : ClientTestBase
         Assert.Contains(page.FindAll("a"), a => a.GetAttribute("href") == ApiBase + "/uploads/guardian/report-b.zip");
 
         // Newest first: the first Validate button is report-b's.
-        page.FindAll("button").First(b => b.TextContent == "Validate").Click();
+        Act(() => page.FindAll("button").First(b => b.TextContent == "Validate").Click());
         await NotificationJobTests.Eventually(() => Assert.Contains("Validation Successful", Alerts));
         Assert.True(Api.WithDb(db => db.Entry(db.GuardianValidations.Find(second)).Property<bool>(Shadow.IsValidated).CurrentValue));
 
-        page.FindAll("button").First(b => b.TextContent == "Delete").Click();
+        Act(() => page.FindAll("button").First(b => b.TextContent == "Delete").Click());
         page.WaitForAssertion(() => Assert.DoesNotContain("report-b.zip", page.Markup), Wait);
         Assert.Contains("report-a.zip", page.Markup);
         Assert.Equal(new[] { first }, Api.WithDb(db => db.GuardianValidations.Select(v => v.Id).ToList()));
 
-        page.FindAll("textarea").Last().Change("[{\"processName\":\"cheatengine\",\"id\":9},{\"ProcessName\":\"explorer\",\"Id\":4},{\"ProcessName\":\"Discord\",\"Id\":7}]");
-        page.FindAll("button").Single(b => b.TextContent == "Process JSON").Click();
+        Act(() => page.FindAll("textarea").Last().Change("[{\"processName\":\"cheatengine\",\"id\":9},{\"ProcessName\":\"explorer\",\"Id\":4},{\"ProcessName\":\"Discord\",\"Id\":7}]"));
+        Act(() => page.FindAll("button").Single(b => b.TextContent == "Process JSON").Click());
         string Column(string heading) => string.Join(",", page.FindAll("div.col-4").Single(d => d.TextContent.Contains(heading)).QuerySelectorAll("tbody td:first-child").Select(td => td.TextContent));
         Assert.Equal(("Discord,explorer", "", "cheatengine"), (Column("Safe"), Column("Unsafe"), Column("Unknown")));
-        page.FindAll("div.col-4").Single(d => d.TextContent.Contains("Unknown")).QuerySelectorAll("button")[1].Click();
+        Act(() => page.FindAll("div.col-4").Single(d => d.TextContent.Contains("Unknown")).QuerySelectorAll("button")[1].Click());
         Assert.Equal(("Discord,explorer", "cheatengine", ""), (Column("Safe"), Column("Unsafe"), Column("Unknown")));
     }
 
@@ -78,25 +78,25 @@ public class AdminToolJobTests : ClientTestBase
         await CreateAccountAsync("sql.user@example.com", platformUsername: "SqlUser");
         await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
         var page = Render<SQLAdmin>();
-        page.Find("textarea").Change("select PlatformUsername from Accounts where PlatformUsername like 'Sql%'");
-        page.Find("button").Click();
+        Act(() => page.Find("textarea").Change("select PlatformUsername from Accounts where PlatformUsername like 'Sql%'"));
+        Act(() => page.Find("button").Click());
         page.WaitForAssertion(() => Assert.Contains("<td>SqlUser</td>", page.Markup), Wait);
         Assert.Contains("<th>PlatformUsername</th>", page.Markup);
         Assert.Contains("1 row(s).", page.Markup);
 
-        page.Find("textarea").Change("update Accounts set Bio = 'Edited' where PlatformUsername = 'SqlUser'");
-        page.Find("button").Click();
+        Act(() => page.Find("textarea").Change("update Accounts set Bio = 'Edited' where PlatformUsername = 'SqlUser'"));
+        Act(() => page.Find("button").Click());
         page.WaitForAssertion(() => Assert.Contains("1 row(s) affected.", page.Markup), Wait);
         Assert.Equal("Edited", Api.WithDb(db => db.Accounts.AsNoTracking().Single(a => a.PlatformUsername == "SqlUser").Bio));
 
-        page.Find("textarea").Change("select * from NoSuchTable");
-        page.Find("button").Click();
+        Act(() => page.Find("textarea").Change("select * from NoSuchTable"));
+        Act(() => page.Find("button").Click());
         await NotificationJobTests.Eventually(() => Assert.Contains("Error running query", Alerts));
         page.WaitForAssertion(() => Assert.Contains("no such table", page.Markup), Wait);
 
         await SignInAsync("sql.user@example.com");
-        page.Find("textarea").Change("delete from Accounts");
-        page.Find("button").Click();
+        Act(() => page.Find("textarea").Change("delete from Accounts"));
+        Act(() => page.Find("button").Click());
         await NotificationJobTests.Eventually(() => Assert.Equal(2, Alerts.Count(a => a == "Error running query")));
         Assert.True(Api.WithDb(db => db.Accounts.Count()) >= 2);
     }

@@ -90,13 +90,13 @@ public class ApplicationFormJobTests : ClientTestBase
 
         const string fields = "input:not([disabled]):not([type=checkbox]), textarea";
         for (var i = 0; i < page.FindAll(fields).Count; i++)
-            page.FindAll(fields)[i].Change("Typed answer");
+            Act(() => page.FindAll(fields)[i].Change("Typed answer"));
         for (var i = 0; i < page.FindAll("select").Count; i++)
-            page.FindAll("select")[i].Change(page.FindAll("select")[i].QuerySelectorAll("option")[1].GetAttribute("value"));
+            Act(() => page.FindAll("select")[i].Change(page.FindAll("select")[i].QuerySelectorAll("option")[1].GetAttribute("value")));
         if (page.FindAll("form").Count > 0)
-            page.Find("form").Submit();
+            Act(() => page.Find("form").Submit());
         else
-            page.FindAll("button").Single(b => b.TextContent.Trim() == "Send").Click();
+            Act(() => page.FindAll("button").Single(b => b.TextContent.Trim() == "Send").Click());
 
         await NotificationJobTests.Eventually(() => Assert.Equal(before + 1, Received().Count));
         var body = Received().Last();

@@ -88,18 +88,18 @@ public class EventJobTests : ClientTestBase
         var page = Render<EventAdmin>();
         page.WaitForAssertion(() => Assert.Contains("Hype reel", page.Markup), Wait);
         page.WaitForAssertion(() => Assert.Contains(cat.Tag.Name, page.Markup), Wait);
-        page.Find("input[placeholder='Event Name']").Change("Spring Cup");
+        Act(() => page.Find("input[placeholder='Event Name']").Change("Spring Cup"));
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 1, 2, 3 }, "logo.png"));
-        page.FindAll("select.form-select")[0].Change(cat.Solo.Id.ToString());
-        page.FindAll("select.form-select")[1].Change(cat.Platform.Id.ToString());
-        page.Find("input[type=datetime-local]").Change("2031-05-01T18:30:00");
-        page.Find("textarea[placeholder='Event Rules']").Change("<b>No cheating</b>");
-        page.FindAll("label").Single(l => l.TextContent.Contains(cat.Tag.Name)).QuerySelector("input").Change(true);
-        page.Find("select.form-control").Change("hero" + cat.Tag.Id.ToString()[..4]);
-        page.Find("td .autocomplete input").Input("SiteA");
-        page.WaitForElement("li.option", Wait).Click();
-        page.FindAll("td button").Single(b => b.TextContent == "Add").Click();
-        page.Find("form").Submit();
+        Act(() => page.FindAll("select.form-select")[0].Change(cat.Solo.Id.ToString()));
+        Act(() => page.FindAll("select.form-select")[1].Change(cat.Platform.Id.ToString()));
+        Act(() => page.Find("input[type=datetime-local]").Change("2031-05-01T18:30:00"));
+        Act(() => page.Find("textarea[placeholder='Event Rules']").Change("<b>No cheating</b>"));
+        Act(() => page.FindAll("label").Single(l => l.TextContent.Contains(cat.Tag.Name)).QuerySelector("input").Change(true));
+        Act(() => page.Find("select.form-control").Change("hero" + cat.Tag.Id.ToString()[..4]));
+        Act(() => page.Find("td .autocomplete input").Input("SiteA"));
+        Act(() => page.WaitForElement("li.option", Wait).Click());
+        Act(() => page.FindAll("td button").Single(b => b.TextContent == "Add").Click());
+        Act(() => page.Find("form").Submit());
 
         page.WaitForAssertion(() => Assert.Contains("Spring Cup", page.Find(".col-8").TextContent), Wait);
         var saved = Api.WithDb(db => db.Events.Include(e => e.EventType).Include(e => e.GameAccountType).Include(e => e.Tags).ThenInclude(t => t.Tag).Single(e => e.Name == "Spring Cup"));
@@ -112,15 +112,15 @@ public class EventJobTests : ClientTestBase
         Assert.DoesNotContain(Guid.Empty.ToString(), saved.EventLogoURL);
         Assert.Equal(adminId, Api.WithDb(db => Assert.Single(db.EventStaff.Where(s => s.EventId == saved.Id)).AccountId));
 
-        page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup")).QuerySelector("button").Click();
+        Act(() => page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup")).QuerySelector("button").Click());
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("form button"), b => b.TextContent == "Update Event"), Wait);
-        page.Find("input[placeholder='Event Name']").Change("Spring Cup Finals");
-        page.Find("form").Submit();
+        Act(() => page.Find("input[placeholder='Event Name']").Change("Spring Cup Finals"));
+        Act(() => page.Find("form").Submit());
         // The row shows the typed name at once; the form returns to adding once the PATCH is saved.
         page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("form button"), b => b.TextContent == "Update Event"), Wait);
         Assert.True(Api.WithDb(db => db.Events.Any(e => e.Id == saved.Id && e.Name == "Spring Cup Finals" && e.EventType.Id == cat.Solo.Id)));
 
-        page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup Finals")).QuerySelectorAll("button").Single(b => b.TextContent == "Delete").Click();
+        Act(() => page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup Finals")).QuerySelectorAll("button").Single(b => b.TextContent == "Delete").Click());
         page.WaitForAssertion(() => Assert.DoesNotContain("Spring Cup Finals", page.Markup), Wait);
         Assert.False(Api.WithDb(db => db.Events.Any(e => e.Id == saved.Id) || db.EventStaff.Any(s => s.EventId == saved.Id)));
     }
@@ -218,7 +218,7 @@ public class EventJobTests : ClientTestBase
         panel.WaitForAssertion(() => Assert.Equal(6, panel.FindAll("button:not([disabled])").Count), Wait);
         foreach (var label in new[] { "Watch Party", "Signup", "Rules", "Scoreboard", "Registered", "LFG" })
         {
-            panel.FindAll("button").Single(b => b.TextContent == label).Click();
+            Act(() => panel.FindAll("button").Single(b => b.TextContent == label).Click());
             Assert.Contains(new Uri(navigation.Uri).AbsolutePath.ToLowerInvariant(), routes);
             Assert.Contains(evt.Id.ToString(), navigation.Uri);
         }
@@ -228,7 +228,7 @@ public class EventJobTests : ClientTestBase
         var registrationId = AddRegistration(accountId, soon.Id);
         var dto = new EventRegistrationDTO { Id = registrationId, EventId = soon.Id, AccountId = accountId };
         var confirm = Render<EventPanel>(p => p.Add(x => x.Event, soon).Add(x => x.EventRegistration, dto));
-        confirm.FindAll("button").Single(b => b.TextContent == "Confirm Attendance").Click();
+        Act(() => confirm.FindAll("button").Single(b => b.TextContent == "Confirm Attendance").Click());
         WaitForAlert("You have confirmed your availability");
         confirm.WaitForAssertion(() => Assert.Contains("Your attendance has been confirmed", confirm.Markup), Wait);
         Assert.True(Api.WithDb(db => db.EventRegistrations.Any(r => r.Id == registrationId && EF.Property<bool>(r, Shadow.IsConfirmed))));
@@ -253,7 +253,7 @@ public class EventJobTests : ClientTestBase
         ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[0], "solo_discord");
         ChangeWhenSteady(page, () => page.Find("input[type=checkbox]"), true);
         page.WaitForAssertion(() => Assert.NotNull(page.Find("button.btn-primary")), Wait);
-        page.Find("button.btn-primary").Click();
+        Act(() => page.Find("button.btn-primary").Click());
 
         WaitForAlert("You have been registered for the Solo cup event");
         Assert.EndsWith($"/Registered?eventid={evt.Id}", Services.GetRequiredService<NavigationManager>().Uri);

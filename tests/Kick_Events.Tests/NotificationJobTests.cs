@@ -42,9 +42,9 @@ public class NotificationJobTests : ClientTestBase
 
     private static void Send(IRenderedComponent<AdminNotifs> page, string radioValue, string message)
     {
-        page.FindAll("input[type=radio]").Single(r => r.GetAttribute("value") == radioValue).Change(radioValue);
-        page.Find("textarea").Change(message);
-        page.FindAll("button").Single(b => b.TextContent == "Send").Click();
+        Act(() => page.FindAll("input[type=radio]").Single(r => r.GetAttribute("value") == radioValue).Change(radioValue));
+        Act(() => page.Find("textarea").Change(message));
+        Act(() => page.FindAll("button").Single(b => b.TextContent == "Send").Click());
     }
 
     /// <summary>Waits for a result that no render announces (an alert, a stored record).</summary>
@@ -86,7 +86,7 @@ public class NotificationJobTests : ClientTestBase
         page.WaitForAssertion(() => Assert.Single(InboxOf(receiver)), Wait);
         await WaitForBadge(nav, "1");
 
-        page.Find("select").Change(eventId.ToString());
+        Act(() => page.Find("select").Change(eventId.ToString()));
         Send(page, "3", "Spring Cup check-in is open");
         page.WaitForAssertion(() => Assert.Equal(2, InboxOf(receiver).Count), Wait);
         await WaitForBadge(nav, "2");
@@ -94,15 +94,15 @@ public class NotificationJobTests : ClientTestBase
         Assert.All(InboxOf(receiver), n => Assert.Equal("SiteAdmin", n.From));
 
         await SignInAsync("receiver@example.com");
-        nav.WaitForElement(".notif", Wait).Click();
+        Act(() => nav.WaitForElement(".notif", Wait).Click());
         var popup = nav.FindComponent<NotifPopup>();
         popup.WaitForAssertion(() => Assert.Contains("Spring Cup check-in is open", popup.Markup), Wait);
         Assert.Contains("Hello everyone", popup.Markup);
-        popup.FindAll("button.bg-transparent")[0].Click();
+        Act(() => popup.FindAll("button.bg-transparent")[0].Click());
         popup.WaitForAssertion(() => Assert.Single(InboxOf(receiver)), Wait);
         await WaitForBadge(nav, "1");
         popup.WaitForAssertion(() => Assert.DoesNotContain("Spring Cup check-in is open", popup.Markup), Wait);
-        popup.Find("button.bg-transparent").Click();
+        Act(() => popup.Find("button.bg-transparent").Click());
         popup.WaitForAssertion(() => Assert.Contains("d-none", popup.Find(".toast-container").GetAttribute("class")), Wait);
         Assert.Empty(InboxOf(receiver));
     }
@@ -144,7 +144,7 @@ public class NotificationJobTests : ClientTestBase
         Assert.Single(InboxOf(owner));
         Assert.Empty(InboxOf(invited));
 
-        page.Find("select").Change(eventId.ToString());
+        Act(() => page.Find("select").Change(eventId.ToString()));
         Send(page, "3", "To the registrants");
         page.WaitForAssertion(() => Assert.Single(InboxOf(registrant)), Wait);
         Assert.Single(InboxOf(picked));
@@ -177,17 +177,17 @@ public class NotificationJobTests : ClientTestBase
         });
         await SignInAsync("buttons@example.com");
         var nav = Render<TopNavBar>();
-        nav.WaitForElement(".notif", Wait).Click();
+        Act(() => nav.WaitForElement(".notif", Wait).Click());
         var popup = nav.FindComponent<NotifPopup>();
         popup.WaitForAssertion(() => Assert.Contains("Join us", popup.Markup), Wait);
 
-        popup.FindAll("button").Single(b => b.TextContent == "Open").Click();
-        Assert.EndsWith($"/register?teamid=abc&notificationid={notificationId}", Services.GetRequiredService<NavigationManager>().Uri);
+        Act(() => popup.FindAll("button").Single(b => b.TextContent == "Open").Click());
+        popup.WaitForAssertion(() => Assert.EndsWith($"/register?teamid=abc&notificationid={notificationId}", Services.GetRequiredService<NavigationManager>().Uri), Wait);
         Assert.Single(InboxOf(id));
 
-        nav.WaitForElement(".notif", Wait).Click();
+        Act(() => nav.WaitForElement(".notif", Wait).Click());
         popup.WaitForAssertion(() => Assert.Contains("Check", popup.Markup), Wait);
-        popup.FindAll("button").Single(b => b.TextContent == "Check").Click();
+        Act(() => popup.FindAll("button").Single(b => b.TextContent == "Check").Click());
         popup.WaitForAssertion(() => Assert.Empty(InboxOf(id)), Wait);
     }
 

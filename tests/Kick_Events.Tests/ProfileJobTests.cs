@@ -81,9 +81,9 @@ public class ProfileJobTests : ClientTestBase
     {
         Navigation.NavigateTo($"/Reset?u={accountId}&s={securityId}");
         var reset = Render<Reset>();
-        reset.FindAll("input[type=password]")[0].Change(password);
-        reset.FindAll("input[type=password]")[1].Change(confirm);
-        reset.Find("button").Click();
+        Act(() => reset.FindAll("input[type=password]")[0].Change(password));
+        Act(() => reset.FindAll("input[type=password]")[1].Change(confirm));
+        Act(() => reset.Find("button").Click());
         return reset;
     }
 
@@ -92,8 +92,8 @@ public class ProfileJobTests : ClientTestBase
     {
         var id = await CreateAccountAsync("forgot@example.com");
         var login = Render<Login>();
-        login.Find("input[type=email]").Change("forgot@example.com");
-        login.FindAll("button").Single(b => b.TextContent == "Forgot Password").Click();
+        Act(() => login.Find("input[type=email]").Change("forgot@example.com"));
+        Act(() => login.FindAll("button").Single(b => b.TextContent == "Forgot Password").Click());
         await Eventually(() => Assert.Contains("An email with instructions to reset your password has been sent to forgot@example.com.", Alerts));
 
         var text = Assert.Single(mail.Lines, l => l.Contains("forgot@example.com"));
@@ -118,8 +118,8 @@ public class ProfileJobTests : ClientTestBase
         Assert.True(await CanSignInAsync("forgot@example.com", "NewPass1!"));
 
         var unknown = Render<Login>();
-        unknown.Find("input[type=email]").Change("nobody.here@example.com");
-        unknown.FindAll("button").Single(b => b.TextContent == "Forgot Password").Click();
+        Act(() => unknown.Find("input[type=email]").Change("nobody.here@example.com"));
+        Act(() => unknown.FindAll("button").Single(b => b.TextContent == "Forgot Password").Click());
         await Eventually(() => Assert.Contains(Alerts, a => a.StartsWith("There was an error resetting your password. No account uses this e-mail address.")));
     }
 
@@ -237,17 +237,17 @@ public class ProfileJobTests : ClientTestBase
 
         var page = await RenderEditProfile();
         await Eventually(() => page.FindAll("label").Single(l => l.TextContent == "Steam edit"));
-        page.Find("input[aria-label='Discord Username']").Change("not.a.member");
+        Act(() => page.Find("input[aria-label='Discord Username']").Change("not.a.member"));
         Save(page);
         await Eventually(() => Assert.Contains(Alerts, a => a.StartsWith("Discord name is not valid.")));
         Assert.Equal("editor", Api.WithDb(db => db.Accounts.Find(id).DiscordName));
 
-        page.Find("input[aria-label='First name']").Change("Edda");
-        page.Find("input[aria-label='Discord Username']").Change("discord.friend");
-        page.Find("input[placeholder='PayPal Email']").Change("edda.pay@example.com");
-        page.FindAll("label").Single(l => l.TextContent == "Steam edit").NextElementSibling.QuerySelector("input").Change("edda_steam");
-        page.Find("input[placeholder='name@example.com']").Change("edda@example.com");
-        page.Find("input[placeholder='verify email']").Change("edda@example.com");
+        Act(() => page.Find("input[aria-label='First name']").Change("Edda"));
+        Act(() => page.Find("input[aria-label='Discord Username']").Change("discord.friend"));
+        Act(() => page.Find("input[placeholder='PayPal Email']").Change("edda.pay@example.com"));
+        Act(() => page.FindAll("label").Single(l => l.TextContent == "Steam edit").NextElementSibling.QuerySelector("input").Change("edda_steam"));
+        Act(() => page.Find("input[placeholder='name@example.com']").Change("edda@example.com"));
+        Act(() => page.Find("input[placeholder='verify email']").Change("edda@example.com"));
         Save(page);
         await Eventually(() => Assert.EndsWith("/Profile", Navigation.Uri));
 
@@ -264,8 +264,8 @@ public class ProfileJobTests : ClientTestBase
         await CreateAccountAsync("new.password@example.com");
         await SignInAsync("new.password@example.com");
         var page = await RenderEditProfile();
-        page.FindAll("input[type=password]")[0].Change("Changed9!");
-        page.FindAll("input[type=password]")[1].Change("Changed9!");
+        Act(() => page.FindAll("input[type=password]")[0].Change("Changed9!"));
+        Act(() => page.FindAll("input[type=password]")[1].Change("Changed9!"));
         Save(page);
 
         await Eventually(() => Assert.EndsWith("/Login", Navigation.Uri));
@@ -295,7 +295,7 @@ public class ProfileJobTests : ClientTestBase
         await SignInAsync("profile.admin@example.com");
         var page = await RenderEditProfile(target);
         Assert.Equal("target@example.com", page.Find("input[placeholder='name@example.com']").GetAttribute("value"));
-        page.Find("input[aria-label='Last name']").Change("Edited");
+        Act(() => page.Find("input[aria-label='Last name']").Change("Edited"));
         Save(page);
         await Eventually(() => Assert.EndsWith($"/Profile?userid={target}", Navigation.Uri));
         Assert.Equal("Edited", Api.WithDb(db => db.Accounts.Find(target).LastName));
@@ -307,14 +307,14 @@ public class ProfileJobTests : ClientTestBase
         var id = await CreateAccountAsync("searched@example.com", platformUsername: "ZorroPlays");
         await CreateAccountAsync("other.search@example.com", platformUsername: "ZorbaTv");
         var nav = Render<TopNavBar>();
-        nav.Find("input[placeholder='Search Username']").Input("orroP");
+        Act(() => nav.Find("input[placeholder='Search Username']").Input("orroP"));
         await Eventually(() => Assert.Equal(new[] { "ZorroPlays" }, nav.FindAll("li.option").Select(li => li.TextContent.Trim())));
 
-        nav.Find("input[placeholder='Search Username']").Input("");
-        nav.Find("input[placeholder='Search Username']").Input("zorb");
+        Act(() => nav.Find("input[placeholder='Search Username']").Input(""));
+        Act(() => nav.Find("input[placeholder='Search Username']").Input("zorb"));
         await Eventually(() => Assert.Equal(new[] { "ZorbaTv" }, nav.FindAll("li.option").Select(li => li.TextContent.Trim())));
-        nav.Find("input[placeholder='Search Username']").Input("");
-        nav.Find("input[placeholder='Search Username']").Input("zorr");
+        Act(() => nav.Find("input[placeholder='Search Username']").Input(""));
+        Act(() => nav.Find("input[placeholder='Search Username']").Input("zorr"));
         await Eventually(() => nav.FindAll("li.option").Single(li => li.TextContent.Trim() == "ZorroPlays").Click());
         Assert.EndsWith($"/Profile?userid={id}", Navigation.Uri);
     }
@@ -329,28 +329,28 @@ public class ProfileJobTests : ClientTestBase
 
         var page = Render<AccountsAdmin>();
         await Eventually(() => Assert.Contains("managed@example.com", page.Markup));
-        page.Find("#floatingPlatformName").Input("managedone");
+        Act(() => page.Find("#floatingPlatformName").Input("managedone"));
         await Eventually(() => Assert.Single(page.FindAll("tbody tr"), r => r.TextContent.Contains("@")));
         IElement Button(string text) => page.FindAll("button").First(b => b.TextContent == text);
-        Button("Edit").Click();
-        page.Find("input[aria-label='First name']").Change("Manny");
-        page.FindAll("select.form-select")[1].Change(nameof(AccountPermissionRolesEnum.Scorekeeper));
-        page.FindAll("input[type=checkbox]")[1].Change(true);
-        page.FindAll("input[type=checkbox]")[2].Change(true);
-        page.FindAll("input[placeholder='Admin Comments...']")[1].Change("cheating");
-        page.Find("form").Submit();
+        Act(() => Button("Edit").Click());
+        Act(() => page.Find("input[aria-label='First name']").Change("Manny"));
+        Act(() => page.FindAll("select.form-select")[1].Change(nameof(AccountPermissionRolesEnum.Scorekeeper)));
+        Act(() => page.FindAll("input[type=checkbox]")[1].Change(true));
+        Act(() => page.FindAll("input[type=checkbox]")[2].Change(true));
+        Act(() => page.FindAll("input[placeholder='Admin Comments...']")[1].Change("cheating"));
+        Act(() => page.Find("form").Submit());
         await Eventually(() => Assert.Empty(page.FindAll("form")));
         var saved = Api.WithDb(db => db.Accounts.Find(id));
         Assert.Equal(("Manny", AccountPermissionRolesEnum.Scorekeeper, true, true, "cheating"), (saved.FirstName, saved.Role, saved.IsLocked, saved.IsBanned, saved.BannedAdminComments));
 
-        Button("Edit").Click();
-        Button("Get Reset Password Link").Click();
+        Act(() => Button("Edit").Click());
+        Act(() => Button("Get Reset Password Link").Click());
         await Eventually(() => Assert.Contains("Reset Password Link Copied to Clipboard", Alerts));
         var link = Assert.Single(page.FindAll("input[readonly]"), i => i.GetAttribute("value").Contains("/Reset?u=")).GetAttribute("value");
         Assert.Equal(link, JSInterop.Invocations["navigator.clipboard.writeText"].Single().Arguments[0]);
         Assert.StartsWith($"http://127.0.0.1:5100/Reset?u={id}&s=", link);
 
-        Button("Delete").Click();
+        Act(() => Button("Delete").Click());
         await Eventually(() => Assert.Null(Api.WithDb(db => db.Accounts.Find(id))));
         await Eventually(() => Assert.DoesNotContain(page.FindAll("tbody tr"), r => r.TextContent.Contains("managed@example.com")));
         Assert.Empty(Api.WithDb(db => db.Credentials.Where(c => c.AccountId == id).ToList()));
@@ -363,9 +363,9 @@ public class ProfileJobTests : ClientTestBase
         await CreateAccountAsync("test.maker@example.com", role: AccountPermissionRolesEnum.Admin);
         await SignInAsync("test.maker@example.com");
         var page = Render<Admin>();
-        page.FindAll("button").Single(b => b.TextContent == "Create").Click();
+        Act(() => page.FindAll("button").Single(b => b.TextContent == "Create").Click());
         await Eventually(() => Assert.Contains("Test accounts created.", Alerts));
-        page.FindAll("button").Single(b => b.TextContent == "Create").Click();
+        Act(() => page.FindAll("button").Single(b => b.TextContent == "Create").Click());
         await Eventually(() => Assert.Equal(2, Alerts.Count(a => a == "Test accounts created.")));
 
         Assert.Equal(50, Api.WithDb(db => db.Accounts.Count(a => a.Email.EndsWith("@tournaments.example"))));

@@ -121,7 +121,7 @@ public class ResultsJobTests : ClientTestBase
         {
             try
             {
-                Button(page, text, row).Click();
+                Act(() => Button(page, text, row).Click());
                 return;
             }
             catch (Exception e) when (i < 50 && e is Bunit.Rendering.UnknownEventHandlerIdException or InvalidOperationException)
@@ -183,9 +183,9 @@ public class ResultsJobTests : ClientTestBase
 
         // Round 1 match 1 is won by Alpha 3-1, and Alpha is placed in the final.
         page.WaitForAssertion(() => Assert.Equal(teams[0].ToString(), page.FindAll("select")[0].GetAttribute("value")));
-        page.FindAll("input[type=number]")[0].Change("3");
-        page.FindAll("input[type=number]")[1].Change("1");
-        page.FindAll("select")[4].Change(teams[0].ToString());
+        Act(() => page.FindAll("input[type=number]")[0].Change("3"));
+        Act(() => page.FindAll("input[type=number]")[1].Change("1"));
+        Act(() => page.FindAll("select")[4].Change(teams[0].ToString()));
         alertsSeen = Alerts.Count();
         await ClickAsync(page, "Save All");
         await WaitForAlertAsync("Team assignments updated.");
@@ -222,14 +222,14 @@ public class ResultsJobTests : ClientTestBase
         var page = Render<LiveAdmin>();
         await QuietHubAsync();
         page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
-        page.Find("select").Change(eventId.ToString());
+        Act(() => page.Find("select").Change(eventId.ToString()));
         page.WaitForAssertion(() => Assert.Contains("Total Rounds: 2", page.Markup));
         page.WaitForAssertion(() => Assert.Equal(2, Buttons(page, "Approve").Count));
         Assert.Equal(LiveEventState.NotStarted, Api.WithDb(db => db.LiveEventConfigs.Single(c => c.EventId == eventId)).CurrentEventState);
 
         await ClickAsync(page, "Start Event");
         await EventuallyAsync(() => Api.WithDb(db => db.LiveEventConfigs.Any(c => c.EventId == eventId && c.CurrentRound == 1 && c.CurrentEventState == LiveEventState.InProgress)));
-        page.Find("input[type=number]").Change("1");
+        Act(() => page.Find("input[type=number]").Change("1"));
         await ClickAsync(page, "Update");
         await WaitForAlertAsync("Scoring round updated.");
         Assert.Equal(1, Api.WithDb(db => db.LiveEventConfigs.Single(c => c.EventId == eventId)).ScoringRound);
@@ -253,7 +253,7 @@ public class ResultsJobTests : ClientTestBase
         var page = Render<LiveAdmin>();
         await QuietHubAsync();
         page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
-        page.Find("select").Change(eventId.ToString());
+        Act(() => page.Find("select").Change(eventId.ToString()));
         page.WaitForAssertion(() => Assert.Equal(3, Buttons(page, "Approve").Count));
 
         await ClickAsync(page, "Approve", "ann");
@@ -262,8 +262,8 @@ public class ResultsJobTests : ClientTestBase
 
         await ClickAsync(page, "Edit", "ben");
         page.WaitForAssertion(() => Assert.Contains("Competitor: ben", page.Markup));
-        page.FindAll("input[type=number][placeholder='0']")[0].Input("4");
-        page.FindAll("input[type=number][placeholder='0']")[1].Input("1");
+        Act(() => page.FindAll("input[type=number][placeholder='0']")[0].Input("4"));
+        Act(() => page.FindAll("input[type=number][placeholder='0']")[1].Input("1"));
         await ClickAsync(page, "Submit");
         page.WaitForAssertion(() => Assert.Equal(18m, Api.WithDb(db => db.RankedEventResults.Find(ids[1]).CalculatedScore)));
 
@@ -289,11 +289,11 @@ public class ResultsJobTests : ClientTestBase
         var page = RenderAt<SubmitBracketResults>($"/SubmitResults?eventId={eventId}");
         page.WaitForAssertion(() => Assert.Contains("Match: 2", page.Markup));
         Assert.Contains("Bravo", page.Markup);
-        page.Find("input[name=TeamAScore]").Change("1");
-        page.Find("input[name=TeamBScore]").Change("4");
+        Act(() => page.Find("input[name=TeamAScore]").Change("1"));
+        Act(() => page.Find("input[name=TeamBScore]").Change("4"));
         await ClickAsync(page, "Submit Form");
         await WaitForAlertAsync("You must provide a URL to a clip");
-        page.Find("input[name$=ProofURL]").Change("https://clips.example/final");
+        Act(() => page.Find("input[name$=ProofURL]").Change("https://clips.example/final"));
         await ClickAsync(page, "Submit Form");
         await WaitForAlertAsync("Results submitted successfully.");
         var sent = Api.WithDb(db => db.LeaderboardSubmissions.Include(s => s.TeamA).Include(s => s.SubmittedBy).Single(s => s.Event.Id == eventId));
@@ -311,9 +311,9 @@ public class ResultsJobTests : ClientTestBase
         var page = RenderAt<SubmitRankedResults>($"/SubmitRankedResults?eventId={eventId}");
         page.WaitForAssertion(() => Assert.Contains("Match 2 Submission", page.Markup));
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("input[type=number]").Count));
-        page.FindAll("input[type=number]")[0].Input("3");
-        page.FindAll("input[type=number]")[1].Input("1");
-        page.Find("input:not([disabled]):not([type=number])").Change("https://clips.example/r");
+        Act(() => page.FindAll("input[type=number]")[0].Input("3"));
+        Act(() => page.FindAll("input[type=number]")[1].Input("1"));
+        Act(() => page.Find("input:not([disabled]):not([type=number])").Change("https://clips.example/r"));
         await ClickAsync(page, "Submit Form");
         await WaitForAlertAsync("Results submitted successfully.");
         var mine = Api.WithDb(db => db.RankedEventResults.Single(r => r.Event.Id == eventId && r.Competitor.Id == player));
@@ -323,8 +323,8 @@ public class ResultsJobTests : ClientTestBase
         await SignInAdminAsync();
         var forOther = RenderAt<SubmitRankedResults>($"/SubmitRankedResults?eventId={eventId}&accountId={other}");
         forOther.WaitForAssertion(() => Assert.Equal(2, forOther.FindAll("input[type=number]").Count));
-        forOther.FindAll("input[type=number]")[0].Input("5");
-        forOther.Find("input:not([disabled]):not([type=number])").Change("https://clips.example/o");
+        Act(() => forOther.FindAll("input[type=number]")[0].Input("5"));
+        Act(() => forOther.Find("input:not([disabled]):not([type=number])").Change("https://clips.example/o"));
         await ClickAsync(forOther, "Submit Form");
         forOther.WaitForAssertion(() => Assert.Equal(10m, Api.WithDb(db => db.RankedEventResults.Single(r => r.Event.Id == eventId && r.Competitor.Id == other).CalculatedScore)));
     }
@@ -416,7 +416,7 @@ public class ResultsJobTests : ClientTestBase
         await SignInAdminAsync();
         var player = await CreateAccountAsync($"overlay.{Guid.NewGuid():N}@example.com", platformUsername: "overlayplayer");
         var page = Render<AdminOverlay>();
-        page.FindAll("input.rounded-end")[0].Input("overlayplay");
+        Act(() => page.FindAll("input.rounded-end")[0].Input("overlayplay"));
         page.WaitForAssertion(() => page.Find("li.option").Click());
         await ClickAsync(page, "Victor");
         await ClickAsync(page, "Send");
@@ -427,8 +427,8 @@ public class ResultsJobTests : ClientTestBase
 
         var eventId = NewEvent(EventStyleEnum.Brackets);
         var team = await NewTeamAsync(eventId, "Overlayteam", player);
-        page.FindAll("input[type=radio]")[1].Change("2");
-        page.FindAll("input.rounded-end")[1].Input("overlayteam");
+        Act(() => page.FindAll("input[type=radio]")[1].Change("2"));
+        Act(() => page.FindAll("input.rounded-end")[1].Input("overlayteam"));
         page.WaitForAssertion(() => page.Find("li.option").Click());
         await ClickAsync(page, "Eliminated");
         await ClickAsync(page, "Send");
@@ -512,7 +512,7 @@ public class ResultsJobTests : ClientTestBase
         var page = Render<LiveAdmin>();
         await QuietHubAsync();
         page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
-        page.Find("select").Change(eventId.ToString());
+        Act(() => page.Find("select").Change(eventId.ToString()));
         await ClickAsync(page, "Approve");
         await WaitForAlertAsync("A result already exists");
         Assert.Equal((1, 0), Api.WithDb(db => db.LeaderboardResults.Where(r => r.Event.Id == eventId).Select(r => new { r.TeamAScore, r.TeamBScore }).AsEnumerable().Select(r => (r.TeamAScore, r.TeamBScore)).Single()));

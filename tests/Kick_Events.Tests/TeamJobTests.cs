@@ -108,19 +108,19 @@ public class TeamJobTests : ClientTestBase
 
         var page = Render<TeamManagement>();
         page.WaitForAssertion(() => Assert.Contains("Spring Cup", page.Find("select").TextContent), Long);
-        page.Find("input[placeholder='Team Name']").Change("Raiders");
-        page.Find("select").Change(evt.ToString());
-        page.Find("textarea").Change("We raid.");
-        Button(page, "Add Team").Click();
+        Act(() => page.Find("input[placeholder='Team Name']").Change("Raiders"));
+        Act(() => page.Find("select").Change(evt.ToString()));
+        Act(() => page.Find("textarea").Change("We raid."));
+        Act(() => Button(page, "Add Team").Click());
 
         page.WaitForAssertion(() => Assert.Contains("Raiders", page.Find("tbody").TextContent), Long);
         var teamId = TeamNamed("Raiders");
         var captain = Assert.Single(MembersOf(teamId));
         Assert.True(captain.AccountId == owner && captain.AcceptedInvite && captain.TeamMemberType == TeamMemberTypeEnum.Captain);
 
-        Button(page, "Edit").Click();
-        page.Find("input[placeholder='Team Name']").Change("Raiders II");
-        Button(page, "Edit Team").Click();
+        Act(() => Button(page, "Edit").Click());
+        Act(() => page.Find("input[placeholder='Team Name']").Change("Raiders II"));
+        Act(() => Button(page, "Edit Team").Click());
         page.WaitForAssertion(() => Assert.Equal("Raiders II", Api.WithDb(db => db.Teams.Single(t => t.Id == teamId).Name)), Long);
         page.WaitForAssertion(() => Assert.Contains("Raiders II", page.Find("tbody").TextContent), Long);
         page.WaitForAssertion(() => Button(page, "Add Team"), Long);
@@ -140,13 +140,13 @@ public class TeamJobTests : ClientTestBase
         var page = Render<TeamManagement>();
         page.WaitForAssertion(() => Button(page, "Edit").Click(), Long);
         PickAccount(page, invitee, "Invitee");
-        Button(page, "Add").Click();
+        Act(() => Button(page, "Add").Click());
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("tr"), r => r.TextContent.Contains("Invitee") && r.TextContent.Contains("No")), Long);
         Assert.False(Assert.Single(MembersOf(teamId), m => m.AccountId == invitee).AcceptedInvite);
         Assert.Equal("1", page.Find("tbody td:nth-child(4)").TextContent);
 
         PickAccount(page, taken, "Taken");
-        Button(page, "Add").Click();
+        Act(() => Button(page, "Add").Click());
         await Until(() => Assert.Contains("Unable to add member to team. The person you are trying to add is already a member of a team for this event.", Alerts));
         Assert.DoesNotContain(MembersOf(teamId), m => m.AccountId == taken);
 
@@ -237,23 +237,23 @@ public class TeamJobTests : ClientTestBase
         var page = Render<TeamsAdmin>();
         page.WaitForAssertion(() => Assert.Contains("Admin Cup", page.Find("select").TextContent), Long);
         Assert.DoesNotContain("Veterans", page.Find("tbody").TextContent);
-        page.Find("input[type=checkbox]").Change(true);
+        Act(() => page.Find("input[type=checkbox]").Change(true));
         page.WaitForAssertion(() => Assert.Contains("Veterans", page.Find("tbody").TextContent), Long);
 
-        page.Find("input[placeholder='Team Name']").Change("Picked");
-        page.Find("textarea").Change("Chosen by the admin.");
+        Act(() => page.Find("input[placeholder='Team Name']").Change("Picked"));
+        Act(() => page.Find("textarea").Change("Chosen by the admin."));
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 1, 2, 3 }, "logo.png"));
         PickAccount(page, owner, "OwnerOne");
-        page.Find("select").Change(upcoming.ToString());
-        page.Find("form").Submit();
+        Act(() => page.Find("select").Change(upcoming.ToString()));
+        Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("tbody tr"), r => r.TextContent.Contains("Picked") && r.TextContent.Contains("OwnerOne") && r.TextContent.Contains("Admin Cup")), Long);
         var saved = Api.WithDb(db => db.Teams.Include(t => t.TeamOwner).Single(t => t.Name == "Picked"));
         Assert.Equal(owner, saved.TeamOwner.Id);
         Assert.Matches("/uploads/images/.*\\.png$", saved.TeamLogoURL);
 
         ClickInRow(page, "Picked", "Edit");
-        page.Find("input[placeholder='Team Name']").Change("Picked Twice");
-        page.Find("form").Submit();
+        Act(() => page.Find("input[placeholder='Team Name']").Change("Picked Twice"));
+        Act(() => page.Find("form").Submit());
         page.WaitForAssertion(() => Assert.Contains("Picked Twice", page.Find("tbody").TextContent), Long);
         await Until(() => Assert.Equal("Picked Twice", Api.WithDb(db => db.Teams.Single(t => t.Id == saved.Id).Name)));
 
@@ -278,7 +278,7 @@ public class TeamJobTests : ClientTestBase
         var evt = SeedEvent("Solo Cup");
 
         var page = await RenderLfgAs("lfg.solo@example.com", evt);
-        Button(page, "Become a Free Agent").Click();
+        Act(() => Button(page, "Become a Free Agent").Click());
         await Until(() => Assert.Contains("You are now a free agent for this event.", Alerts));
         ClickInRow(page, "SoloAgent", "Leave");
         await Until(() => Assert.Contains("You are no longer a free agent for this event.", Alerts));
@@ -300,7 +300,7 @@ public class TeamJobTests : ClientTestBase
             await (await ClientFor(email)).PostAsJsonAsync("LFG/FreeAgent", new LFGFreeAgent { Event = new Event { Id = evt } });
 
         var owner = await RenderLfgAs("lfg.owner@example.com", evt);
-        Button(owner, "Become an Open Team").Click();
+        Act(() => Button(owner, "Become an Open Team").Click());
         await Until(() => Assert.Contains("Your team is now open for recruiting.", Alerts));
         owner.WaitForAssertion(() => Assert.Contains(owner.FindAll("tr"), r => r.TextContent.Contains("Seekers") && r.TextContent.Contains("BossOwner")), Long);
 
@@ -333,9 +333,9 @@ public class TeamJobTests : ClientTestBase
         await SignInAs(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
 
         var page = Render<AdminOverlay>();
-        page.Find("div[b-q6f5c6o9b4] input").Input("owls");
+        Act(() => page.Find("div[b-q6f5c6o9b4] input").Input("owls"));
         page.WaitForAssertion(() => Assert.Equal(new[] { "Night Owls" }, page.FindAll("li.option").Select(li => li.TextContent)), Long);
-        page.Find("li.option").Click();
+        Act(() => page.Find("li.option").Click());
         page.WaitForAssertion(() => Assert.Empty(page.FindAll("li.option")), Long);
         Assert.Equal("Night Owls", page.Find("div[b-q6f5c6o9b4] input").GetAttribute("value"));
     }

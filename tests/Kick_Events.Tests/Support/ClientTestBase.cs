@@ -40,6 +40,26 @@ public abstract class ClientTestBase : BunitContext, IClassFixture<ApiFactory>, 
         Services.AddAuthorizationCore();
     }
 
+    /// <summary>
+    /// Runs one user action (find, then change, click or submit). A page that is still loading may
+    /// re-render between the find and the event; the action is then found again and repeated.
+    /// </summary>
+    protected static void Act(Action action)
+    {
+        for (var attempt = 1; ; attempt++)
+        {
+            try
+            {
+                action();
+                return;
+            }
+            catch (Bunit.Rendering.UnknownEventHandlerIdException) when (attempt < 40)
+            {
+                Thread.Sleep(50);
+            }
+        }
+    }
+
     Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
 
     // The hub connection can only be disposed asynchronously.

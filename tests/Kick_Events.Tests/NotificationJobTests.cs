@@ -199,9 +199,12 @@ public class NotificationJobTests : ClientTestBase
         JSInterop.Setup<bool>("blazorPushNotifications.isNotificationsEnabled").SetResult(false);
         JSInterop.Setup<NotificationSubscription>("blazorPushNotifications.requestSubscription")
             .SetResult(new NotificationSubscription { Url = "https://push.example/endpoint-1", P256dh = "key", Auth = "secret" });
-        var prompt = Render<NotificationPrompt>(p => p.Add(x => x.ProfileAccount, new Account { Id = id }));
+        // The prompt sits on the account's own profile page.
+        Services.GetRequiredService<NavigationManager>().NavigateTo("/Profile");
+        var prompt = Render<Kick_Events.Pages.Social_Pages.Profile>();
+        prompt.WaitForAssertion(() => Assert.Contains("Enable Push Notifications", prompt.Markup), Wait);
 
-        prompt.Find("button").Click();
+        Act(() => prompt.FindAll("button").Single(b => b.TextContent == "Enable Push Notifications").Click());
         prompt.WaitForAssertion(() => Assert.Contains("Push notifications are enabled.", prompt.Markup), Wait);
         var kept = Api.WithDb(db => db.NotificationSubscriptions.Single(s => s.Url == "https://push.example/endpoint-1"));
         Assert.Equal((id.ToString(), "key", "secret"), (kept.UserId, kept.P256dh, kept.Auth));

@@ -100,4 +100,25 @@ public class AdminToolJobTests : ClientTestBase
         await NotificationJobTests.Eventually(() => Assert.Equal(2, Alerts.Count(a => a == "Error running query")));
         Assert.True(Api.WithDb(db => db.Accounts.Count()) >= 2);
     }
+
+    [Fact]
+    public async Task OverwatchStats_lists_the_ranks_of_the_latest_completed_Overwatch_events_registrants()
+    {
+        var player = await CreateAccountAsync("owplayer@example.com", platformUsername: "TankMain");
+        Api.WithDb(db =>
+        {
+            var battleNet = new GameAccountType { Id = Guid.NewGuid(), Name = "Battle.net" };
+            var type = new EventType { Id = Guid.NewGuid(), Name = "OW Cup", Game = new Game { Id = Guid.NewGuid(), Name = "Overwatch" } };
+            var cup = new Event { Id = Guid.NewGuid(), Name = "OW Cup 1", StartDateTime = DateTime.UtcNow.AddDays(-1), EventCompleted = true, EventType = type, GameAccountType = battleNet };
+            var account = db.Accounts.Find(player);
+            db.AddRange(cup, new EventRegistration { Id = Guid.NewGuid(), Event = cup, Account = account, RegistrationDateTime = DateTime.UtcNow.AddDays(-2) },
+                new UserGameAccount { Id = Guid.NewGuid(), Account = account, GameAccountType = battleNet, GameAccountName = "Tank#1234" },
+                new OverwatchRecord { Id = Guid.NewGuid(), BattleTag = "Tank-1234", ResultJson = """{"summary":{"competitive":{"pc":{"tank":{"division":"diamond"},"support":{"division":"gold"}}}}}""" });
+            return db.SaveChanges();
+        });
+        await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
+        var page = Render<Kick_Events.Pages.Admin_Pages.OverwatchStats>();
+        page.WaitForAssertion(() => Assert.Contains("TankMain (Tank#1234)", page.Markup), Wait);
+        Assert.Equal(new[] { "TankMain (Tank#1234)", "diamond", "", "gold" }, page.FindAll("tr td").Select(td => td.TextContent));
+    }
 }

@@ -192,6 +192,25 @@ public class NotificationJobTests : ClientTestBase
     }
 
     [Fact]
+    public async Task A_receiver_who_signs_in_with_unread_notifications_sees_their_count_when_the_hub_connects()
+    {
+        var id = await CreateAccountAsync("unread@example.com");
+        Api.WithDb(db =>
+        {
+            foreach (var message in new[] { "First", "Second" })
+            {
+                var n = new Notification { Id = Guid.NewGuid(), From = "SiteAdmin", Message = message, Date = DateTime.UtcNow };
+                db.Notifications.Add(n);
+                db.Entry(n).Property(Shadow.AccountId).CurrentValue = id;
+            }
+            return db.SaveChanges();
+        });
+        await SignInAsync("unread@example.com");
+        var nav = Render<TopNavBar>();
+        await WaitForBadge(nav, "2");
+    }
+
+    [Fact]
     public async Task NotificationPrompt_subscribes_this_browser_and_the_stand_in_keeps_it_for_the_account()
     {
         var id = await CreateAccountAsync("push@example.com");

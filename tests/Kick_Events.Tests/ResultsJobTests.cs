@@ -48,6 +48,7 @@ public class ResultsJobTests : ClientTestBase
         return ev.Id;
     });
 
+    /// <summary>A team as POST /Team makes it: the owner is its accepted captain.</summary>
     private async Task<Guid> NewTeamAsync(Guid eventId, string name, Guid? ownerId = null)
     {
         var owner = ownerId ?? await CreateAccountAsync($"{name.ToLower()}.{Guid.NewGuid():N}@example.com");
@@ -56,7 +57,7 @@ public class ResultsJobTests : ClientTestBase
             var team = new Team
             {
                 Id = Guid.NewGuid(), Name = name, CreatedDateTime = DateTime.Now, Event = db.Events.Find(eventId), TeamOwner = db.Accounts.Find(owner),
-                Members = { new TeamMember { Id = Guid.NewGuid(), AccountId = owner, TeamMemberType = TeamMemberTypeEnum.Normal, AcceptedInvite = true } }
+                Members = { new TeamMember { Id = Guid.NewGuid(), AccountId = owner, TeamMemberType = TeamMemberTypeEnum.Captain, AcceptedInvite = true } }
             };
             db.Teams.Add(team);
             db.SaveChanges();

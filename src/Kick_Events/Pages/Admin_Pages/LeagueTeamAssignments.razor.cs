@@ -158,12 +158,12 @@ namespace Kick_Events.Pages.Admin_Pages
                 teams = teamsResult;
             }
 
-            // Keeps only teams whose competitors plus substitutes reach the event minimum, sorted
+            // Keeps only teams whose captain and normal members reach the event minimum, sorted
             // by name. This list is what the matchup editors offer as choices.
             if (theEvent?.EventType != null)
             {
                 teams = teams.Where(x => x.Members != null && x.Members.Count(y => y.TeamMemberType == TeamMemberTypeEnum.Normal ||
-                    y.TeamMemberType == TeamMemberTypeEnum.Substitute) >= theEvent.EventType.MinNumberOfPlayersPerTeam).OrderBy(x => x.Name).ToList();
+                    y.TeamMemberType == TeamMemberTypeEnum.Captain) >= theEvent.EventType.MinNumberOfPlayersPerTeam).OrderBy(x => x.Name).ToList();
 
             }
 

@@ -56,6 +56,8 @@ public class AccountJobTests : ClientTestBase
 
         var navigation = Services.GetRequiredService<NavigationManager>();
         navigation.NavigateTo("/Login");
+        var cache = Services.GetRequiredService<Kick_Events.Services.CacheService>();
+        await cache.SetCacheItemAsync("/Account/me", new KickEventsDataTier.Models.Account { Id = Guid.NewGuid() }, TimeSpan.FromMinutes(10));
         var page = Render<Login>();
         Act(() => page.Find("input[type=email]").Change("login.player@example.com"));
         Act(() => page.Find("input[type=password]").Change("Passw0rd!"));
@@ -70,7 +72,8 @@ public class AccountJobTests : ClientTestBase
         for (var i = 0; i < 100 && hub.State != HubConnectionState.Connected; i++) await Task.Delay(100);
         Assert.Equal(HubConnectionState.Connected, hub.State);
 
-        var cache = Services.GetRequiredService<Kick_Events.Services.CacheService>();
+        // An earlier account's cached profile is gone once this one signs in.
+        Assert.Null(await cache.GetCacheItemAsync<KickEventsDataTier.Models.Account>("/Account/me"));
         await cache.SetCacheItemAsync("/Account/me", new KickEventsDataTier.Models.Account { Id = id }, TimeSpan.FromMinutes(10));
         Assert.NotNull(Services.GetRequiredService<HttpClient>().DefaultRequestHeaders.Authorization);
 

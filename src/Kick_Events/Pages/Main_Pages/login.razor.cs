@@ -200,6 +200,8 @@ namespace Kick_Events.Pages.Main_Pages
                     // The token is stored before the hub restarts, so the new connection can pick
                     // up the new identity.
                     await authStateProvider.SetTokenAsync(result.jwtBearer, expirationTime.UtcDateTime);
+                    // A profile cached for an earlier account on this browser is not this one's.
+                    await cacheService.RemoveCacheItemByPathAsync("/account/me");
 
                     // StartAsync throws unless the state is Disconnected, so any live or
                     // connecting session is stopped first.

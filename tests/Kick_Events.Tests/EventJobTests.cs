@@ -272,6 +272,37 @@ public class EventJobTests : ClientTestBase
     }
 
     [Fact]
+    public async Task Register_on_a_team_event_creates_the_team_registers_its_captain_and_lists_the_team_on_Registered()
+    {
+        var cat = AddCatalogue();
+        var accountId = await CreateAccountAsync("team.captain@example.com", platformUsername: "captainplays");
+        await CreateAccountAsync("captain_discord@example.com");
+        await SignInAsync("team.captain@example.com");
+        var evt = AddEvent("Squad cup", DateTime.Now.AddDays(4), cat.Teams, cat.Platform);
+
+        NavigateTo($"/Register?eventid={evt.Id}");
+        var page = Render<Register>();
+        page.WaitForAssertion(() => Assert.Equal(4, page.FindAll(".input-group input.form-control").Count), Wait);
+        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[1], "Cap#1");
+        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[2], "Squad Goals");
+        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[3], "cap@paypal.example");
+        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[0], "captain_discord");
+        ChangeWhenSteady(page, () => page.Find("input[type=checkbox]"), true);
+        page.WaitForAssertion(() => Assert.NotNull(page.Find("button.btn-primary")), Wait);
+        Act(() => page.Find("button.btn-primary").Click());
+
+        WaitForAlert("You have been registered for the Squad cup event");
+        // The page posts only the team; the captain's registration comes with it, once.
+        Assert.Equal(1, Api.WithDb(db => db.EventRegistrations.Count(r => r.Account.Id == accountId && r.Event.Id == evt.Id)));
+        Assert.True(Api.WithDb(db => db.Teams.Any(t => t.Name == "Squad Goals" && t.TeamOwner.Id == accountId && t.Event.Id == evt.Id)));
+
+        NavigateTo($"/Registered?eventId={evt.Id}");
+        var registered = Render<Registered>();
+        registered.WaitForAssertion(() => Assert.Contains("Squad Goals", registered.Markup), Wait);
+        Assert.Contains("captainplays", registered.Markup);
+    }
+
+    [Fact]
     public async Task One_registration_per_account_and_event_and_a_team_event_needs_a_team()
     {
         var cat = AddCatalogue();

@@ -124,7 +124,7 @@ public class TeamController : ApiControllerBase
 
     /// <summary>
     /// Creates a team for an event. The owner (the caller unless a manager names another) joins
-    /// it as its accepted captain.
+    /// it as its accepted captain and is registered for the event.
     /// </summary>
     [Authorize]
     [HttpPost]
@@ -149,7 +149,13 @@ public class TeamController : ApiControllerBase
         };
         saved.Members.Add(new TeamMember { Id = Guid.NewGuid(), AccountId = owner.Id, TeamMemberType = TeamMemberTypeEnum.Captain, AcceptedInvite = true });
         Db.Teams.Add(saved);
+        // The register page posts no registration after creating the team: record the owner's here.
+        var registered = await Db.EventRegistrations.AnyAsync(r => r.Event.Id == evt.Id && r.Account.Id == owner.Id);
+        if (!registered)
+            Db.EventRegistrations.Add(new EventRegistration { Id = Guid.NewGuid(), Event = evt, Account = owner, RegistrationDateTime = DateTime.Now });
         await Db.SaveChangesAsync();
+        if (!registered)
+            await Hub.ClearCachePath("eventregistration", owner.Id);
         return Ok(saved);
     }
 

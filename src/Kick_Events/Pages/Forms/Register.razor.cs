@@ -545,7 +545,7 @@ namespace Kick_Events.Pages.Forms
 							var notificationResult = await Http.DeleteAsync($"/Notification/{notificationid}");
 						}
 					}
-                    // When a new team is created, no EventRegistration is posted from this page.
+                    // When a new team is created, no EventRegistration is posted from this page: the API records it with the team.
                     // This else-branch is the only path that posts one. A user who already has a
                     // team, or who accepted an invite above, takes that path.
                     if (userTeam == null && !string.IsNullOrEmpty(newTeamName))

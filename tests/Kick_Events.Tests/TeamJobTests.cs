@@ -226,6 +226,40 @@ public class TeamJobTests : ClientTestBase
     }
 
     [Fact]
+    public async Task TeamManagement_shows_a_team_confirmed_only_once_every_member_confirmed_each_time_the_list_reloads()
+    {
+        await CreateAccountAsync("tc.owner@example.com");
+        var mate = await CreateAccountAsync("tc.mate@example.com");
+        var evt = SeedEvent("Confirm Cup", minPlayers: 2);
+        var teamId = await CreateTeamAsync("tc.owner@example.com", "Confirmers", evt);
+        Api.WithDb(db => db.TeamMembers.Add(new TeamMember { Id = Guid.NewGuid(), TeamId = teamId, AccountId = mate, AcceptedInvite = true }) != null && db.SaveChanges() > 0);
+        Assert.True((await (await ClientFor("tc.mate@example.com")).PostAsJsonAsync("EventRegistration", new EventRegistration { Event = new Event { Id = evt }, Account = new Account { Id = mate } })).IsSuccessStatusCode);
+        await SignInAs(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
+        var admin = Services.GetRequiredService<HttpClient>();
+        Guid RegistrationOf(string email) => Api.WithDb(db => db.EventRegistrations.Single(r => r.Event.Id == evt && r.Account.Email == email).Id);
+        Assert.True((await admin.PostAsync($"EventRegistration/{RegistrationOf("tc.owner@example.com")}/confirm", null)).IsSuccessStatusCode);
+
+        var page = Render<TeamManagement>();
+        string ConfirmedCell() => page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Confirmers")).QuerySelectorAll("td")[4].TextContent;
+        void ShowAllThenMine(bool mine) => page.WaitForAssertion(() => page.FindAll("input[type=checkbox]")[1].Change(mine), Long);
+        ShowAllThenMine(false);
+        page.WaitForAssertion(() => Assert.Equal("", ConfirmedCell()), Long);
+        // Each reload counts the registrations afresh: the owner's confirmation is not counted twice.
+        ShowAllThenMine(true);
+        ShowAllThenMine(false);
+        page.WaitForAssertion(() => Assert.Equal("", ConfirmedCell()), Long);
+
+        Assert.True((await admin.PostAsync($"EventRegistration/{RegistrationOf("tc.mate@example.com")}/confirm", null)).IsSuccessStatusCode);
+        ShowAllThenMine(true);
+        ShowAllThenMine(false);
+        page.WaitForAssertion(() => Assert.NotEqual("", ConfirmedCell()), Long);
+        Assert.True((await admin.PostAsync($"EventRegistration/{RegistrationOf("tc.mate@example.com")}/unconfirm", null)).IsSuccessStatusCode);
+        ShowAllThenMine(true);
+        ShowAllThenMine(false);
+        page.WaitForAssertion(() => Assert.Equal("", ConfirmedCell()), Long);
+    }
+
+    [Fact]
     public async Task TeamsAdmin_lists_filters_adds_with_owner_and_logo_edits_and_deletes()
     {
         var owner = await CreateAccountAsync("ta.owner@example.com", platformUsername: "OwnerOne");

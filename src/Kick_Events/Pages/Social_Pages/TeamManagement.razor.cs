@@ -582,6 +582,8 @@ namespace Kick_Events.Pages.Social_Pages
 					{
 						// Get the distinct events of the teams
 						var eventIds = teams.Where(x => x.Event != null).Select(x => x.Event?.Id).Distinct().ToList();
+						eventRegistrations.Clear();
+						teamConfirmations.Clear();
 
 						foreach (var evtId in eventIds)
 						{

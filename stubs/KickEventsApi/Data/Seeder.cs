@@ -30,7 +30,7 @@ public static class Seeder
         var seedFile = Path.Combine(contentRoot, config["KickChannelSeed"] ?? "Data/kick-channels.json");
         if (!db.KickChannels.Any() && File.Exists(seedFile))
         {
-            var channels = JsonSerializer.Deserialize<List<KickChannelRecord>>(File.ReadAllText(seedFile));
+            var channels = JsonSerializer.Deserialize<List<KickChannelRecord>>(File.ReadAllText(seedFile), new JsonSerializerOptions { ReadCommentHandling = JsonCommentHandling.Skip });
             foreach (var channel in channels)
             {
                 channel.Id = Guid.NewGuid();

@@ -6,11 +6,6 @@ namespace KickEventsApi.Controllers;
 
 public abstract class ResultsControllerBase : ApiControllerBase
 {
-    /// <summary>The roles that run live events: approve, edit and delete scores, assign teams.</summary>
-    public const string StaffRoles = "Admin,Caster,Gamemaster,Scorekeeper";
-
-    protected bool IsStaff => StaffRoles.Split(',').Any(User.IsInRole);
-
     /// <summary>Events with their type and game, as the pages read them.</summary>
     protected IQueryable<Event> EventsWithType => Db.Events.Include(e => e.EventType).ThenInclude(t => t.Game).Include(e => e.GameAccountType);
 

@@ -16,10 +16,7 @@ namespace KickEventsApi.Controllers;
 [Route("Team")]
 public class TeamController : ApiControllerBase
 {
-    private const string ManagerRoles = "Admin,Scorekeeper,Caster,Gamemaster";
     private const string AlreadyOnATeam = "The person you are trying to add is already a member of a team for this event.";
-
-    private bool IsManager => ManagerRoles.Split(',').Any(User.IsInRole);
 
     private IQueryable<Team> Teams => Db.Teams.AsSplitQuery()
         .Include(t => t.Event).ThenInclude(e => e.EventType).ThenInclude(t => t.Game)
@@ -41,7 +38,7 @@ public class TeamController : ApiControllerBase
 
     private ObjectResult Refused(string message) => StatusCode(StatusCodes.Status403Forbidden, message);
 
-    private bool MayChange(Team team) => team.TeamOwner?.Id == CurrentAccountId || IsManager;
+    private bool MayChange(Team team) => team.TeamOwner?.Id == CurrentAccountId || IsStaff;
 
     private Task<bool> OnAnotherTeamAsync(Guid accountId, Team team) =>
         Db.TeamMembers.AnyAsync(m => m.AccountId == accountId && m.AcceptedInvite && m.TeamId != team.Id
@@ -55,7 +52,7 @@ public class TeamController : ApiControllerBase
     [HttpGet("allevents")]
     public async Task<List<Team>> AllEvents() => await Teams.ToListAsync();
 
-    [Authorize(Roles = ManagerRoles)]
+    [Authorize(Roles = StaffRoles)]
     [HttpGet("upcomingevents")]
     public async Task<List<Team>> UpcomingEvents() => await Upcoming(Teams).ToListAsync();
 
@@ -136,7 +133,7 @@ public class TeamController : ApiControllerBase
         if (evt == null)
             return BadRequest("Choose the event the team plays in.");
         var ownerId = team.TeamOwner == null || team.TeamOwner.Id == Guid.Empty ? CurrentAccountId : team.TeamOwner.Id;
-        if (ownerId != CurrentAccountId && !IsManager)
+        if (ownerId != CurrentAccountId && !IsStaff)
             return Refused("Only a manager may create a team for another account.");
         var owner = await Db.Accounts.FindAsync(ownerId);
         if (owner == null)

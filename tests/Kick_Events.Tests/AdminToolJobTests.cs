@@ -15,21 +15,17 @@ public class AdminToolJobTests : ClientTestBase
 {
     public AdminToolJobTests(ApiFactory api) : base(api) { }
 
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    private IEnumerable<string> Alerts => JSInterop.Invocations["alert"].Select(c => (string)c.Arguments[0]);
-
     [Fact]
     public async Task Discord_announcement_reaches_the_stand_in_and_an_empty_one_is_refused()
     {
         await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
         var page = Render<AdminDiscordNotifs>();
-        Act(() => page.Find("button").Click());
-        await NotificationJobTests.Eventually(() => Assert.Contains("Error sending notification", Alerts));
+        await ClickAsync(page, () => page.Find("button"));
+        await EventuallyAsync(() => Assert.Contains("Error sending notification", Alerts));
 
-        Act(() => page.Find("textarea").Change("Finals start Saturday & everyone is welcome"));
-        Act(() => page.Find("button").Click());
-        await NotificationJobTests.Eventually(() => Assert.Contains("Notification sent successfully", Alerts));
+        await ChangeAsync(page, () => page.Find("textarea"), "Finals start Saturday & everyone is welcome");
+        await ClickAsync(page, () => page.Find("button"));
+        await EventuallyAsync(() => Assert.Contains("Notification sent successfully", Alerts));
         var kept = Api.WithDb(db => db.WebhookMessages.Single(m => m.Channel.StartsWith("announcement:")));
         Assert.Equal(("announcement:DISCORD_CHANNEL_ID", "Finals start Saturday & everyone is welcome"), (kept.Channel, kept.Body));
     }
@@ -50,25 +46,25 @@ public class AdminToolJobTests : ClientTestBase
         await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
         JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
         var page = Render<GuardianAdmin>();
-        page.WaitForAssertion(() => Assert.Contains("report-a.zip", page.Markup), Wait);
+        page.WaitForAssertion(() => Assert.Contains("report-a.zip", page.Markup));
         Assert.Contains("GuardedOne", page.Markup);
         Assert.Contains(page.FindAll("a"), a => a.GetAttribute("href") == ApiBase + "/uploads/guardian/report-b.zip");
 
         // Newest first: the first Validate button is report-b's.
-        Act(() => page.FindAll("button").First(b => b.TextContent == "Validate").Click());
-        await NotificationJobTests.Eventually(() => Assert.Contains("Validation Successful", Alerts));
+        await ClickAsync(page, () => page.FindAll("button").First(b => b.TextContent == "Validate"));
+        await EventuallyAsync(() => Assert.Contains("Validation Successful", Alerts));
         Assert.True(Api.WithDb(db => db.Entry(db.GuardianValidations.Find(second)).Property<bool>(Shadow.IsValidated).CurrentValue));
 
-        Act(() => page.FindAll("button").First(b => b.TextContent == "Delete").Click());
-        page.WaitForAssertion(() => Assert.DoesNotContain("report-b.zip", page.Markup), Wait);
+        await ClickAsync(page, () => page.FindAll("button").First(b => b.TextContent == "Delete"));
+        page.WaitForAssertion(() => Assert.DoesNotContain("report-b.zip", page.Markup));
         Assert.Contains("report-a.zip", page.Markup);
         Assert.Equal(new[] { first }, Api.WithDb(db => db.GuardianValidations.Select(v => v.Id).ToList()));
 
-        Act(() => page.FindAll("textarea").Last().Change("[{\"processName\":\"cheatengine\",\"id\":9},{\"ProcessName\":\"explorer\",\"Id\":4},{\"ProcessName\":\"Discord\",\"Id\":7}]"));
-        Act(() => page.FindAll("button").Single(b => b.TextContent == "Process JSON").Click());
+        await ChangeAsync(page, () => page.FindAll("textarea").Last(), "[{\"processName\":\"cheatengine\",\"id\":9},{\"ProcessName\":\"explorer\",\"Id\":4},{\"ProcessName\":\"Discord\",\"Id\":7}]");
+        await ClickAsync(page, () => page.FindAll("button").Single(b => b.TextContent == "Process JSON"));
         string Column(string heading) => string.Join(",", page.FindAll("div.col-4").Single(d => d.TextContent.Contains(heading)).QuerySelectorAll("tbody td:first-child").Select(td => td.TextContent));
         Assert.Equal(("Discord,explorer", "", "cheatengine"), (Column("Safe"), Column("Unsafe"), Column("Unknown")));
-        Act(() => page.FindAll("div.col-4").Single(d => d.TextContent.Contains("Unknown")).QuerySelectorAll("button")[1].Click());
+        await ClickAsync(page, () => page.FindAll("div.col-4").Single(d => d.TextContent.Contains("Unknown")).QuerySelectorAll("button")[1]);
         Assert.Equal(("Discord,explorer", "cheatengine", ""), (Column("Safe"), Column("Unsafe"), Column("Unknown")));
     }
 
@@ -78,26 +74,26 @@ public class AdminToolJobTests : ClientTestBase
         await CreateAccountAsync("sql.user@example.com", platformUsername: "SqlUser");
         await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
         var page = Render<SQLAdmin>();
-        Act(() => page.Find("textarea").Change("select PlatformUsername from Accounts where PlatformUsername like 'Sql%'"));
-        Act(() => page.Find("button").Click());
-        page.WaitForAssertion(() => Assert.Contains("<td>SqlUser</td>", page.Markup), Wait);
+        await ChangeAsync(page, () => page.Find("textarea"), "select PlatformUsername from Accounts where PlatformUsername like 'Sql%'");
+        await ClickAsync(page, () => page.Find("button"));
+        page.WaitForAssertion(() => Assert.Contains("<td>SqlUser</td>", page.Markup));
         Assert.Contains("<th>PlatformUsername</th>", page.Markup);
         Assert.Contains("1 row(s).", page.Markup);
 
-        Act(() => page.Find("textarea").Change("update Accounts set Bio = 'Edited' where PlatformUsername = 'SqlUser'"));
-        Act(() => page.Find("button").Click());
-        page.WaitForAssertion(() => Assert.Contains("1 row(s) affected.", page.Markup), Wait);
+        await ChangeAsync(page, () => page.Find("textarea"), "update Accounts set Bio = 'Edited' where PlatformUsername = 'SqlUser'");
+        await ClickAsync(page, () => page.Find("button"));
+        page.WaitForAssertion(() => Assert.Contains("1 row(s) affected.", page.Markup));
         Assert.Equal("Edited", Api.WithDb(db => db.Accounts.AsNoTracking().Single(a => a.PlatformUsername == "SqlUser").Bio));
 
-        Act(() => page.Find("textarea").Change("select * from NoSuchTable"));
-        Act(() => page.Find("button").Click());
-        await NotificationJobTests.Eventually(() => Assert.Contains("Error running query", Alerts));
-        page.WaitForAssertion(() => Assert.Contains("no such table", page.Markup), Wait);
+        await ChangeAsync(page, () => page.Find("textarea"), "select * from NoSuchTable");
+        await ClickAsync(page, () => page.Find("button"));
+        await EventuallyAsync(() => Assert.Contains("Error running query", Alerts));
+        page.WaitForAssertion(() => Assert.Contains("no such table", page.Markup));
 
         await SignInAsync("sql.user@example.com");
-        Act(() => page.Find("textarea").Change("delete from Accounts"));
-        Act(() => page.Find("button").Click());
-        await NotificationJobTests.Eventually(() => Assert.Equal(2, Alerts.Count(a => a == "Error running query")));
+        await ChangeAsync(page, () => page.Find("textarea"), "delete from Accounts");
+        await ClickAsync(page, () => page.Find("button"));
+        await EventuallyAsync(() => Assert.Equal(2, Alerts.Count(a => a == "Error running query")));
         Assert.True(Api.WithDb(db => db.Accounts.Count()) >= 2);
     }
 
@@ -118,7 +114,7 @@ public class AdminToolJobTests : ClientTestBase
         });
         await SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
         var page = Render<Kick_Events.Pages.Admin_Pages.OverwatchStats>();
-        page.WaitForAssertion(() => Assert.Contains("TankMain (Tank#1234)", page.Markup), Wait);
+        page.WaitForAssertion(() => Assert.Contains("TankMain (Tank#1234)", page.Markup));
         Assert.Equal(new[] { "TankMain (Tank#1234)", "diamond", "", "gold" }, page.FindAll("tr td").Select(td => td.TextContent));
     }
 }

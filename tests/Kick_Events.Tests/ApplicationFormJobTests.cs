@@ -17,8 +17,6 @@ namespace Kick_Events.Tests;
 public class ApplicationFormJobTests : ClientTestBase
 {
     private readonly HttpListener relay = new();
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
     public ApplicationFormJobTests(ApiFactory api) : base(api)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -81,7 +79,7 @@ public class ApplicationFormJobTests : ClientTestBase
         await CreateAccountAsync(email, platformUsername: "plat" + form.Name.ToLower());
         await SignInAsync(email);
         var page = Render(b => { b.OpenComponent(0, form); b.CloseComponent(); });
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll("input[disabled]"), i => i.GetAttribute("value") == form.Name.ToLower()), Wait);
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("input[disabled]"), i => i.GetAttribute("value") == form.Name.ToLower()));
         var before = Received().Count;
 
         // Send only submits the form, so a form the browser's validation stops posts nothing.
@@ -90,19 +88,19 @@ public class ApplicationFormJobTests : ClientTestBase
 
         const string fields = "input:not([disabled]):not([type=checkbox]), textarea";
         for (var i = 0; i < page.FindAll(fields).Count; i++)
-            Act(() => page.FindAll(fields)[i].Change("Typed answer"));
+            await ChangeAsync(page, () => page.FindAll(fields)[i], "Typed answer");
         for (var i = 0; i < page.FindAll("select").Count; i++)
-            Act(() => page.FindAll("select")[i].Change(page.FindAll("select")[i].QuerySelectorAll("option")[1].GetAttribute("value")));
+            await ChangeAsync(page, () => page.FindAll("select")[i], page.FindAll("select")[i].QuerySelectorAll("option")[1].GetAttribute("value"));
         if (page.FindAll("form").Count > 0)
-            Act(() => page.Find("form").Submit());
+            await SubmitAsync(page);
         else
-            Act(() => page.FindAll("button").Single(b => b.TextContent.Trim() == "Send").Click());
+            await ClickAsync(page, () => page.FindAll("button").Single(b => b.TextContent.Trim() == "Send"));
 
-        await NotificationJobTests.Eventually(() => Assert.Equal(before + 1, Received().Count));
+        await EventuallyAsync(() => Assert.Equal(before + 1, Received().Count));
         var body = Received().Last();
         Assert.Contains("Typed answer", body);
         Assert.Contains(form.Name.ToLower(), body);
-        await NotificationJobTests.Eventually(() => Assert.Contains(JSInterop.Invocations["alert"], c => (string)c.Arguments[0] == confirmation));
+        await EventuallyAsync(() => Assert.Contains(JSInterop.Invocations["alert"], c => (string)c.Arguments[0] == confirmation));
         Assert.Equal("http://localhost/", Services.GetRequiredService<NavigationManager>().Uri);
         if (form == typeof(Report))
             Assert.Contains($"Platform Username: plat{form.Name.ToLower()}", body);

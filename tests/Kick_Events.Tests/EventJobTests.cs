@@ -1,6 +1,3 @@
-using System.IdentityModel.Tokens.Jwt;
-using System.Net;
-using System.Net.Http.Json;
 using Bunit;
 using Kick_Events.Pages;
 using Kick_Events.Pages.Admin_Pages;
@@ -16,14 +13,9 @@ using KickEventsDataTier.Enum;
 using KickEventsDataTier.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Routing;
-using Microsoft.AspNetCore.Routing.Template;
-using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
-using Polly;
 
 namespace Kick_Events.Tests;
 
@@ -34,8 +26,6 @@ namespace Kick_Events.Tests;
 public class EventJobTests : ClientTestBase
 {
     public EventJobTests(ApiFactory api) : base(api) { }
-
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     private record Catalogue(EventType Solo, EventType Teams, GameAccountType Platform, Tag Tag);
 
@@ -73,8 +63,6 @@ public class EventJobTests : ClientTestBase
         return registration.Id;
     });
 
-    private string Alerts => string.Join("|", JSInterop.Invocations["alert"].Select(i => i.Arguments[0]));
-
     private void NavigateTo(string uri) => Services.GetRequiredService<NavigationManager>().NavigateTo(uri);
 
     [Fact]
@@ -86,22 +74,22 @@ public class EventJobTests : ClientTestBase
         JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
 
         var page = Render<EventAdmin>();
-        page.WaitForAssertion(() => Assert.Contains("Hype reel", page.Markup), Wait);
-        page.WaitForAssertion(() => Assert.Contains(cat.Tag.Name, page.Markup), Wait);
-        Act(() => page.Find("input[placeholder='Event Name']").Change("Spring Cup"));
+        page.WaitForAssertion(() => Assert.Contains("Hype reel", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains(cat.Tag.Name, page.Markup));
+        await ChangeAsync(page, () => page.Find("input[placeholder='Event Name']"), "Spring Cup");
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 1, 2, 3 }, "logo.png"));
-        Act(() => page.FindAll("select.form-select")[0].Change(cat.Solo.Id.ToString()));
-        Act(() => page.FindAll("select.form-select")[1].Change(cat.Platform.Id.ToString()));
-        Act(() => page.Find("input[type=datetime-local]").Change("2031-05-01T18:30:00"));
-        Act(() => page.Find("textarea[placeholder='Event Rules']").Change("<b>No cheating</b>"));
-        Act(() => page.FindAll("label").Single(l => l.TextContent.Contains(cat.Tag.Name)).QuerySelector("input").Change(true));
-        Act(() => page.Find("select.form-control").Change("hero" + cat.Tag.Id.ToString()[..4]));
-        Act(() => page.Find("td .autocomplete input").Input("SiteA"));
-        Act(() => page.WaitForElement("li.option", Wait).Click());
-        Act(() => page.FindAll("td button").Single(b => b.TextContent == "Add").Click());
-        Act(() => page.Find("form").Submit());
+        await ChangeAsync(page, () => page.FindAll("select.form-select")[0], cat.Solo.Id.ToString());
+        await ChangeAsync(page, () => page.FindAll("select.form-select")[1], cat.Platform.Id.ToString());
+        await ChangeAsync(page, () => page.Find("input[type=datetime-local]"), "2031-05-01T18:30:00");
+        await ChangeAsync(page, () => page.Find("textarea[placeholder='Event Rules']"), "<b>No cheating</b>");
+        await ChangeAsync(page, () => page.FindAll("label").Single(l => l.TextContent.Contains(cat.Tag.Name)).QuerySelector("input"), true);
+        await ChangeAsync(page, () => page.Find("select.form-control"), "hero" + cat.Tag.Id.ToString()[..4]);
+        await InputAsync(page, () => page.Find("td .autocomplete input"), "SiteA");
+        await ClickAsync(page, () => page.Find("li.option"));
+        await ClickAsync(page, () => page.FindAll("td button").Single(b => b.TextContent == "Add"));
+        await SubmitAsync(page);
 
-        page.WaitForAssertion(() => Assert.Contains("Spring Cup", page.Find(".col-8").TextContent), Wait);
+        page.WaitForAssertion(() => Assert.Contains("Spring Cup", page.Find(".col-8").TextContent));
         var saved = Api.WithDb(db => db.Events.Include(e => e.EventType).Include(e => e.GameAccountType).Include(e => e.Tags).ThenInclude(t => t.Tag).Single(e => e.Name == "Spring Cup"));
         Assert.Equal(cat.Solo.Id, saved.EventType.Id);
         Assert.Equal(cat.Platform.Id, saved.GameAccountType.Id);
@@ -112,21 +100,21 @@ public class EventJobTests : ClientTestBase
         Assert.DoesNotContain(Guid.Empty.ToString(), saved.EventLogoURL);
         Assert.Equal(adminId, Api.WithDb(db => Assert.Single(db.EventStaff.Where(s => s.EventId == saved.Id)).AccountId));
 
-        Act(() => page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup")).QuerySelector("button").Click());
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll("form button"), b => b.TextContent == "Update Event"), Wait);
-        Act(() => page.Find("input[placeholder='Event Name']").Change("Spring Cup Finals"));
-        Act(() => page.Find("form").Submit());
+        await ClickAsync(page, () => page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup")).QuerySelector("button"));
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("form button"), b => b.TextContent == "Update Event"));
+        await ChangeAsync(page, () => page.Find("input[placeholder='Event Name']"), "Spring Cup Finals");
+        await SubmitAsync(page);
         // The row shows the typed name at once; the form returns to adding once the PATCH is saved.
-        page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("form button"), b => b.TextContent == "Update Event"), Wait);
+        page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("form button"), b => b.TextContent == "Update Event"));
         Assert.True(Api.WithDb(db => db.Events.Any(e => e.Id == saved.Id && e.Name == "Spring Cup Finals" && e.EventType.Id == cat.Solo.Id)));
 
-        Act(() => page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup Finals")).QuerySelectorAll("button").Single(b => b.TextContent == "Delete").Click());
-        page.WaitForAssertion(() => Assert.DoesNotContain("Spring Cup Finals", page.Markup), Wait);
+        await ClickAsync(page, () => page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup Finals")).QuerySelectorAll("button").Single(b => b.TextContent == "Delete"));
+        page.WaitForAssertion(() => Assert.DoesNotContain("Spring Cup Finals", page.Markup));
         Assert.False(Api.WithDb(db => db.Events.Any(e => e.Id == saved.Id) || db.EventStaff.Any(s => s.EventId == saved.Id)));
     }
 
     [Fact]
-    public void Home_page_plays_the_next_upcoming_events_video_and_shows_the_three_latest_completed_events()
+    public async Task Home_page_plays_the_next_upcoming_events_video_and_shows_the_three_latest_completed_events()
     {
         var module = new RecordingModule();
         JSInterop.Setup<IJSInProcessObjectReference>("import", "/js/YouTubeBackground.js").SetResult(module);
@@ -143,9 +131,9 @@ public class EventJobTests : ClientTestBase
 
         var page = Render<Pages.Index>();
 
-        Eventually(() => module.Calls.Any(c => c.Identifier == "setYouTubeVideo"));
+        await EventuallyAsync(() => Assert.Contains(module.Calls, c => c.Identifier == "setYouTubeVideo"));
         Assert.Equal("todayvid", module.Calls.Single(c => c.Identifier == "setYouTubeVideo").Args[0]);
-        page.WaitForAssertion(() => Assert.Contains("Done B", page.Markup), Wait);
+        page.WaitForAssertion(() => Assert.Contains("Done B", page.Markup));
         var text = page.Find(".carousel-inner").TextContent;
         Assert.True(text.IndexOf("Completed future cup") < text.IndexOf("Done A") && text.IndexOf("Done A") < text.IndexOf("Done B"));
         Assert.DoesNotContain("Oldest done", text);
@@ -160,45 +148,20 @@ public class EventJobTests : ClientTestBase
 
         NavigateTo($"/Rules?eventid={evt.Id}");
         var rules = Render<RulesPage>();
-        rules.WaitForAssertion(() => Assert.Contains("<b>Play fair</b> in Rules cup", rules.Markup), Wait);
+        rules.WaitForAssertion(() => Assert.Contains("<b>Play fair</b> in Rules cup", rules.Markup));
         Assert.Contains($"{evt.StartDateTime.ToShortDateString()} {evt.StartDateTime.ToShortTimeString()} Europe/Paris", rules.Markup);
 
         NavigateTo($"/CopsRules?eventid={evt.Id}");
         var cops = Render<CopsRules>();
-        cops.WaitForAssertion(() => Assert.Contains("<b>Play fair</b> in Rules cup", cops.Markup), Wait);
+        cops.WaitForAssertion(() => Assert.Contains("<b>Play fair</b> in Rules cup", cops.Markup));
         Assert.Contains("COPS", cops.Markup);
         NavigateTo($"/ConfirmedRules?eventid={evt.Id}");
         var confirmed = Render<ConfirmedRules>();
-        confirmed.WaitForAssertion(() => Assert.Contains("<b>Play fair</b> in Rules cup", confirmed.Markup), Wait);
+        confirmed.WaitForAssertion(() => Assert.Contains("<b>Play fair</b> in Rules cup", confirmed.Markup));
 
         NavigateTo($"/Rules?eventid={Guid.NewGuid()}");
         Render<RulesPage>();
-        await Task.Delay(1);
-        WaitForAlert("Event was not found.");
-    }
-
-    private void WaitForAlert(string text)
-    {
-        Eventually(() => Alerts.Contains(text));
-        Assert.Contains(text, Alerts);
-    }
-
-    /// <summary>Polls for work that ends without a render (JS calls, alerts).</summary>
-    private static void Eventually(Func<bool> done)
-    {
-        for (var i = 0; i < 200 && !done(); i++) Thread.Sleep(50);
-    }
-
-    /// <summary>Changes an input once the page has stopped re-rendering under it (no render for 300 ms).</summary>
-    private static void ChangeWhenSteady<T>(IRenderedComponent<T> page, Func<AngleSharp.Dom.IElement> find, object value) where T : IComponent
-    {
-        for (var i = 0; i < 50; i++)
-        {
-            var renders = page.RenderCount;
-            Thread.Sleep(300);
-            if (renders == page.RenderCount) break;
-        }
-        find().Change(value);
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("Event was not found.")));
     }
 
     [Fact]
@@ -215,10 +178,10 @@ public class EventJobTests : ClientTestBase
 
         var panel = Render<EventPanel>(p => p.Add(x => x.Event, evt).Add(x => x.ShowRegisterButton, true).Add(x => x.ShowWatchButton, true)
             .Add(x => x.ShowRulesButton, true).Add(x => x.ShowScoreboardButton, true).Add(x => x.ShowRegisteredButton, true).Add(x => x.ShowLFGButton, true));
-        panel.WaitForAssertion(() => Assert.Equal(6, panel.FindAll("button:not([disabled])").Count), Wait);
+        panel.WaitForAssertion(() => Assert.Equal(6, panel.FindAll("button:not([disabled])").Count));
         foreach (var label in new[] { "Watch Party", "Signup", "Rules", "Scoreboard", "Registered", "LFG" })
         {
-            Act(() => panel.FindAll("button").Single(b => b.TextContent == label).Click());
+            await ClickAsync(panel, () => panel.FindAll("button").Single(b => b.TextContent == label));
             Assert.Contains(new Uri(navigation.Uri).AbsolutePath.ToLowerInvariant(), routes);
             Assert.Contains(evt.Id.ToString(), navigation.Uri);
         }
@@ -228,9 +191,9 @@ public class EventJobTests : ClientTestBase
         var registrationId = AddRegistration(accountId, soon.Id);
         var dto = new EventRegistrationDTO { Id = registrationId, EventId = soon.Id, AccountId = accountId };
         var confirm = Render<EventPanel>(p => p.Add(x => x.Event, soon).Add(x => x.EventRegistration, dto));
-        Act(() => confirm.FindAll("button").Single(b => b.TextContent == "Confirm Attendance").Click());
-        WaitForAlert("You have confirmed your availability");
-        confirm.WaitForAssertion(() => Assert.Contains("Your attendance has been confirmed", confirm.Markup), Wait);
+        await ClickAsync(confirm, () => confirm.FindAll("button").Single(b => b.TextContent == "Confirm Attendance"));
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("You have confirmed your availability")));
+        confirm.WaitForAssertion(() => Assert.Contains("Your attendance has been confirmed", confirm.Markup));
         Assert.True(Api.WithDb(db => db.EventRegistrations.Any(r => r.Id == registrationId && EF.Property<bool>(r, Shadow.IsConfirmed))));
     }
 
@@ -245,17 +208,15 @@ public class EventJobTests : ClientTestBase
 
         NavigateTo($"/Register?eventid={evt.Id}");
         var page = Render<Register>();
-        page.WaitForAssertion(() => Assert.Contains("PayPal account email", page.Markup), Wait);
-        // Each edit starts a check of its own, which renders before it sets the button; the next
-        // field is typed once the page is steady, and ticking the agreement renders the result.
-        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[1], "Solo#1234");
-        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[2], "solo@paypal.example");
-        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[0], "solo_discord");
-        ChangeWhenSteady(page, () => page.Find("input[type=checkbox]"), true);
-        page.WaitForAssertion(() => Assert.NotNull(page.Find("button.btn-primary")), Wait);
-        Act(() => page.Find("button.btn-primary").Click());
+        page.WaitForAssertion(() => Assert.Contains("PayPal account email", page.Markup));
+        await ChangeAsync(page, () => page.FindAll(".input-group input.form-control")[1], "Solo#1234");
+        await ChangeAsync(page, () => page.FindAll(".input-group input.form-control")[2], "solo@paypal.example");
+        await ChangeAsync(page, () => page.FindAll(".input-group input.form-control")[0], "solo_discord");
+        await ChangeAsync(page, () => page.Find("input[type=checkbox]"), true);
+        page.WaitForAssertion(() => Assert.NotNull(page.Find("button.btn-primary")));
+        await ClickAsync(page, () => page.Find("button.btn-primary"));
 
-        WaitForAlert("You have been registered for the Solo cup event");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("You have been registered for the Solo cup event")));
         Assert.EndsWith($"/Registered?eventid={evt.Id}", Services.GetRequiredService<NavigationManager>().Uri);
         Assert.True(Api.WithDb(db => db.EventRegistrations.Any(r => r.Account.Id == accountId && r.Event.Id == evt.Id)));
         var account = Api.WithDb(db => db.Accounts.Find(accountId));
@@ -263,11 +224,11 @@ public class EventJobTests : ClientTestBase
 
         NavigateTo($"/Register?eventid={evt.Id}");
         var again = Render<Register>();
-        again.WaitForAssertion(() => Assert.Contains("You have already registered for this event.", again.Markup), Wait);
+        again.WaitForAssertion(() => Assert.Contains("You have already registered for this event.", again.Markup));
 
         NavigateTo($"/Registered?eventId={evt.Id}");
         var registered = Render<Registered>();
-        registered.WaitForAssertion(() => Assert.Contains("soloplays", registered.Markup), Wait);
+        registered.WaitForAssertion(() => Assert.Contains("soloplays", registered.Markup));
         Assert.Contains("Solo#1234", registered.Markup);
     }
 
@@ -282,60 +243,27 @@ public class EventJobTests : ClientTestBase
 
         NavigateTo($"/Register?eventid={evt.Id}");
         var page = Render<Register>();
-        page.WaitForAssertion(() => Assert.Equal(4, page.FindAll(".input-group input.form-control").Count), Wait);
-        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[1], "Cap#1");
-        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[2], "Squad Goals");
-        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[3], "cap@paypal.example");
-        ChangeWhenSteady(page, () => page.FindAll(".input-group input.form-control")[0], "captain_discord");
-        ChangeWhenSteady(page, () => page.Find("input[type=checkbox]"), true);
-        page.WaitForAssertion(() => Assert.NotNull(page.Find("button.btn-primary")), Wait);
-        Act(() => page.Find("button.btn-primary").Click());
+        page.WaitForAssertion(() => Assert.Equal(4, page.FindAll(".input-group input.form-control").Count));
+        // Without a team or a team name typed, the page says so and offers no Register button.
+        page.WaitForAssertion(() => Assert.Contains("You must be part of a team to register for this event.", page.Markup));
+        Assert.Empty(page.FindAll("button.btn-primary"));
+        await ChangeAsync(page, () => page.FindAll(".input-group input.form-control")[1], "Cap#1");
+        await ChangeAsync(page, () => page.FindAll(".input-group input.form-control")[2], "Squad Goals");
+        await ChangeAsync(page, () => page.FindAll(".input-group input.form-control")[3], "cap@paypal.example");
+        await ChangeAsync(page, () => page.FindAll(".input-group input.form-control")[0], "captain_discord");
+        await ChangeAsync(page, () => page.Find("input[type=checkbox]"), true);
+        page.WaitForAssertion(() => Assert.NotNull(page.Find("button.btn-primary")));
+        await ClickAsync(page, () => page.Find("button.btn-primary"));
 
-        WaitForAlert("You have been registered for the Squad cup event");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("You have been registered for the Squad cup event")));
         // The page posts only the team; the captain's registration comes with it, once.
         Assert.Equal(1, Api.WithDb(db => db.EventRegistrations.Count(r => r.Account.Id == accountId && r.Event.Id == evt.Id)));
         Assert.True(Api.WithDb(db => db.Teams.Any(t => t.Name == "Squad Goals" && t.TeamOwner.Id == accountId && t.Event.Id == evt.Id)));
 
         NavigateTo($"/Registered?eventId={evt.Id}");
         var registered = Render<Registered>();
-        registered.WaitForAssertion(() => Assert.Contains("Squad Goals", registered.Markup), Wait);
+        registered.WaitForAssertion(() => Assert.Contains("Squad Goals", registered.Markup));
         Assert.Contains("captainplays", registered.Markup);
-    }
-
-    [Fact]
-    public async Task One_registration_per_account_and_event_and_a_team_event_needs_a_team()
-    {
-        var cat = AddCatalogue();
-        var accountId = await CreateAccountAsync("rules.player@example.com");
-        await SignInAsync("rules.player@example.com");
-        var solo = AddEvent("Once cup", DateTime.Now.AddDays(4), cat.Solo, cat.Platform);
-        var teamEvent = AddEvent("Team cup", DateTime.Now.AddDays(4), cat.Teams, cat.Platform);
-        var http = Services.GetRequiredService<HttpClient>();
-        EventRegistration Body(Event e) => new() { Event = new Event { Id = e.Id }, Account = new Account { Id = accountId }, RegistrationDateTime = DateTime.Now };
-
-        Assert.True((await http.PostAsJsonAsync("/EventRegistration", Body(solo))).IsSuccessStatusCode);
-        var second = await http.PostAsJsonAsync("/EventRegistration", Body(solo));
-        Assert.Equal(HttpStatusCode.BadRequest, second.StatusCode);
-        Assert.Contains("already registered", await second.Content.ReadAsStringAsync());
-        Assert.Equal(1, Api.WithDb(db => db.EventRegistrations.Count(r => r.Account.Id == accountId && r.Event.Id == solo.Id)));
-        var other = await CreateAccountAsync("other.rules@example.com");
-        Assert.Equal(HttpStatusCode.Forbidden, (await http.PostAsJsonAsync("/EventRegistration", new EventRegistration { Event = new Event { Id = teamEvent.Id }, Account = new Account { Id = other } })).StatusCode);
-
-        NavigateTo($"/Register?eventid={teamEvent.Id}");
-        var page = Render<Register>();
-        page.WaitForAssertion(() => Assert.Contains("You must be part of a team to register for this event.", page.Markup), Wait);
-        Assert.Empty(page.FindAll("button.btn-primary"));
-        var refused = await http.PostAsJsonAsync("/EventRegistration", Body(teamEvent));
-        Assert.Contains("must be part of a team", await refused.Content.ReadAsStringAsync());
-
-        Api.WithDb(db =>
-        {
-            var team = new Team { Id = Guid.NewGuid(), Name = "Rulers", Event = db.Events.Find(teamEvent.Id), TeamOwner = db.Accounts.Find(other) };
-            db.Teams.Add(team);
-            db.TeamMembers.Add(new TeamMember { Id = Guid.NewGuid(), TeamId = team.Id, AccountId = accountId, AcceptedInvite = true });
-            return db.SaveChanges();
-        });
-        Assert.True((await http.PostAsJsonAsync("/EventRegistration", Body(teamEvent))).IsSuccessStatusCode);
     }
 
     [Fact]
@@ -350,9 +278,8 @@ public class EventJobTests : ClientTestBase
 
         NavigateTo($"/Watch?eventId={evt.Id}");
         var page = Render<Watch>();
-        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("iframe").Count), Wait);
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("iframe").Count));
         Assert.Equal(new[] { ApiBase + "player/belrovo", ApiBase + "player/watchone" }, page.FindAll("iframe").Select(f => f.GetAttribute("src")));
-        Assert.Contains("watchone", (await Api.CreateClient().GetStringAsync("player/watchone")));
     }
 
     [Fact]

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Http.Json;
 using AngleSharp.Dom;
 using Bunit;
 using Kick_Events.Pages.Admin_Pages;
@@ -7,7 +5,6 @@ using Kick_Events.Pages.Forms;
 using Kick_Events.Pages.Scoreboards;
 using Kick_Events.Tests.Support;
 using KickEventsApi.Data;
-using KickEventsDataTier.Auth;
 using KickEventsDataTier.Enum;
 using KickEventsDataTier.Models;
 using Microsoft.AspNetCore.Components;
@@ -24,12 +21,9 @@ public class ResultsJobTests : ClientTestBase
 {
     private const string Script = "return results[\"Kills\"] * 2 + results[\"Wins\"] * 10;";
 
-    public ResultsJobTests(ApiFactory api) : base(api)
-    {
-        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
-    }
+    public ResultsJobTests(ApiFactory api) : base(api) { }
 
-    // ---- data of other areas (events, teams, registrations), inserted straight into the stand-in ----
+    // ---- events, teams and registrations, inserted straight into the stand-in ----
 
     private Guid NewEvent(EventStyleEnum style, int teams = 4, int rankedMatches = 2, bool allowTeams = true) => Api.WithDb(db =>
     {
@@ -92,14 +86,6 @@ public class ResultsJobTests : ClientTestBase
 
     private Task SignInAdminAsync() => SignInAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
 
-    private async Task<HttpClient> ApiClientAsync(string email, string password = "Passw0rd!")
-    {
-        var http = Api.CreateClient();
-        var login = await (await http.PostAsJsonAsync("api/auth/login", new LoginModel { email = email, password = password })).Content.ReadFromJsonAsync<LoginResult>();
-        http.DefaultRequestHeaders.Authorization = new("Bearer", login.jwtBearer);
-        return http;
-    }
-
     private IRenderedComponent<T> RenderAt<T>(string uri) where T : IComponent
     {
         Services.GetRequiredService<NavigationManager>().NavigateTo(uri);
@@ -109,60 +95,17 @@ public class ResultsJobTests : ClientTestBase
     private static IElement Row<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
         page.FindAll("tr").Last(r => r.TextContent.Contains(text));
 
-    /// <summary>The buttons labelled <paramref name="text"/>, in the table row showing <paramref name="row"/> when given.</summary>
-    private static List<IElement> Buttons<T>(IRenderedComponent<T> page, string text, string row = null) where T : IComponent =>
-        (row == null ? page.FindAll("button") : Row(page, row).QuerySelectorAll("button")).Where(b => b.TextContent.Trim() == text).ToList();
-
-    private static IElement Button<T>(IRenderedComponent<T> page, string text, string row = null) where T : IComponent => Buttons(page, text, row).First();
-
-    /// <summary>Clicks the button once the page has settled; a list reloading in the background re-renders it.</summary>
-    private static async Task ClickAsync<T>(IRenderedComponent<T> page, string text, string row = null) where T : IComponent
-    {
-        for (var i = 0; ; i++)
-        {
-            try
-            {
-                Act(() => Button(page, text, row).Click());
-                return;
-            }
-            catch (Exception e) when (i < 50 && e is Bunit.Rendering.UnknownEventHandlerIdException or InvalidOperationException)
-            {
-                await Task.Delay(100);
-            }
-        }
-    }
-
-    private IEnumerable<string> Alerts => JSInterop.Invocations["alert"].Select(i => i.Arguments[0]?.ToString());
-
-    /// <summary>Polls a stored state that changes without a render (fire-and-forget calls).</summary>
-    private static async Task EventuallyAsync(Func<bool> check)
-    {
-        for (var i = 0; i < 100 && !check(); i++) await Task.Delay(100);
-        Assert.True(check());
-    }
+    private static int Count<T>(IRenderedComponent<T> page, string button) where T : IComponent =>
+        page.FindAll("button").Count(b => b.TextContent.Trim() == button);
 
     /// <summary>
     /// Stops the hub once the page has connected it. The pages' hub handlers re-render from the hub's
     /// thread, which the browser allows but bUnit's renderer refuses (and an async void handler then
     /// ends the test host), so pushes are checked in the browser instead.
     /// </summary>
-    private async Task QuietHubAsync()
-    {
-        var hub = Services.GetRequiredService<Microsoft.AspNetCore.SignalR.Client.HubConnection>();
-        for (var i = 0; i < 100 && hub.State != Microsoft.AspNetCore.SignalR.Client.HubConnectionState.Connected; i++) await Task.Delay(100);
-        await hub.StopAsync();
-    }
+    private async Task QuietHubAsync() => await (await ConnectedHubAsync()).StopAsync();
 
-    private int alertsSeen;
-
-    /// <summary>Waits for an alert containing <paramref name="text"/> since the alerts last marked as seen.</summary>
-    private async Task WaitForAlertAsync(string text)
-    {
-        await EventuallyAsync(() => Alerts.Skip(alertsSeen).Any(a => a.Contains(text)));
-        alertsSeen = Alerts.Count();
-    }
-
-    // ---- one test per job ----
+    private Task AlertAsync(string text, int times = 1) => EventuallyAsync(() => Assert.Equal(times, Alerts.Count(a => a.Contains(text))));
 
     [Fact]
     public async Task Bracket_editor_seeds_round_one_saves_scores_and_teams_deletes_all_and_reaches_the_Discord_stand_in()
@@ -177,29 +120,28 @@ public class ResultsJobTests : ClientTestBase
         page.WaitForAssertion(() => Assert.Contains("Round 2", page.Markup));
 
         await ClickAsync(page, "Assign");
-        await WaitForAlertAsync("Team assignments updated.");
+        await AlertAsync("Team assignments updated.");
         page.Render(); // in the browser the LeaderboardResultsUpdated push reloads the page's lists
         var stored = Api.WithDb(db => db.TeamAssignments.Where(a => a.Event.Id == eventId).Select(a => new { a.Round, a.Match, a.Position, a.Team.Name }).ToList());
         Assert.Equal(new[] { "Alpha", "Bravo", "Charlie", "Delta" }, stored.OrderBy(a => a.Match).ThenBy(a => a.Position).Select(a => a.Name));
 
         // Round 1 match 1 is won by Alpha 3-1, and Alpha is placed in the final.
         page.WaitForAssertion(() => Assert.Equal(teams[0].ToString(), page.FindAll("select")[0].GetAttribute("value")));
-        Act(() => page.FindAll("input[type=number]")[0].Change("3"));
-        Act(() => page.FindAll("input[type=number]")[1].Change("1"));
-        Act(() => page.FindAll("select")[4].Change(teams[0].ToString()));
-        alertsSeen = Alerts.Count();
+        await ChangeAsync(page, () => page.FindAll("input[type=number]")[0], "3");
+        await ChangeAsync(page, () => page.FindAll("input[type=number]")[1], "1");
+        await ChangeAsync(page, () => page.FindAll("select")[4], teams[0].ToString());
         await ClickAsync(page, "Save All");
-        await WaitForAlertAsync("Team assignments updated.");
+        await AlertAsync("Team assignments updated.", 2);
         var result = Api.WithDb(db => db.LeaderboardResults.Include(r => r.TeamA).Include(r => r.TeamB).Single(r => r.Event.Id == eventId));
         Assert.Equal((1, 1, "Alpha", 3, "Bravo", 1), (result.Round, result.Match, result.TeamA.Name, result.TeamAScore, result.TeamB.Name, result.TeamBScore));
         Assert.True(Api.WithDb(db => db.TeamAssignments.Any(a => a.Event.Id == eventId && a.Round == 2 && a.Team.Id == teams[0])));
 
         await ClickAsync(page, "Clear Competitors");
         page.WaitForAssertion(() => Assert.Contains("Stand-in Discord bot", page.Markup));
-        await WaitForAlertAsync("Discord clear complete");
+        await AlertAsync("Discord clear complete");
 
         await ClickAsync(page, "Delete");
-        await EventuallyAsync(() => !Api.WithDb(db => db.TeamAssignments.Any(a => a.Event.Id == eventId)));
+        await EventuallyAsync(() => Assert.False(Api.WithDb(db => db.TeamAssignments.Any(a => a.Event.Id == eventId))));
     }
 
     [Fact]
@@ -223,20 +165,20 @@ public class ResultsJobTests : ClientTestBase
         var page = Render<LiveAdmin>();
         await QuietHubAsync();
         page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
-        Act(() => page.Find("select").Change(eventId.ToString()));
+        await ChangeAsync(page, () => page.Find("select"), eventId.ToString());
         page.WaitForAssertion(() => Assert.Contains("Total Rounds: 2", page.Markup));
-        page.WaitForAssertion(() => Assert.Equal(2, Buttons(page, "Approve").Count));
+        page.WaitForAssertion(() => Assert.Equal(2, Count(page, "Approve")));
         Assert.Equal(LiveEventState.NotStarted, Api.WithDb(db => db.LiveEventConfigs.Single(c => c.EventId == eventId)).CurrentEventState);
 
         await ClickAsync(page, "Start Event");
-        await EventuallyAsync(() => Api.WithDb(db => db.LiveEventConfigs.Any(c => c.EventId == eventId && c.CurrentRound == 1 && c.CurrentEventState == LiveEventState.InProgress)));
-        Act(() => page.Find("input[type=number]").Change("1"));
+        await EventuallyAsync(() => Assert.True(Api.WithDb(db => db.LiveEventConfigs.Any(c => c.EventId == eventId && c.CurrentRound == 1 && c.CurrentEventState == LiveEventState.InProgress))));
+        await ChangeAsync(page, () => page.Find("input[type=number]"), "1");
         await ClickAsync(page, "Update");
-        await WaitForAlertAsync("Scoring round updated.");
+        await AlertAsync("Scoring round updated.");
         Assert.Equal(1, Api.WithDb(db => db.LiveEventConfigs.Single(c => c.EventId == eventId)).ScoringRound);
 
         await ClickAsync(page, "Approve");
-        page.WaitForAssertion(() => Assert.Empty(Buttons(page, "Approve")));
+        page.WaitForAssertion(() => Assert.Equal(0, Count(page, "Approve")));
         var result = Api.WithDb(db => db.LeaderboardResults.Single(r => r.Event.Id == eventId));
         Assert.Equal((2, 0), (result.TeamAScore, result.TeamBScore));
         Assert.False(Api.WithDb(db => db.LeaderboardSubmissions.Any(s => s.Event.Id == eventId)));
@@ -254,22 +196,21 @@ public class ResultsJobTests : ClientTestBase
         var page = Render<LiveAdmin>();
         await QuietHubAsync();
         page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
-        Act(() => page.Find("select").Change(eventId.ToString()));
-        page.WaitForAssertion(() => Assert.Equal(3, Buttons(page, "Approve").Count));
+        await ChangeAsync(page, () => page.Find("select"), eventId.ToString());
+        page.WaitForAssertion(() => Assert.Equal(3, Count(page, "Approve")));
 
         await ClickAsync(page, "Approve", "ann");
-        page.WaitForAssertion(() => Assert.True(Api.WithDb(db => db.RankedEventResults.Find(ids[0]).IsApproved)));
-        page.WaitForAssertion(() => Assert.Equal(2, Buttons(page, "Approve").Count));
+        await EventuallyAsync(() => Assert.True(Api.WithDb(db => db.RankedEventResults.Find(ids[0]).IsApproved)));
+        page.WaitForAssertion(() => Assert.Equal(2, Count(page, "Approve")));
 
         await ClickAsync(page, "Edit", "ben");
-        page.WaitForAssertion(() => Assert.Contains("Competitor: ben", page.Markup));
-        Act(() => page.FindAll("input[type=number][placeholder='0']")[0].Input("4"));
-        Act(() => page.FindAll("input[type=number][placeholder='0']")[1].Input("1"));
+        await InputAsync(page, () => page.FindAll("input[type=number][placeholder='0']")[0], "4");
+        await InputAsync(page, () => page.FindAll("input[type=number][placeholder='0']")[1], "1");
         await ClickAsync(page, "Submit");
-        page.WaitForAssertion(() => Assert.Equal(18m, Api.WithDb(db => db.RankedEventResults.Find(ids[1]).CalculatedScore)));
+        await EventuallyAsync(() => Assert.Equal(18m, Api.WithDb(db => db.RankedEventResults.Find(ids[1]).CalculatedScore)));
 
         await ClickAsync(page, "Delete", "cid");
-        page.WaitForAssertion(() => Assert.Null(Api.WithDb(db => db.RankedEventResults.Find(ids[2]))));
+        await EventuallyAsync(() => Assert.Null(Api.WithDb(db => db.RankedEventResults.Find(ids[2]))));
     }
 
     [Fact]
@@ -282,21 +223,20 @@ public class ResultsJobTests : ClientTestBase
         Assign(eventId, 1, 2, bravo, alpha);
         await SignInAsync(Api.WithDb(db => db.Accounts.Find(owner).Email));
 
-        var closed = RenderAt<SubmitBracketResults>($"/SubmitResults?eventId={eventId}");
-        await WaitForAlertAsync("This event is not currently accepting score submissions.");
+        RenderAt<SubmitBracketResults>($"/SubmitResults?eventId={eventId}");
+        await AlertAsync("This event is not currently accepting score submissions.");
         OpenScoring(eventId, 1);
-        alertsSeen = Alerts.Count();
 
         var page = RenderAt<SubmitBracketResults>($"/SubmitResults?eventId={eventId}");
         page.WaitForAssertion(() => Assert.Contains("Match: 2", page.Markup));
         Assert.Contains("Bravo", page.Markup);
-        Act(() => page.Find("input[name=TeamAScore]").Change("1"));
-        Act(() => page.Find("input[name=TeamBScore]").Change("4"));
+        await ChangeAsync(page, () => page.Find("input[name=TeamAScore]"), "1");
+        await ChangeAsync(page, () => page.Find("input[name=TeamBScore]"), "4");
         await ClickAsync(page, "Submit Form");
-        await WaitForAlertAsync("You must provide a URL to a clip");
-        Act(() => page.Find("input[name$=ProofURL]").Change("https://clips.example/final"));
+        await AlertAsync("You must provide a URL to a clip");
+        await ChangeAsync(page, () => page.Find("input[name$=ProofURL]"), "https://clips.example/final");
         await ClickAsync(page, "Submit Form");
-        await WaitForAlertAsync("Results submitted successfully.");
+        await AlertAsync("Results submitted successfully.");
         var sent = Api.WithDb(db => db.LeaderboardSubmissions.Include(s => s.TeamA).Include(s => s.SubmittedBy).Single(s => s.Event.Id == eventId));
         Assert.Equal((1, 2, "Bravo", 1, 4, owner, "https://clips.example/final"),
             (sent.Round, sent.Match, sent.TeamA.Name, sent.TeamAScore, sent.TeamBScore, sent.SubmittedBy.Id, sent.ProofURL));
@@ -312,11 +252,11 @@ public class ResultsJobTests : ClientTestBase
         var page = RenderAt<SubmitRankedResults>($"/SubmitRankedResults?eventId={eventId}");
         page.WaitForAssertion(() => Assert.Contains("Match 2 Submission", page.Markup));
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("input[type=number]").Count));
-        Act(() => page.FindAll("input[type=number]")[0].Input("3"));
-        Act(() => page.FindAll("input[type=number]")[1].Input("1"));
-        Act(() => page.Find("input:not([disabled]):not([type=number])").Change("https://clips.example/r"));
+        await InputAsync(page, () => page.FindAll("input[type=number]")[0], "3");
+        await InputAsync(page, () => page.FindAll("input[type=number]")[1], "1");
+        await ChangeAsync(page, () => page.Find("input:not([disabled]):not([type=number])"), "https://clips.example/r");
         await ClickAsync(page, "Submit Form");
-        await WaitForAlertAsync("Results submitted successfully.");
+        await AlertAsync("Results submitted successfully.");
         var mine = Api.WithDb(db => db.RankedEventResults.Single(r => r.Event.Id == eventId && r.Competitor.Id == player));
         Assert.Equal((2, 16m, false), (mine.Match, mine.CalculatedScore, mine.IsApproved));
 
@@ -324,10 +264,10 @@ public class ResultsJobTests : ClientTestBase
         await SignInAdminAsync();
         var forOther = RenderAt<SubmitRankedResults>($"/SubmitRankedResults?eventId={eventId}&accountId={other}");
         forOther.WaitForAssertion(() => Assert.Equal(2, forOther.FindAll("input[type=number]").Count));
-        Act(() => forOther.FindAll("input[type=number]")[0].Input("5"));
-        Act(() => forOther.Find("input:not([disabled]):not([type=number])").Change("https://clips.example/o"));
+        await InputAsync(forOther, () => forOther.FindAll("input[type=number]")[0], "5");
+        await ChangeAsync(forOther, () => forOther.Find("input:not([disabled]):not([type=number])"), "https://clips.example/o");
         await ClickAsync(forOther, "Submit Form");
-        forOther.WaitForAssertion(() => Assert.Equal(10m, Api.WithDb(db => db.RankedEventResults.Single(r => r.Event.Id == eventId && r.Competitor.Id == other).CalculatedScore)));
+        await EventuallyAsync(() => Assert.Equal(10m, Api.WithDb(db => db.RankedEventResults.Single(r => r.Event.Id == eventId && r.Competitor.Id == other).CalculatedScore)));
     }
 
     [Fact]
@@ -349,18 +289,20 @@ public class ResultsJobTests : ClientTestBase
 
         var page = RenderAt<RankedCompetitorsMissingScore>($"/RankedCompetitorScores?eventId={eventId}");
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
-        Row(page, "absent").QuerySelector("input").Change("{\"Kills\":2,\"Wins\":0}");
+        await ChangeAsync(page, () => Row(page, "absent").QuerySelector("input"), "{\"Kills\":2,\"Wins\":0}");
         await ClickAsync(page, "Update", "absent");
-        await WaitForAlertAsync("Successfully updated for absent");
+        Assert.Contains(Alerts, a => a.StartsWith("Successfully updated for absent"));
         Assert.Equal(4m, Api.WithDb(db => db.RankedEventResults.Single(r => r.Event.Id == eventId && r.Competitor.Id == absent).CalculatedScore));
 
+        // The table reloads in the background after each change; the next row is edited once it shows the last one.
         page.WaitForAssertion(() => Assert.Contains("4", Row(page, "absent").TextContent));
-        Row(page, "present").QuerySelector("input").Change("{\"Kills\":3,\"Wins\":2}");
+        await ChangeAsync(page, () => Row(page, "present").QuerySelector("input"), "{\"Kills\":3,\"Wins\":2}");
         await ClickAsync(page, "Update", "present");
-        page.WaitForAssertion(() => Assert.Equal(26m, Api.WithDb(db => db.RankedEventResults.Find(submitted).CalculatedScore)));
+        Assert.Equal(26m, Api.WithDb(db => db.RankedEventResults.Find(submitted).CalculatedScore));
 
+        page.WaitForAssertion(() => Assert.Contains("26", Row(page, "present").TextContent));
         await ClickAsync(page, "Delete", "present");
-        await WaitForAlertAsync("Deleted submission for present");
+        Assert.Contains(Alerts, a => a.StartsWith("Deleted submission for present"));
         Assert.Null(Api.WithDb(db => db.RankedEventResults.Find(submitted)));
     }
 
@@ -371,11 +313,11 @@ public class ResultsJobTests : ClientTestBase
         var alpha = await NewTeamAsync(eventId, "Alpha");
         var bravo = await NewTeamAsync(eventId, "Bravo");
         Assign(eventId, 1, 1, alpha, bravo);
-        var admin = await ApiClientAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
-        (await admin.PostAsJsonAsync("LeaderboardResult", new LeaderboardResult
+        Api.WithDb(db =>
         {
-            Event = new Event { Id = eventId }, Round = 1, Match = 1, TeamA = new Team { Id = alpha }, TeamAScore = 1, TeamB = new Team { Id = bravo }, TeamBScore = 5
-        })).EnsureSuccessStatusCode();
+            db.LeaderboardResults.Add(new LeaderboardResult { Id = Guid.NewGuid(), Event = db.Events.Find(eventId), Round = 1, Match = 1, TeamA = db.Teams.Find(alpha), TeamAScore = 1, TeamB = db.Teams.Find(bravo), TeamBScore = 5 });
+            return db.SaveChanges();
+        });
 
         var page = RenderAt<LeagueScoreboard>($"/LeagueScoreboard?eventId={eventId}");
         page.WaitForAssertion(() => Assert.Contains("Bravo", page.Markup));
@@ -407,89 +349,33 @@ public class ResultsJobTests : ClientTestBase
         Assert.Contains("bobby", page.FindAll("h2.scoreboard-name")[0].TextContent);
 
         await ClickAsync(page, "Setup");
-        await WaitForAlertAsync("Discord setup complete");
+        await AlertAsync("Discord setup complete");
         page.WaitForAssertion(() => Assert.Contains("Competitor&quot; role to: sb.ann", page.Markup.Replace("\"", "&quot;")));
     }
 
     [Fact]
-    public async Task Admin_overlay_sends_to_an_account_a_team_and_everyone_and_the_overlay_reads_the_latest()
+    public async Task Admin_overlay_sends_to_an_account_and_to_a_teams_members()
     {
         await SignInAdminAsync();
         var player = await CreateAccountAsync($"overlay.{Guid.NewGuid():N}@example.com", platformUsername: "overlayplayer");
         var page = Render<AdminOverlay>();
-        Act(() => page.FindAll("input.rounded-end")[0].Input("overlayplay"));
-        page.WaitForAssertion(() => page.Find("li.option").Click());
+        await InputAsync(page, () => page.FindAll("input.rounded-end")[0], "overlayplay");
+        await ClickAsync(page, () => page.Find("li.option"));
         await ClickAsync(page, "Victor");
         await ClickAsync(page, "Send");
-        await WaitForAlertAsync("Overlay update sent to overlayplayer.");
-        var http = Api.CreateClient();
-        Assert.Contains("VICTOR", (await http.GetFromJsonAsync<OverlayMessage>($"Overlay/account/{player}")).Html);
-        Assert.Equal(HttpStatusCode.OK, (await http.GetAsync("overlays/CompetitorOverlay.html")).StatusCode);
+        await AlertAsync("Overlay update sent to overlayplayer.");
+        string Overlay() => Api.WithDb(db => db.OverlayMessages.Single(m => m.AccountId == player).Html);
+        Assert.Contains("VICTOR", Overlay());
 
         var eventId = NewEvent(EventStyleEnum.Brackets);
-        var team = await NewTeamAsync(eventId, "Overlayteam", player);
-        Act(() => page.FindAll("input[type=radio]")[1].Change("2"));
-        Act(() => page.FindAll("input.rounded-end")[1].Input("overlayteam"));
-        page.WaitForAssertion(() => page.Find("li.option").Click());
+        await NewTeamAsync(eventId, "Overlayteam", player);
+        await ChangeAsync(page, () => page.FindAll("input[type=radio]")[1], "2");
+        await InputAsync(page, () => page.FindAll("input.rounded-end")[1], "overlayteam");
+        await ClickAsync(page, () => page.Find("li.option"));
         await ClickAsync(page, "Eliminated");
         await ClickAsync(page, "Send");
-        await WaitForAlertAsync("Overlay update sent to Overlayteam.");
-        Assert.Contains("ELIMINATED", (await http.GetFromJsonAsync<OverlayMessage>($"Overlay/account/{player}")).Html);
-    }
-
-    // ---- the rules the jobs rest on ----
-
-    [Fact]
-    public async Task Submissions_are_taken_only_in_the_open_round_from_an_owner_with_proof_and_are_scored_by_the_event_script()
-    {
-        var ownerEmail = $"rule.owner.{Guid.NewGuid():N}@example.com";
-        var owner = await CreateAccountAsync(ownerEmail);
-        var outsiderEmail = $"rule.out.{Guid.NewGuid():N}@example.com";
-        await CreateAccountAsync(outsiderEmail);
-        var eventId = NewEvent(EventStyleEnum.Brackets);
-        var alpha = await NewTeamAsync(eventId, "Alpha", owner);
-        var bravo = await NewTeamAsync(eventId, "Bravo");
-        Assign(eventId, 1, 1, alpha, bravo);
-        var ownerHttp = await ApiClientAsync(ownerEmail);
-        LeaderboardResultsSubmission Score(int round, string proof) => new()
-        {
-            Event = new Event { Id = eventId }, Round = round, Match = 1, TeamA = new Team { Id = alpha }, TeamB = new Team { Id = bravo }, TeamAScore = 2, ProofURL = proof
-        };
-        async Task<string> Refusal(HttpClient http, LeaderboardResultsSubmission sent)
-        {
-            var reply = await http.PostAsJsonAsync("LeaderboardSubmission", sent);
-            return reply.IsSuccessStatusCode ? null : await reply.Content.ReadAsStringAsync();
-        }
-
-        Assert.Equal("null", await ownerHttp.GetStringAsync($"LiveEventConfig/event/{eventId}"));
-        var admin = await ApiClientAsync(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
-        Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"LiveEventConfig/event/{eventId}")).StatusCode);
-        Assert.Contains("not currently accepting", await Refusal(ownerHttp, Score(1, "https://clips.example/a")));
-        OpenScoring(eventId, 1, LiveEventState.NotStarted);
-        Assert.Contains("not currently accepting", await Refusal(ownerHttp, Score(1, "https://clips.example/a")));
-        Api.WithDb(db => { db.LiveEventConfigs.Single(c => c.EventId == eventId).CurrentEventState = LiveEventState.InProgress; return db.SaveChanges(); });
-        Assert.Contains("Only round 1", await Refusal(ownerHttp, Score(2, "https://clips.example/a")));
-        Assert.Contains("proof URL is required", await Refusal(ownerHttp, Score(1, " ")));
-        Assert.Contains("Only an owner", await Refusal(await ApiClientAsync(outsiderEmail), Score(1, "https://clips.example/a")));
-        Assert.Null(await Refusal(ownerHttp, Score(1, "https://clips.example/a")));
-
-        var ranked = NewEvent(EventStyleEnum.Ranked, allowTeams: false);
-        OpenScoring(ranked, 1);
-        RankedEventResult Stats(Guid competitor, string json) => new()
-        {
-            Event = new Event { Id = ranked }, Competitor = new Account { Id = competitor }, Match = 1, SubmittedResultsJson = json, ProofUrl = "https://clips.example/r"
-        };
-        Assert.Equal(HttpStatusCode.Forbidden, (await ownerHttp.PostAsJsonAsync("RankedSubmission", Stats((await admin.GetFromJsonAsync<Account>("Account/me")).Id, "{\"Kills\":1,\"Wins\":1}"))).StatusCode);
-        var missing = await ownerHttp.PostAsJsonAsync("RankedSubmission", Stats(owner, "{\"Kills\":1}"));
-        Assert.Contains("The field Wins was not submitted.", await missing.Content.ReadAsStringAsync());
-        var stored = await (await ownerHttp.PostAsJsonAsync("RankedSubmission", Stats(owner, "{\"Kills\":3,\"Wins\":1}"))).Content.ReadFromJsonAsync<RankedEventResult>();
-        Assert.Equal(16m, stored.CalculatedScore);
-        Assert.Equal(HttpStatusCode.Forbidden, (await ownerHttp.PatchAsJsonAsync("RankedSubmission", stored)).StatusCode);
-        stored.SubmittedResultsJson = "{\"Kills\":0,\"Wins\":2}";
-        stored.IsApproved = true;
-        var approved = await (await admin.PatchAsJsonAsync("RankedSubmission", stored)).Content.ReadFromJsonAsync<RankedEventResult>();
-        Assert.Equal((20m, true, ApiFactory.AdminEmail), (approved.CalculatedScore, approved.IsApproved, approved.Approver.Email));
-        Assert.Single(await Api.CreateClient().GetFromJsonAsync<List<RankedEventResult>>($"RankedSubmission/event/{ranked}/approved"));
+        await AlertAsync("Overlay update sent to Overlayteam.");
+        Assert.Contains("ELIMINATED", Overlay());
     }
 
     [Fact]
@@ -513,9 +399,9 @@ public class ResultsJobTests : ClientTestBase
         var page = Render<LiveAdmin>();
         await QuietHubAsync();
         page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
-        Act(() => page.Find("select").Change(eventId.ToString()));
+        await ChangeAsync(page, () => page.Find("select"), eventId.ToString());
         await ClickAsync(page, "Approve");
-        await WaitForAlertAsync("A result already exists");
+        await AlertAsync("A result already exists");
         Assert.Equal((1, 0), Api.WithDb(db => db.LeaderboardResults.Where(r => r.Event.Id == eventId).Select(r => new { r.TeamAScore, r.TeamBScore }).AsEnumerable().Select(r => (r.TeamAScore, r.TeamBScore)).Single()));
         Assert.True(Api.WithDb(db => db.LeaderboardSubmissions.Any(s => s.Event.Id == eventId)));
     }

@@ -6,8 +6,7 @@ namespace KickEventsApi.Data;
 
 /// <summary>
 /// The shared models are stored as they are. What the stand-in keeps beyond them lives in
-/// shadow properties (named in <see cref="Shadow"/>) or in its own record types. Partial, so each
-/// area may add its own record sets in its own file.
+/// shadow properties (named in <see cref="Shadow"/>) or in its own record types.
 /// </summary>
 public partial class ApiDbContext : DbContext
 {

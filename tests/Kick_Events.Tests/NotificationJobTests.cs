@@ -87,8 +87,10 @@ public class NotificationJobTests : ClientTestBase
         await WaitForBadge(nav, "1");
 
         Act(() => page.Find("select").Change(eventId.ToString()));
+        Act(() => page.Find("input[aria-label='Discord checkbox']").Change(true));
         Send(page, "3", "Spring Cup check-in is open");
         page.WaitForAssertion(() => Assert.Equal(2, InboxOf(receiver).Count), Wait);
+        Assert.Equal("Spring Cup check-in is open", Api.WithDb(db => db.WebhookMessages.Single(m => m.Channel.StartsWith("announcement:"))).Body);
         await WaitForBadge(nav, "2");
         Assert.Equal("", page.Find("textarea").GetAttribute("value") ?? "");
         Assert.All(InboxOf(receiver), n => Assert.Equal("SiteAdmin", n.From));

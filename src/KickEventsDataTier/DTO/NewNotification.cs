@@ -15,6 +15,7 @@ public class NewNotification
 
     public bool SendEmail { get; set; }
     public bool SendPush { get; set; }
+    public bool SendDiscord { get; set; }
     public string PushUrl { get; set; }
 
     public string ActionButton1Text { get; set; }

@@ -33,7 +33,7 @@ public class NotificationController : ApiControllerBase
     /// Stores one copy for every receiver of the target: one account (User), a team's owner and
     /// accepted members (Team), an event's registrants (EventRegistrant, Admin only) or every
     /// account (All, Admin only). Each receiver's badge is told its new count; e-mail and push are
-    /// written to the log.
+    /// written to the log; a Discord one is kept as a global announcement.
     /// </summary>
     [HttpPost]
     public async Task<IActionResult> Post([FromBody] NewNotification newNotification)
@@ -96,6 +96,8 @@ public class NotificationController : ApiControllerBase
             Db.Notifications.Add(notification);
             Db.Entry(notification).Property(Shadow.AccountId).CurrentValue = accountId;
         }
+        if (newNotification.SendDiscord)
+            Db.WebhookMessages.Add(new WebhookMessage { Id = Guid.NewGuid(), Channel = "announcement:notification", Body = newNotification.Message, ReceivedUtc = now });
         await Db.SaveChangesAsync();
 
         var accounts = await Db.Accounts.Where(a => receivers.Contains(a.Id)).ToListAsync();

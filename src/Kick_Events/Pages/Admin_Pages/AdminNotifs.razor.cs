@@ -127,6 +127,7 @@ namespace Kick_Events.Pages.Admin_Pages
                 Message = message,
                 SendEmail = sendEmail,
                 SendPush = sendPush,
+                SendDiscord = sendDiscord,
                 PushUrl = "https://notify-portal.example?shownotif=1"
             };
             // These cases match the InputRadio values in the markup: 0 user, 1 team, 2 everyone, 3

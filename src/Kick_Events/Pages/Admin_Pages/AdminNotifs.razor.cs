@@ -128,7 +128,7 @@ namespace Kick_Events.Pages.Admin_Pages
                 SendEmail = sendEmail,
                 SendPush = sendPush,
                 SendDiscord = sendDiscord,
-                PushUrl = "https://notify-portal.example?shownotif=1"
+                PushUrl = NavigationManager.BaseUri + "?shownotif=1"
             };
             // These cases match the InputRadio values in the markup: 0 user, 1 team, 2 everyone, 3
             // event registrants. The markup lists them in a different order.

@@ -131,11 +131,11 @@ public class EventJobTests : ClientTestBase
         var module = new RecordingModule();
         JSInterop.Setup<IJSInProcessObjectReference>("import", "/js/YouTubeBackground.js").SetResult(module);
         Api.WithDb(db => { db.Events.RemoveRange(db.Events); return db.SaveChanges(); });
-        // Upcoming: not completed and starting today or later, soonest first.
+        // Upcoming: not completed and starting now or later, soonest first.
         AddEvent("Completed future cup", DateTime.Today.AddDays(1), completed: true, video: "completedvid");
-        AddEvent("Started yesterday cup", DateTime.Today.AddDays(-1), video: "yesterdayvid");
+        AddEvent("Started an hour ago cup", DateTime.Now.AddHours(-1), video: "hourvid");
         AddEvent("Later cup", DateTime.Today.AddDays(9), video: "latervid");
-        AddEvent("Today cup", DateTime.Today, video: "todayvid");
+        AddEvent("Soon cup", DateTime.Now.AddHours(1), video: "soonvid");
         // Completed: the completed flag, newest first, three of them.
         AddEvent("Oldest done", DateTime.Today.AddDays(-30), completed: true);
         AddEvent("Done A", DateTime.Today.AddDays(-3), completed: true);
@@ -144,7 +144,7 @@ public class EventJobTests : ClientTestBase
         var page = Render<Pages.Index>();
 
         Eventually(() => module.Calls.Any(c => c.Identifier == "setYouTubeVideo"));
-        Assert.Equal("todayvid", module.Calls.Single(c => c.Identifier == "setYouTubeVideo").Args[0]);
+        Assert.Equal("soonvid", module.Calls.Single(c => c.Identifier == "setYouTubeVideo").Args[0]);
         page.WaitForAssertion(() => Assert.Contains("Done B", page.Markup), Wait);
         var text = page.Find(".carousel-inner").TextContent;
         Assert.True(text.IndexOf("Completed future cup") < text.IndexOf("Done A") && text.IndexOf("Done A") < text.IndexOf("Done B"));

@@ -207,6 +207,7 @@ public class ResultsJobTests : ClientTestBase
     {
         await SignInAdminAsync();
         var eventId = NewEvent(EventStyleEnum.Brackets);
+        Api.WithDb(db => { db.Events.Find(eventId).StartDateTime = DateTime.Now.AddHours(1); return db.SaveChanges(); });
         var alpha = await NewTeamAsync(eventId, "Alpha");
         var bravo = await NewTeamAsync(eventId, "Bravo");
         Assign(eventId, 1, 1, alpha, bravo);
@@ -247,6 +248,7 @@ public class ResultsJobTests : ClientTestBase
     {
         await SignInAdminAsync();
         var eventId = NewEvent(EventStyleEnum.Ranked, allowTeams: false);
+        Api.WithDb(db => { db.Events.Find(eventId).StartDateTime = DateTime.Now.AddHours(1); return db.SaveChanges(); });
         OpenScoring(eventId, 1);
         var ids = new List<Guid>();
         foreach (var name in new[] { "ann", "ben", "cid" })
@@ -497,6 +499,7 @@ public class ResultsJobTests : ClientTestBase
     {
         await SignInAdminAsync();
         var eventId = NewEvent(EventStyleEnum.Brackets);
+        Api.WithDb(db => { db.Events.Find(eventId).StartDateTime = DateTime.Now.AddHours(1); return db.SaveChanges(); });
         var alpha = await NewTeamAsync(eventId, "Alpha");
         var bravo = await NewTeamAsync(eventId, "Bravo");
         Assign(eventId, 1, 1, alpha, bravo);

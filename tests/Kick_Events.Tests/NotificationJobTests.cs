@@ -65,8 +65,10 @@ public class NotificationJobTests : ClientTestBase
         await BadgeAsync(nav, "1");
 
         await ChangeAsync(page, () => page.Find("select"), eventId.ToString());
+        await ChangeAsync(page, () => page.Find("input[aria-label='Discord checkbox']"), true);
         await SendAsync(page, "3", "Spring Cup check-in is open");
         await EventuallyAsync(() => Assert.Equal(2, InboxOf(receiver).Count));
+        Assert.Equal("Spring Cup check-in is open", Api.WithDb(db => db.WebhookMessages.Single(m => m.Channel.StartsWith("announcement:"))).Body);
         await BadgeAsync(nav, "2");
         page.WaitForAssertion(() => Assert.Equal("", page.Find("textarea").GetAttribute("value") ?? ""));
         Assert.All(InboxOf(receiver), n => Assert.Equal("SiteAdmin", n.From));

@@ -33,7 +33,7 @@ public class ResultsJobTests : ClientTestBase
             MinNumberOfPlayersPerTeam = 1, RankedMatches = rankedMatches, ScoringScript = Script,
             Game = new Game { Id = Guid.NewGuid(), Name = "Game" }
         };
-        var ev = new Event { Id = Guid.NewGuid(), Name = style + " cup " + Guid.NewGuid().ToString()[..4], StartDateTime = DateTime.Now.AddHours(-1), EventType = type };
+        var ev = new Event { Id = Guid.NewGuid(), Name = style + " cup " + Guid.NewGuid().ToString()[..4], StartDateTime = DateTime.Now.AddHours(1), EventType = type };
         db.Events.Add(ev);
         if (style == EventStyleEnum.Ranked)
             foreach (var (name, order) in new[] { ("Kills", 1), ("Wins", 2) })

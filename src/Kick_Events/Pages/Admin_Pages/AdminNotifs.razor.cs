@@ -127,7 +127,8 @@ namespace Kick_Events.Pages.Admin_Pages
                 Message = message,
                 SendEmail = sendEmail,
                 SendPush = sendPush,
-                PushUrl = "https://notify-portal.example?shownotif=1"
+                SendDiscord = sendDiscord,
+                PushUrl = NavigationManager.BaseUri + "?shownotif=1"
             };
             // These cases match the InputRadio values in the markup: 0 user, 1 team, 2 everyone, 3
             // event registrants. The markup lists them in a different order.

@@ -204,6 +204,7 @@ public class ResultsJobTests : ClientTestBase
         page.WaitForAssertion(() => Assert.Equal(2, Count(page, "Approve")));
 
         await ClickAsync(page, "Edit", "ben");
+        page.WaitForAssertion(() => Assert.Contains("Competitor: ben", page.Markup));
         await InputAsync(page, () => page.FindAll("input[type=number][placeholder='0']")[0], "4");
         await InputAsync(page, () => page.FindAll("input[type=number][placeholder='0']")[1], "1");
         await ClickAsync(page, "Submit");

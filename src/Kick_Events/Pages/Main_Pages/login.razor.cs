@@ -151,6 +151,7 @@ namespace Kick_Events.Pages.Main_Pages
                 content.AddMarkupContent(45, "<button class=\"btn btn-outline-light mx-4 my-4 rounded-5\" disabled>Loggin In...</button>");
             }
             content.OpenElement(46, "button");
+            content.AddAttribute(47, "type", "button");
             content.AddAttribute(47, "class", "btn btn-primary mx-4 my-4 rounded-5");
             content.AddAttribute(48, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ResetPassword));
             content.AddContent(49, "Forgot Password");

@@ -302,12 +302,12 @@ public class ProfileJobTests : ClientTestBase
     }
 
     [Fact]
-    public async Task The_nav_bar_search_finds_accounts_by_part_of_their_name_and_opens_the_profile()
+    public async Task The_nav_bar_search_finds_accounts_by_the_start_of_their_name_and_opens_the_profile()
     {
         var id = await CreateAccountAsync("searched@example.com", platformUsername: "ZorroPlays");
         await CreateAccountAsync("other.search@example.com", platformUsername: "ZorbaTv");
         var nav = Render<TopNavBar>();
-        Act(() => nav.Find("input[placeholder='Search Username']").Input("orroP"));
+        Act(() => nav.Find("input[placeholder='Search Username']").Input("zorroP"));
         await Eventually(() => Assert.Equal(new[] { "ZorroPlays" }, nav.FindAll("li.option").Select(li => li.TextContent.Trim())));
 
         Act(() => nav.Find("input[placeholder='Search Username']").Input(""));
@@ -317,6 +317,8 @@ public class ProfileJobTests : ClientTestBase
         Act(() => nav.Find("input[placeholder='Search Username']").Input("zorr"));
         await Eventually(() => nav.FindAll("li.option").Single(li => li.TextContent.Trim() == "ZorroPlays").Click());
         Assert.EndsWith($"/Profile?userid={id}", Navigation.Uri);
+        Act(() => nav.Find("input[placeholder='Search Username']").Input("zorb"));
+        await Eventually(() => Assert.Equal(new[] { "ZorbaTv" }, nav.FindAll("li.option").Select(li => li.TextContent.Trim())));
     }
 
     [Fact]

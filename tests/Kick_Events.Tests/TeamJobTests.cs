@@ -358,7 +358,7 @@ public class TeamJobTests : ClientTestBase
     }
 
     [Fact]
-    public async Task TeamSearch_on_the_overlay_page_finds_teams_by_part_of_their_name()
+    public async Task TeamSearch_on_the_overlay_page_finds_teams_by_the_start_of_their_name()
     {
         await CreateAccountAsync("ts.owner@example.com");
         var evt = SeedEvent("Search Cup");
@@ -367,7 +367,7 @@ public class TeamJobTests : ClientTestBase
         await SignInAs(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
 
         var page = Render<AdminOverlay>();
-        Act(() => page.Find("div[b-q6f5c6o9b4] input").Input("owls"));
+        Act(() => page.Find("div[b-q6f5c6o9b4] input").Input("night"));
         page.WaitForAssertion(() => Assert.Equal(new[] { "Night Owls" }, page.FindAll("li.option").Select(li => li.TextContent)), Long);
         Act(() => page.Find("li.option").Click());
         page.WaitForAssertion(() => Assert.Empty(page.FindAll("li.option")), Long);

@@ -191,8 +191,10 @@ namespace Kick_Events.Shared
             AccountId = account.Id;
             await ValueChanged.InvokeAsync(Value);
             await AccountIdChanged.InvokeAsync(AccountId);
-            // Closes the dropdown after a pick.
+            // Closes the dropdown after a pick and drops the server result, so the next search
+            // asks the server again.
             filteredAccounts = null;
+            lastAccountListFromDB = null;
         }
     }
 }

@@ -23,11 +23,11 @@ public partial class AccountController : ApiControllerBase
     public async Task<List<Account>> List() => await Db.Accounts.OrderBy(a => a.Email).ToListAsync();
 
     /// <summary>
-    /// Accounts whose platform name contains the text, ignoring case (the nav bar's search).
+    /// Accounts whose platform name starts with the text, ignoring case (the nav bar's search).
     /// </summary>
     [HttpGet("AccountFilter/{filter}")]
     public async Task<List<Account>> Filter(string filter) =>
-        await Db.Accounts.Where(a => a.PlatformUsername.ToLower().Contains(filter.ToLower()))
+        await Db.Accounts.Where(a => a.PlatformUsername.ToLower().StartsWith(filter.ToLower()))
             .OrderBy(a => a.PlatformUsername).ToListAsync();
 
     /// <summary>

@@ -98,11 +98,11 @@ public class TeamController : ApiControllerBase
             >= (t.Event.EventType == null ? 0 : t.Event.EventType.MinNumberOfPlayersPerTeam))
             .OrderBy(t => t.CreatedDateTime).ToListAsync();
 
-    /// <summary>Teams whose name contains the text, ignoring case.</summary>
+    /// <summary>Teams whose name starts with the text, ignoring case.</summary>
     [Authorize]
     [HttpGet("TeamFilter/{filter}")]
     public async Task<List<Team>> Filter(string filter) =>
-        await Db.Teams.Where(t => t.Name.ToLower().Contains(filter.ToLower())).OrderBy(t => t.Name).ToListAsync();
+        await Db.Teams.Where(t => t.Name.ToLower().StartsWith(filter.ToLower())).OrderBy(t => t.Name).ToListAsync();
 
     [HttpGet("{teamId:guid}")]
     public async Task<IActionResult> Get(Guid teamId)

@@ -43,7 +43,9 @@ window.blazorPushNotifications = {
             subscription = await registration.pushManager.subscribe({
                 userVisibleOnly: true,
                 applicationServerKey: settings.VapidPublicKey
-            });
+            }).catch(() => null);
+            // A browser that refuses or cannot subscribe gives no subscription.
+            if (!subscription) return null;
         }
         const key = name => {
             const buffer = subscription.getKey(name);

@@ -540,12 +540,14 @@ public class AccountsAdmin : ComponentBase
 
 	/// <summary>
 	/// Closes the form and points account at a fresh empty Account, so the next render has no bound
-	/// row.
+	/// row. The list is loaded again, so the grid drops the unsaved edits the form wrote into it.
 	/// </summary>
-	private void CancelEdit()
+	private async Task CancelEdit()
 	{
 		isEdit = false;
 		account = new Account();
+		await RefreshAccountsList();
+		FilterAccounts();
 		StateHasChanged();
 	}
 

@@ -273,6 +273,7 @@ public class GamesAccountTypes : ComponentBase {
 		isEdit = false;
 		this.addEditButtonText = "Add Account Type";
 		this.addEditHeaderText = "Add";
+		this.gameAccountType = new GameAccountType();
 		upload = new FileUploadDTO();
 	}
 

@@ -694,14 +694,14 @@ public partial class LiveAdmin
 
     /// <summary>
     /// Each keystroke rewrites SubmittedResultsJson; the decimal is truncated to int when stored,
-    /// so 3.9 becomes 3. Convert.ToDecimal throws on non-numeric text and on an empty string.
+    /// so 3.9 becomes 3. An emptied or non-numeric field counts as 0.
     /// </summary>
     private async void UpdateRankedInputValue(ChangeEventArgs e, RankedEventTypeResultFields f)
     {
         if (theRankedEventResult != null)
         {
 
-            var theValue = Convert.ToDecimal(e.Value);
+            decimal.TryParse(Convert.ToString(e.Value), out var theValue);
 
             var theDictionary = new Dictionary<string, int>();
 

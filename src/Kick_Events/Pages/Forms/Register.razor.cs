@@ -307,13 +307,14 @@ namespace Kick_Events.Pages.Forms
 
         /// <summary>
         /// This is fire-and-forget, so the input handler does not wait for it. The button updates
-        /// only when CanUserRegister finishes and calls StateHasChanged itself.
+        /// once the result is stored and the page is drawn again.
         /// </summary>
         private async void CheckIfCanRegister()
         {
             // checkTeam is true here, so every edit to the Discord name, gamertag, team name or
             // PayPal field fetches the joined and invited team lists again.
             canUserRegister = await CanUserRegister(false, true);
+            StateHasChanged();
         }
 
         private async Task<bool> CanUserRegister(bool showAlerts, bool checkTeam = true)

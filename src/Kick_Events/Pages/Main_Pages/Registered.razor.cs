@@ -42,7 +42,7 @@ public class Registered : ComponentBase
     private List<EventRegistrationDTO> eventRegistrations;
     private string titleText = "Registered";
 
-    bool dataIsLoaded;
+    Guid? loadedEventId;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -352,12 +352,12 @@ public class Registered : ComponentBase
 
     /// <summary>
     /// LoadData is started without awaiting it, so this method returns at once and the placeholder
-    /// table renders first. dataIsLoaded is set only after every fetch has finished. Until then,
-    /// each parameter set starts the load again.
+    /// table renders first. loadedEventId is set only after every fetch has finished. Until then,
+    /// and whenever the eventId query changes, each parameter set starts the load again.
     /// </summary>
     protected override Task OnParametersSetAsync()
     {
-        if (!dataIsLoaded)
+        if (loadedEventId != eventId)
             LoadData();
 
         return base.OnParametersSetAsync();
@@ -378,7 +378,7 @@ public class Registered : ComponentBase
         theEvent = await Http.GetFromJsonAsync<Event>($"event/{eventId}");
         if (theEvent == null)
         {
-            // This returns before dataIsLoaded is set, so the page keeps showing the loading
+            // This returns before loadedEventId is set, so the page keeps showing the loading
             // placeholder. A later parameter set will try the load again.
             await jsr.InvokeVoidAsync("alert", new object[1] { "Event not found." });
             return;
@@ -467,9 +467,9 @@ public class Registered : ComponentBase
 
 
         // Registrations are fetched for both solo and team events. The team markers use them to
-        // decide confirmation, so they must be present before dataIsLoaded is set.
+        // decide confirmation, so they must be present before loadedEventId is set.
         eventRegistrations = await Http.GetFromJsonAsync<List<EventRegistrationDTO>>($"EventRegistration/event/{eventId}");
-        dataIsLoaded = true;
+        loadedEventId = eventId;
         // This is needed because the render after OnParametersSetAsync ran before this async work
         // finished.
         StateHasChanged();

@@ -32,11 +32,14 @@ public class NotificationJobTests : ClientTestBase
         return added.Id;
     });
 
-    private static async Task SendAsync(IRenderedComponent<AdminNotifs> page, string radioValue, string message)
+    /// <summary>Sends, and when the stand-in takes it waits for the page to clear its form, which it does after the reply.</summary>
+    private static async Task SendAsync(IRenderedComponent<AdminNotifs> page, string radioValue, string message, bool taken = true)
     {
         await ChangeAsync(page, () => page.FindAll("input[type=radio]").Single(r => r.GetAttribute("value") == radioValue), radioValue);
         await ChangeAsync(page, () => page.Find("textarea"), message);
         await ClickAsync(page, "Send");
+        if (taken)
+            page.WaitForAssertion(() => Assert.Equal("", page.Find("textarea").GetAttribute("value") ?? ""));
     }
 
     /// <summary>The hub handler sets the count off the renderer's thread, so the bar is drawn again here.</summary>
@@ -70,7 +73,6 @@ public class NotificationJobTests : ClientTestBase
         await EventuallyAsync(() => Assert.Equal(2, InboxOf(receiver).Count));
         Assert.Equal("Spring Cup check-in is open", Api.WithDb(db => db.WebhookMessages.Single(m => m.Channel.StartsWith("announcement:"))).Body);
         await BadgeAsync(nav, "2");
-        page.WaitForAssertion(() => Assert.Equal("", page.Find("textarea").GetAttribute("value") ?? ""));
         Assert.All(InboxOf(receiver), n => Assert.Equal("SiteAdmin", n.From));
 
         await SignInAsync("receiver@example.com");
@@ -105,7 +107,7 @@ public class NotificationJobTests : ClientTestBase
         var page = Render<AdminNotifs>();
 
         // No account picked: the stand-in refuses and the page shows why.
-        await SendAsync(page, "0", "To nobody");
+        await SendAsync(page, "0", "To nobody", taken: false);
         await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("Account not found.")));
 
         await page.InvokeAsync(() => page.FindComponent<AccountSearch>().Instance.AccountIdChanged.InvokeAsync(picked));

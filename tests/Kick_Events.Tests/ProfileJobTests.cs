@@ -235,14 +235,14 @@ public class ProfileJobTests : ClientTestBase
     }
 
     [Fact]
-    public async Task The_nav_bar_search_finds_accounts_by_part_of_their_name_and_opens_the_profile()
+    public async Task The_nav_bar_search_finds_accounts_by_the_start_of_their_name_and_opens_the_profile()
     {
         var id = await CreateAccountAsync("searched@example.com", platformUsername: "ZorroPlays");
         await CreateAccountAsync("other.search@example.com", platformUsername: "ZorbaTv");
         var nav = Render<TopNavBar>();
         IElement Search() => nav.Find("input[placeholder='Search Username']");
         string[] Options() => nav.FindAll("li.option").Select(li => li.TextContent.Trim()).ToArray();
-        await InputAsync(nav, Search, "orroP");
+        await InputAsync(nav, Search, "zorroP");
         nav.WaitForAssertion(() => Assert.Equal(new[] { "ZorroPlays" }, Options()));
 
         await InputAsync(nav, Search, "");
@@ -252,6 +252,9 @@ public class ProfileJobTests : ClientTestBase
         await InputAsync(nav, Search, "zorr");
         await ClickAsync(nav, () => nav.FindAll("li.option").Single(li => li.TextContent.Trim() == "ZorroPlays"));
         Assert.EndsWith($"/Profile?userid={id}", Navigation.Uri);
+        // After a pick, the next search asks the stand-in again.
+        await InputAsync(nav, Search, "zorb");
+        nav.WaitForAssertion(() => Assert.Equal(new[] { "ZorbaTv" }, Options()));
     }
 
     [Fact]
@@ -276,6 +279,14 @@ public class ProfileJobTests : ClientTestBase
         page.WaitForAssertion(() => Assert.Empty(page.FindAll("form")));
         var saved = Api.WithDb(db => db.Accounts.Find(id));
         Assert.Equal(("Manny", AccountPermissionRolesEnum.Scorekeeper, true, true, "cheating"), (saved.FirstName, saved.Role, saved.IsLocked, saved.IsBanned, saved.BannedAdminComments));
+
+        // A refused change, then Cancel: the grid shows the stored e-mail again.
+        await ClickAsync(page, "Edit");
+        await ChangeAsync(page, () => page.Find("input[type=email]"), "accounts.admin@example.com");
+        await SubmitAsync(page);
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.StartsWith("There was a problem saving the account")));
+        await ClickAsync(page, "Cancel");
+        page.WaitForAssertion(() => Assert.Contains("managed@example.com", page.Find("tbody").TextContent));
 
         await ClickAsync(page, "Edit");
         await ClickAsync(page, "Get Reset Password Link");

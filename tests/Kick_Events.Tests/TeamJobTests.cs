@@ -309,19 +309,19 @@ public class TeamJobTests : ClientTestBase
     }
 
     [Fact]
-    public async Task TeamSearch_on_the_overlay_page_finds_teams_by_part_of_their_name()
+    public async Task TeamSearch_on_the_overlay_page_finds_teams_by_the_start_of_their_name()
     {
         await CreateAccountAsync("ts.owner@example.com");
         var evt = SeedEvent("Search Cup");
-        foreach (var name in new[] { "Night Owls", "Owl Town", "Eagles" })
+        foreach (var name in new[] { "Night Owls", "Owls Nest", "Eagles" })
             await CreateTeamAsync("ts.owner@example.com", name, evt);
         await SignInAs(ApiFactory.AdminEmail, ApiFactory.AdminPassword);
 
         var page = Render<AdminOverlay>();
         await InputAsync(page, () => page.Find("div[b-q6f5c6o9b4] input"), "owls");
-        page.WaitForAssertion(() => Assert.Equal(new[] { "Night Owls" }, page.FindAll("li.option").Select(li => li.TextContent)));
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Owls Nest" }, page.FindAll("li.option").Select(li => li.TextContent)));
         await ClickAsync(page, () => page.Find("li.option"));
         page.WaitForAssertion(() => Assert.Empty(page.FindAll("li.option")));
-        Assert.Equal("Night Owls", page.Find("div[b-q6f5c6o9b4] input").GetAttribute("value"));
+        Assert.Equal("Owls Nest", page.Find("div[b-q6f5c6o9b4] input").GetAttribute("value"));
     }
 }

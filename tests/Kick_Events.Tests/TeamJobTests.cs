@@ -196,23 +196,32 @@ public class TeamJobTests : ClientTestBase
         Guid RegistrationOf(string email) => Api.WithDb(db => db.EventRegistrations.Single(r => r.Event.Id == evt && r.Account.Email == email).Id);
         Assert.True((await admin.PostAsync($"EventRegistration/{RegistrationOf("tc.owner@example.com")}/confirm", null)).IsSuccessStatusCode);
 
+        // A team of the admin's own, so the list of only the admin's teams shows when it has loaded.
+        Api.WithDb(db => db.Teams.Add(new Team { Id = Guid.NewGuid(), Name = "Admins", Event = db.Events.Find(evt), TeamOwner = db.Accounts.Single(a => a.Email == ApiFactory.AdminEmail) }) != null && db.SaveChanges() > 0);
+
         var page = Render<TeamManagement>();
         string ConfirmedCell() => page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Confirmers")).QuerySelectorAll("td")[4].TextContent;
-        Task ShowAllThenMine(bool mine) => ChangeAsync(page, () => page.FindAll("input[type=checkbox]")[1], mine);
-        await ShowAllThenMine(false);
+        Task OnlyMine(bool mine) => ChangeAsync(page, () => page.FindAll("input[type=checkbox]")[1], mine);
+        // The list is loaded again with only the admin's own teams, then with all of them.
+        void OnlyMineShown() => page.WaitForAssertion(() => Assert.Equal(new[] { "Admins" }, page.FindAll("tbody > tr > td:first-child").Select(td => td.TextContent)));
+        async Task ReloadAsync()
+        {
+            await OnlyMine(true);
+            OnlyMineShown();
+            await OnlyMine(false);
+        }
+        OnlyMineShown();
+        await OnlyMine(false);
         page.WaitForAssertion(() => Assert.Equal("", ConfirmedCell()));
         // Each reload counts the registrations afresh: the owner's confirmation is not counted twice.
-        await ShowAllThenMine(true);
-        await ShowAllThenMine(false);
+        await ReloadAsync();
         page.WaitForAssertion(() => Assert.Equal("", ConfirmedCell()));
 
         Assert.True((await admin.PostAsync($"EventRegistration/{RegistrationOf("tc.mate@example.com")}/confirm", null)).IsSuccessStatusCode);
-        await ShowAllThenMine(true);
-        await ShowAllThenMine(false);
+        await ReloadAsync();
         page.WaitForAssertion(() => Assert.NotEqual("", ConfirmedCell()));
         Assert.True((await admin.PostAsync($"EventRegistration/{RegistrationOf("tc.mate@example.com")}/unconfirm", null)).IsSuccessStatusCode);
-        await ShowAllThenMine(true);
-        await ShowAllThenMine(false);
+        await ReloadAsync();
         page.WaitForAssertion(() => Assert.Equal("", ConfirmedCell()));
     }
 

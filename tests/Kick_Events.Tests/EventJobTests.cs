@@ -119,9 +119,9 @@ public class EventJobTests : ClientTestBase
         var module = new RecordingModule();
         JSInterop.Setup<IJSInProcessObjectReference>("import", "/js/YouTubeBackground.js").SetResult(module);
         Api.WithDb(db => { db.Events.RemoveRange(db.Events); return db.SaveChanges(); });
-        // Upcoming: not completed and starting now or later, soonest first.
+        // Upcoming: not completed and starting today or later, soonest first.
         AddEvent("Completed future cup", DateTime.Today.AddDays(1), completed: true, video: "completedvid");
-        AddEvent("Started an hour ago cup", DateTime.Now.AddHours(-1), video: "hourvid");
+        AddEvent("Started yesterday cup", DateTime.Today.AddDays(-1), video: "yesterdayvid");
         AddEvent("Later cup", DateTime.Today.AddDays(9), video: "latervid");
         AddEvent("Soon cup", DateTime.Now.AddHours(1), video: "soonvid");
         // Completed: the completed flag, newest first, three of them.

@@ -25,7 +25,7 @@ public class ResultsJobTests : ClientTestBase
 
     // ---- events, teams and registrations, inserted straight into the stand-in ----
 
-    private Guid NewEvent(EventStyleEnum style, int teams = 4, int rankedMatches = 2, bool allowTeams = true) => Api.WithDb(db =>
+    private Guid NewEvent(EventStyleEnum style, int teams = 4, int rankedMatches = 2, bool allowTeams = true, DateTime? start = null) => Api.WithDb(db =>
     {
         var type = new EventType
         {
@@ -33,7 +33,7 @@ public class ResultsJobTests : ClientTestBase
             MinNumberOfPlayersPerTeam = 1, RankedMatches = rankedMatches, ScoringScript = Script,
             Game = new Game { Id = Guid.NewGuid(), Name = "Game" }
         };
-        var ev = new Event { Id = Guid.NewGuid(), Name = style + " cup " + Guid.NewGuid().ToString()[..4], StartDateTime = DateTime.Now.AddHours(1), EventType = type };
+        var ev = new Event { Id = Guid.NewGuid(), Name = style + " cup " + Guid.NewGuid().ToString()[..4], StartDateTime = start ?? DateTime.Now.AddHours(1), EventType = type };
         db.Events.Add(ev);
         if (style == EventStyleEnum.Ranked)
             foreach (var (name, order) in new[] { ("Kills", 1), ("Wins", 2) })
@@ -148,7 +148,8 @@ public class ResultsJobTests : ClientTestBase
     public async Task Live_admin_starts_rounds_opens_scoring_and_approves_a_bracket_submission_into_a_result()
     {
         await SignInAdminAsync();
-        var eventId = NewEvent(EventStyleEnum.Brackets);
+        // Started earlier today: still upcoming, so still run from /Admin/Live.
+        var eventId = NewEvent(EventStyleEnum.Brackets, start: DateTime.Today);
         var alpha = await NewTeamAsync(eventId, "Alpha");
         var bravo = await NewTeamAsync(eventId, "Bravo");
         Assign(eventId, 1, 1, alpha, bravo);

@@ -21,10 +21,10 @@ public class EventController : ApiControllerBase
         .Include(e => e.Tags).ThenInclude(t => t.Tag);
 
     /// <summary>
-    /// Upcoming: not marked completed and starting now or later, soonest first.
+    /// Upcoming: not marked completed and starting today (the server's local day) or later, soonest first.
     /// </summary>
     public static IQueryable<Event> Upcoming(IQueryable<Event> events) =>
-        events.Where(e => !e.EventCompleted && e.StartDateTime >= DateTime.Now).OrderBy(e => e.StartDateTime);
+        events.Where(e => !e.EventCompleted && e.StartDateTime >= DateTime.Today).OrderBy(e => e.StartDateTime);
 
     /// <summary>Completed: marked completed, the latest start first.</summary>
     private static IQueryable<Event> Completed(IQueryable<Event> events) =>

@@ -113,7 +113,7 @@ public class EventRegistrationController : ApiControllerBase
 
     [HttpGet("Account/{accountId:guid}/upcoming")]
     public async Task<List<EventRegistrationDTO>> UpcomingForAccount(Guid accountId) =>
-        await ToDtosAsync(Registrations.Where(r => r.Account.Id == accountId && !r.Event.EventCompleted && r.Event.StartDateTime >= DateTime.Now)
+        await ToDtosAsync(Registrations.Where(r => r.Account.Id == accountId && !r.Event.EventCompleted && r.Event.StartDateTime >= DateTime.Today)
             .OrderBy(r => r.Event.StartDateTime));
 
     /// <summary>The account owns, or has accepted a place on, a team for the event.</summary>

@@ -10,8 +10,8 @@ namespace KickEventsApi.Controllers;
 /// <summary>
 /// A team belongs to one event and one owner (its captain). Members are invited (AcceptedInvite
 /// false) and join when they accept. "joined" = accepted member, "invited" = not yet accepted,
-/// "owned" = the caller is the TeamOwner, "upcoming" = the event is not completed and starts now
-/// or later. The owner or a manager (Admin, Scorekeeper, Caster, Gamemaster) changes a team.
+/// "owned" = the caller is the TeamOwner, "upcoming" = the event is not completed and starts today
+/// or later, soonest first. The owner or a manager (Admin, Scorekeeper, Caster, Gamemaster) changes a team.
 /// </summary>
 [Route("Team")]
 public class TeamController : ApiControllerBase
@@ -26,8 +26,8 @@ public class TeamController : ApiControllerBase
 
     private static IQueryable<Team> Upcoming(IQueryable<Team> teams)
     {
-        var now = DateTime.Now;
-        return teams.Where(t => t.Event != null && !t.Event.EventCompleted && t.Event.StartDateTime >= now);
+        var today = DateTime.Today;
+        return teams.Where(t => t.Event != null && !t.Event.EventCompleted && t.Event.StartDateTime >= today).OrderBy(t => t.Event!.StartDateTime);
     }
 
     private IQueryable<Team> Joined(Guid accountId) =>

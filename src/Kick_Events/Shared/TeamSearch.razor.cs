@@ -166,8 +166,10 @@ namespace Kick_Events.Shared
             await ValueChanged.InvokeAsync(Value);
             TeamId = team.Id;
             await TeamIdChanged.InvokeAsync(TeamId);
-            // Closes the dropdown after a pick.
+            // Closes the dropdown after a pick and drops the server result, so the next search
+            // asks the server again.
             filteredTeams = null;
+            lastTeamListFromDB = null;
         }
     }
 }

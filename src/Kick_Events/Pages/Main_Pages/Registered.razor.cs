@@ -375,6 +375,8 @@ public class Registered : ComponentBase
     /// </summary>
     private async void LoadData()
     {
+        // Each load starts from the page's own heading; only a narrowed bracket list changes it.
+        titleText = "Registered";
         theEvent = await Http.GetFromJsonAsync<Event>($"event/{eventId}");
         if (theEvent == null)
         {

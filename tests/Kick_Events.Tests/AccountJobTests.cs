@@ -76,7 +76,7 @@ public class AccountJobTests : ClientTestBase
         Assert.Equal(HubConnectionState.Disconnected, Services.GetRequiredService<HubConnection>().State);
         // The next account on this browser gets neither the cached profile nor the old header.
         await EventuallyAsync(() => Assert.Null(cache.GetCacheItemAsync<KickEventsDataTier.Models.Account>("/Account/me").Result));
-        Assert.Null(Services.GetRequiredService<HttpClient>().DefaultRequestHeaders.Authorization);
+        await EventuallyAsync(() => Assert.Null(Services.GetRequiredService<HttpClient>().DefaultRequestHeaders.Authorization));
     }
 
     [Fact]

@@ -73,7 +73,7 @@ public class ProfileJobTests : ClientTestBase
 
         await ResetAndSubmitAsync(id, query["s"], "NewPass1!", "NewPass1!");
         await EventuallyAsync(() => Assert.Contains("Your password has been reset.", Alerts));
-        Assert.EndsWith("/Login", Navigation.Uri);
+        await EventuallyAsync(() => Assert.EndsWith("/Login", Navigation.Uri));
         var reset = Api.WithDb(db => Hash(db, id));
         Assert.NotEqual(before, reset);
 

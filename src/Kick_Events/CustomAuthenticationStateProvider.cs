@@ -16,20 +16,24 @@ public class CustomAuthenticationStateProvider : AuthenticationStateProvider
     private const string ExpiryKey = "authTokenExpiry";
     private static readonly AuthenticationState SignedOut = new(new ClaimsPrincipal(new ClaimsIdentity()));
 
-    private readonly ILocalStorageService localStorage;
+    private readonly ISyncLocalStorageService localStorage;
 
-    public CustomAuthenticationStateProvider(ILocalStorageService localStorage)
+    public CustomAuthenticationStateProvider(ISyncLocalStorageService localStorage)
     {
         this.localStorage = localStorage;
     }
 
-    public override async Task<AuthenticationState> GetAuthenticationStateAsync()
+    // Storage is read in-process, so each state task handed out is already complete and no view
+    // waits on an older one.
+    public override Task<AuthenticationState> GetAuthenticationStateAsync() => Task.FromResult(GetAuthenticationState());
+
+    private AuthenticationState GetAuthenticationState()
     {
-        var token = await GetTokenAsync();
+        var token = localStorage.GetItemAsString(TokenKey);
         if (string.IsNullOrEmpty(token))
             return SignedOut;
 
-        var expiry = await localStorage.GetItemAsync<DateTime?>(ExpiryKey);
+        var expiry = localStorage.GetItem<DateTime?>(ExpiryKey);
         if (expiry == null || expiry.Value.ToUniversalTime() <= DateTime.UtcNow)
             return SignedOut;
 
@@ -50,26 +54,27 @@ public class CustomAuthenticationStateProvider : AuthenticationStateProvider
         return new AuthenticationState(new ClaimsPrincipal(identity));
     }
 
-    public async Task<string> GetTokenAsync()
+    public Task<string> GetTokenAsync()
     {
-        return await localStorage.GetItemAsStringAsync(TokenKey) ?? string.Empty;
+        return Task.FromResult(localStorage.GetItemAsString(TokenKey) ?? string.Empty);
     }
 
     /// <summary>
     /// Stores the token and its expiry and tells every listener; an empty token signs out.
     /// </summary>
-    public async Task SetTokenAsync(string token, DateTime expiryUtc)
+    public Task SetTokenAsync(string token, DateTime expiryUtc)
     {
         if (string.IsNullOrEmpty(token))
         {
-            await localStorage.RemoveItemAsync(TokenKey);
-            await localStorage.RemoveItemAsync(ExpiryKey);
+            localStorage.RemoveItem(TokenKey);
+            localStorage.RemoveItem(ExpiryKey);
         }
         else
         {
-            await localStorage.SetItemAsStringAsync(TokenKey, token);
-            await localStorage.SetItemAsync(ExpiryKey, expiryUtc);
+            localStorage.SetItemAsString(TokenKey, token);
+            localStorage.SetItem(ExpiryKey, expiryUtc);
         }
         NotifyAuthenticationStateChanged(GetAuthenticationStateAsync());
+        return Task.CompletedTask;
     }
 }

@@ -36,7 +36,9 @@ public abstract class ClientTestBase : BunitContext, IClassFixture<ApiFactory>, 
             ["DiscordWebhookUrl"] = ApiBase + "api/webhooks/applications/stand-in-token"
         }).Build());
         Program.AddServices(Services, ApiBase, () => api.Server.CreateHandler());
-        Services.AddSingleton<ILocalStorageService, MemoryLocalStorage>();
+        var storage = new MemoryLocalStorage();
+        Services.AddSingleton<ILocalStorageService>(storage);
+        Services.AddSingleton<ISyncLocalStorageService>(storage);
         Services.AddCascadingAuthenticationState();
         // bUnit's stand-in authorization is replaced by the real one the program registers.
         Services.RemoveAll<IAuthorizationService>();

@@ -5,9 +5,9 @@ namespace Kick_Events.Tests.Support;
 
 /// <summary>
 /// The browser's local storage, kept in memory for one test; values are stored as JSON text the
-/// way the browser holds them.
+/// way the browser holds them. One instance serves both the async and the sync interface.
 /// </summary>
-public class MemoryLocalStorage : ILocalStorageService
+public class MemoryLocalStorage : ILocalStorageService, ISyncLocalStorageService
 {
     private readonly Dictionary<string, string> items = new();
 
@@ -39,4 +39,16 @@ public class MemoryLocalStorage : ILocalStorageService
         items[key] = data;
         return default;
     }
+
+    public void Clear() => items.Clear();
+    public T GetItem<T>(string key) => GetItemAsync<T>(key).Result;
+    public string GetItemAsString(string key) => GetItemAsStringAsync(key).Result;
+    public string Key(int index) => items.Keys.ElementAtOrDefault(index);
+    public IEnumerable<string> Keys() => items.Keys.ToList();
+    public bool ContainKey(string key) => items.ContainsKey(key);
+    public int Length() => items.Count;
+    public void RemoveItem(string key) => items.Remove(key);
+    public void RemoveItems(IEnumerable<string> keys) => RemoveItemsAsync(keys);
+    public void SetItem<T>(string key, T data) => SetItemAsync(key, data);
+    public void SetItemAsString(string key, string data) => items[key] = data;
 }

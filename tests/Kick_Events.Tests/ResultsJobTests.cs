@@ -1,5 +1,6 @@
 using AngleSharp.Dom;
 using Bunit;
+using Bunit.TestDoubles;
 using Kick_Events.Pages.Admin_Pages;
 using Kick_Events.Pages.Forms;
 using Kick_Events.Pages.Scoreboards;
@@ -140,8 +141,10 @@ public class ResultsJobTests : ClientTestBase
         page.WaitForAssertion(() => Assert.Contains("Stand-in Discord bot", page.Markup));
         await AlertAsync("Discord clear complete");
 
+        // The page reloads once the server has deleted the assignments, so the reload shows none.
         await ClickAsync(page, "Delete");
-        await EventuallyAsync(() => Assert.False(Api.WithDb(db => db.TeamAssignments.Any(a => a.Event.Id == eventId))));
+        await EventuallyAsync(() => Assert.Contains(Services.GetRequiredService<BunitNavigationManager>().History, h => h.Options.ForceLoad));
+        Assert.False(Api.WithDb(db => db.TeamAssignments.Any(a => a.Event.Id == eventId)));
     }
 
     [Fact]

@@ -110,15 +110,16 @@ namespace Kick_Events.Pages.Admin_Pages
                     if (!assignmentResponse.IsSuccessStatusCode)
                     {
                         await jsr.InvokeVoidAsync("alert", "Error updating match results. " + await assignmentResponse.Content.ReadAsStringAsync());
+                        return;
                     }
                 }
                 else
                 {
                     await jsr.InvokeVoidAsync("alert", "Error saving team assignments. " + await assignmentResponse.Content.ReadAsStringAsync());
+                    return;
                 }
 
-                // This alert shows after either branch, including after an error alert has already
-                // been shown.
+                // This alert shows only once both the assignments and the results are saved.
                 await jsr.InvokeVoidAsync("alert", "Team assignments updated.");
             }
 
@@ -217,11 +218,18 @@ namespace Kick_Events.Pages.Admin_Pages
             Save();
         }
 
-        private void DeleteAllTeamAssignments()
+        private async void DeleteAllTeamAssignments()
         {
-            // The delete is fire-and-forget, so the reload below can run before the server has
-            // removed anything.
-            _ = Http.DeleteAsync($"TeamAssignment/event/{eventId}");
+            // The reload below waits for the server to answer the delete.
+            try
+            {
+                await Http.DeleteAsync($"TeamAssignment/event/{eventId}");
+            }
+            catch (Exception ex)
+            {
+                await jsr.InvokeVoidAsync("alert", "Unable to delete team assignments at this time. Please try again later.");
+                Console.WriteLine(ex.ToString());
+            }
 
             // Forces a full page reload so every list is fetched again rather than patched
             // locally.
@@ -298,36 +306,44 @@ namespace Kick_Events.Pages.Admin_Pages
 
         private async void RemoveTournamentSetup()
         {
-            var isSetupInProgress = await Http.GetFromJsonAsync<bool>("Discord/IsDoingSetup");
-
-            if (isSetupInProgress)
+            try
             {
-                await jsr.InvokeVoidAsync("alert", "Discord setup is already in progress. Please wait for the current setup to complete.");
-                return;
+                var isSetupInProgress = await Http.GetFromJsonAsync<bool>("Discord/IsDoingSetup");
+
+                if (isSetupInProgress)
+                {
+                    await jsr.InvokeVoidAsync("alert", "Discord setup is already in progress. Please wait for the current setup to complete.");
+                    return;
+                }
+
+                // Disables all four Discord buttons while the reset runs. As in setup, an exception
+                // is reported and the buttons are enabled again below.
+                disableDiscordSetup = true;
+                discordSetupNotes = "<b>Discord Reset in Progress:</b> This process may take a few minutes. Please be patient and do not leave this page.";
+
+                StateHasChanged();
+                // The reset, clear-competitors and clear-VC actions use the injected client and its
+                // default timeout, unlike setup.
+                var results = await Http.DeleteAsync($"Discord/Tournament");
+
+                discordSetupNotes = await results.Content.ReadAsStringAsync();
+                discordSetupNotes = discordSetupNotes.Replace(Environment.NewLine, "<br/>");
+                StateHasChanged();
+                if (results.IsSuccessStatusCode)
+                {
+                    var json = await results.Content.ReadAsStringAsync();
+                    await jsr.InvokeVoidAsync("alert", "Discord reset complete. See any notes below");
+
+                }
+                else
+                {
+                    await jsr.InvokeVoidAsync("alert", "Error resetting Discord.");
+                }
             }
-
-            // Disables all four Discord buttons while the reset runs. Unlike setup, there is no
-            // try/finally, so an exception leaves them disabled until reload.
-            disableDiscordSetup = true;
-            discordSetupNotes = "<b>Discord Reset in Progress:</b> This process may take a few minutes. Please be patient and do not leave this page.";
-
-            StateHasChanged();
-            // The reset, clear-competitors and clear-VC actions use the injected client and its
-            // default timeout, unlike setup.
-            var results = await Http.DeleteAsync($"Discord/Tournament");
-
-            discordSetupNotes = await results.Content.ReadAsStringAsync();
-            discordSetupNotes = discordSetupNotes.Replace(Environment.NewLine, "<br/>");
-            StateHasChanged();
-            if (results.IsSuccessStatusCode)
+            catch (Exception ex)
             {
-                var json = await results.Content.ReadAsStringAsync();
-                await jsr.InvokeVoidAsync("alert", "Discord reset complete. See any notes below");
-
-            }
-            else
-            {
-                await jsr.InvokeVoidAsync("alert", "Error resetting Discord.");
+                await jsr.InvokeVoidAsync("alert", "An error occurred during Discord reset: " + ex.Message);
+                Console.WriteLine(ex.ToString());
             }
 
             disableDiscordSetup = false;
@@ -336,33 +352,41 @@ namespace Kick_Events.Pages.Admin_Pages
 
         private async void ClearCompetitors()
         {
-            var isSetupInProgress = await Http.GetFromJsonAsync<bool>("Discord/IsDoingSetup");
-
-            if (isSetupInProgress)
+            try
             {
-                await jsr.InvokeVoidAsync("alert", "Discord setup is already in progress. Please wait for the current setup to complete.");
-                return;
+                var isSetupInProgress = await Http.GetFromJsonAsync<bool>("Discord/IsDoingSetup");
+
+                if (isSetupInProgress)
+                {
+                    await jsr.InvokeVoidAsync("alert", "Discord setup is already in progress. Please wait for the current setup to complete.");
+                    return;
+                }
+
+                // Same guard-disable-call-report sequence as the reset.
+                disableDiscordSetup = true;
+                discordSetupNotes = "<b>Discord Clear Competitors and Ringers in Progress:</b> This process may take a few minutes. Please be patient and do not leave this page.";
+                StateHasChanged();
+                var results = await Http.DeleteAsync($"Discord/Tournament/competitors");
+
+                discordSetupNotes = await results.Content.ReadAsStringAsync();
+                discordSetupNotes = discordSetupNotes.Replace(Environment.NewLine, "<br/>");
+                StateHasChanged();
+
+                if (results.IsSuccessStatusCode)
+                {
+                    var json = await results.Content.ReadAsStringAsync();
+                    await jsr.InvokeVoidAsync("alert", "Discord clear complete. See any notes below");
+
+                }
+                else
+                {
+                    await jsr.InvokeVoidAsync("alert", "Error clearing Discord.");
+                }
             }
-
-            // Same guard-disable-call-report sequence as the reset.
-            disableDiscordSetup = true;
-            discordSetupNotes = "<b>Discord Clear Competitors and Ringers in Progress:</b> This process may take a few minutes. Please be patient and do not leave this page.";
-            StateHasChanged();
-            var results = await Http.DeleteAsync($"Discord/Tournament/competitors");
-
-            discordSetupNotes = await results.Content.ReadAsStringAsync();
-            discordSetupNotes = discordSetupNotes.Replace(Environment.NewLine, "<br/>");
-            StateHasChanged();
-
-            if (results.IsSuccessStatusCode)
+            catch (Exception ex)
             {
-                var json = await results.Content.ReadAsStringAsync();
-                await jsr.InvokeVoidAsync("alert", "Discord clear complete. See any notes below");
-
-            }
-            else
-            {
-                await jsr.InvokeVoidAsync("alert", "Error clearing Discord.");
+                await jsr.InvokeVoidAsync("alert", "An error occurred during Discord clear: " + ex.Message);
+                Console.WriteLine(ex.ToString());
             }
             disableDiscordSetup = false;
 
@@ -371,34 +395,42 @@ namespace Kick_Events.Pages.Admin_Pages
 
         private async void ClearTeamVCs()
         {
-            var isSetupInProgress = await Http.GetFromJsonAsync<bool>("Discord/IsDoingSetup");
-
-            if (isSetupInProgress)
+            try
             {
-                await jsr.InvokeVoidAsync("alert", "Discord setup is already in progress. Please wait for the current setup to complete.");
-                return;
-            }
+                var isSetupInProgress = await Http.GetFromJsonAsync<bool>("Discord/IsDoingSetup");
 
-            // Same guard-disable-call-report sequence as the reset.
-            disableDiscordSetup = true;
-            discordSetupNotes = "<b>Discord Clear Tournament Voice Chat:</b> This process may take a few minutes. Please be patient and do not leave this page.";
-            StateHasChanged();
-            var results = await Http.DeleteAsync($"Discord/Tournament/voicechat");
+                if (isSetupInProgress)
+                {
+                    await jsr.InvokeVoidAsync("alert", "Discord setup is already in progress. Please wait for the current setup to complete.");
+                    return;
+                }
 
-            discordSetupNotes = await results.Content.ReadAsStringAsync();
-            discordSetupNotes = discordSetupNotes.Replace(Environment.NewLine, "<br/>");
-            StateHasChanged();
+                // Same guard-disable-call-report sequence as the reset.
+                disableDiscordSetup = true;
+                discordSetupNotes = "<b>Discord Clear Tournament Voice Chat:</b> This process may take a few minutes. Please be patient and do not leave this page.";
+                StateHasChanged();
+                var results = await Http.DeleteAsync($"Discord/Tournament/voicechat");
 
-            if (results.IsSuccessStatusCode)
-            {
-                var json = await results.Content.ReadAsStringAsync();
+                discordSetupNotes = await results.Content.ReadAsStringAsync();
+                discordSetupNotes = discordSetupNotes.Replace(Environment.NewLine, "<br/>");
+                StateHasChanged();
+
+                if (results.IsSuccessStatusCode)
+                {
+                    var json = await results.Content.ReadAsStringAsync();
                 
-                await jsr.InvokeVoidAsync("alert", "Discord voice chat clear complete. See any notes below");
+                    await jsr.InvokeVoidAsync("alert", "Discord voice chat clear complete. See any notes below");
 
+                }
+                else
+                {
+                    await jsr.InvokeVoidAsync("alert", "Error clearing voice chat in Discord.");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                await jsr.InvokeVoidAsync("alert", "Error clearing voice chat in Discord.");
+                await jsr.InvokeVoidAsync("alert", "An error occurred during Discord voice chat clear: " + ex.Message);
+                Console.WriteLine(ex.ToString());
             }
             disableDiscordSetup = false;
             StateHasChanged();

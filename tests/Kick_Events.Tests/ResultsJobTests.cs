@@ -151,8 +151,8 @@ public class ResultsJobTests : ClientTestBase
     public async Task Live_admin_starts_rounds_opens_scoring_and_approves_a_bracket_submission_into_a_result()
     {
         await SignInAdminAsync();
-        // Started earlier today: still upcoming, so still run from /Admin/Live.
-        var eventId = NewEvent(EventStyleEnum.Brackets, start: DateTime.Today);
+        // Started earlier today: still upcoming, so still run from /Admin/Live. Six teams take three rounds.
+        var eventId = NewEvent(EventStyleEnum.Brackets, teams: 6, start: DateTime.Today);
         var alpha = await NewTeamAsync(eventId, "Alpha");
         var bravo = await NewTeamAsync(eventId, "Bravo");
         Assign(eventId, 1, 1, alpha, bravo);
@@ -170,7 +170,7 @@ public class ResultsJobTests : ClientTestBase
         await QuietHubAsync();
         page.WaitForAssertion(() => Assert.Contains(eventId.ToString(), page.Markup));
         await ChangeAsync(page, () => page.Find("select"), eventId.ToString());
-        page.WaitForAssertion(() => Assert.Contains("Total Rounds: 2", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Total Rounds: 3", page.Markup));
         page.WaitForAssertion(() => Assert.Equal(2, Count(page, "Approve")));
         Assert.Equal(LiveEventState.NotStarted, Api.WithDb(db => db.LiveEventConfigs.Single(c => c.EventId == eventId)).CurrentEventState);
 
@@ -209,10 +209,11 @@ public class ResultsJobTests : ClientTestBase
 
         await ClickAsync(page, "Edit", "ben");
         page.WaitForAssertion(() => Assert.Contains("Competitor: ben", page.Markup));
-        await InputAsync(page, () => page.FindAll("input[type=number][placeholder='0']")[0], "4");
+        // An emptied field counts as 0.
+        await InputAsync(page, () => page.FindAll("input[type=number][placeholder='0']")[0], "");
         await InputAsync(page, () => page.FindAll("input[type=number][placeholder='0']")[1], "1");
         await ClickAsync(page, "Submit");
-        await EventuallyAsync(() => Assert.Equal(18m, Api.WithDb(db => db.RankedEventResults.Find(ids[1]).CalculatedScore)));
+        await EventuallyAsync(() => Assert.Equal(10m, Api.WithDb(db => db.RankedEventResults.Find(ids[1]).CalculatedScore)));
 
         await ClickAsync(page, "Delete", "cid");
         await EventuallyAsync(() => Assert.Null(Api.WithDb(db => db.RankedEventResults.Find(ids[2]))));

@@ -38,10 +38,7 @@ public class LiveEventConfigController : ResultsControllerBase
         return config;
     }
 
-    /// <summary>
-    /// Saves the round, state and scoring round. The live admin page keeps Guid.Empty as the id of
-    /// a config it has just created, so an unknown id falls back to the event the body names.
-    /// </summary>
+    /// <summary>Saves the round, state and scoring round of the config the route names.</summary>
     [Authorize(Roles = StaffRoles)]
     [HttpPatch("{configId:guid}")]
     public async Task<IActionResult> Patch(Guid configId, [FromBody] LiveEventConfig changed)
@@ -50,8 +47,7 @@ public class LiveEventConfigController : ResultsControllerBase
             return BadRequest("No config was sent.");
         if (changed.ScoringRound < 0 || changed.CurrentRound < 0)
             return BadRequest("Rounds cannot be negative.");
-        var config = await Db.LiveEventConfigs.FindAsync(configId)
-            ?? await Db.LiveEventConfigs.FirstOrDefaultAsync(c => c.EventId == changed.EventId);
+        var config = await Db.LiveEventConfigs.FindAsync(configId);
         if (config == null)
             return NotFound("Live event config not found.");
         config.CurrentRound = changed.CurrentRound;

@@ -178,11 +178,12 @@ public partial class LiveAdmin
 
             RefreshSubmissions();
 
+            liveEventConfig = null;
             try
             {
                 // A 404 means no config exists yet for this event; one is created below in the
-                // NotStarted state with round 0. Other HTTP errors leave liveEventConfig as it
-                // was, and the check after this catch reports it only when that value is null.
+                // NotStarted state with round 0. Other HTTP errors leave liveEventConfig null, and
+                // the check after this catch reports it.
                 var config = await Http.GetFromJsonAsync<LiveEventConfig>($"liveeventconfig/event/{selectedEvent.Id}");
                 liveEventConfig = config;
             }
@@ -197,11 +198,13 @@ public partial class LiveAdmin
 						CurrentEventState = LiveEventState.NotStarted
                     };
 
-                    // The local config is used even if this POST fails, and its Id stays at the
-                    // default until the event is selected again, so later PATCH calls address that
-                    // Id.
-                    await Http.PostAsJsonAsync("LiveEventConfig", config);
-                    liveEventConfig = config;
+                    // The server's copy carries the new config's Id, which later PATCH calls
+                    // address; a failed POST leaves liveEventConfig null.
+                    var response = await Http.PostAsJsonAsync("LiveEventConfig", config);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        liveEventConfig = await response.Content.ReadFromJsonAsync<LiveEventConfig>();
+                    }
                 }
             }
 
@@ -214,11 +217,11 @@ public partial class LiveAdmin
 
             if (selectedEvent.EventType != null && selectedEvent.EventType.EventStyle == EventStyleEnum.Brackets)
             {
-				// Rounds in a single-elimination bracket are log2 of the team count, truncated: 8
-				// teams gives 3 rounds, 6 teams gives 2 (log2 6 is about 2.58). A team count of 0
+				// Rounds in a single-elimination bracket are log2 of the team count, rounded up: 8
+				// teams gives 3 rounds, 6 teams gives 3 (log2 6 is about 2.58). A team count of 0
 				// makes Math.Log return negative infinity, and the cast result is then not a
 				// usable round count.
-				eventMaxRankedMatchOrBracketRounds = (int)Math.Log(selectedEvent.EventType.NumberOfTeams, 2); 
+				eventMaxRankedMatchOrBracketRounds = (int)Math.Ceiling(Math.Log(selectedEvent.EventType.NumberOfTeams, 2)); 
 			}
 			else if (selectedEvent != null && selectedEvent.EventType != null)
             {
@@ -489,11 +492,15 @@ public partial class LiveAdmin
         try
         {
 
-            // The POST response status is not checked; only thrown exceptions stop the flow before
-            // the submissions are deleted.
-            await Http.PostAsJsonAsync($"LeaderboardResult", result2);
+            // A refused POST, like a thrown exception, stops the flow before the submissions are
+            // deleted.
+            var resultResponse = await Http.PostAsJsonAsync($"LeaderboardResult", result2);
 
-            
+            if (!resultResponse.IsSuccessStatusCode)
+            {
+                await JSR.InvokeVoidAsync("alert", $"Error approving leaderboard result: {resultResponse.ReasonPhrase}.  Please try again.");
+                return;
+            }
 
         }
         catch (Exception ex)
@@ -549,7 +556,8 @@ public partial class LiveAdmin
 
     /// <summary>
     /// Records the edited scores as an approved result without the existence check
-    /// ApproveBracketSubmission makes, then deletes every submission for that round and match.
+    /// ApproveBracketSubmission makes, then, once the result is stored, deletes every submission
+    /// for that round and match.
     /// </summary>
     private async void SubmitBracketScore()
     {
@@ -569,10 +577,13 @@ public partial class LiveAdmin
 
         try
         {
-            await Http.PostAsJsonAsync($"LeaderboardResult", result);
+            var resultResponse = await Http.PostAsJsonAsync($"LeaderboardResult", result);
 
-
-
+            if (!resultResponse.IsSuccessStatusCode)
+            {
+                await JSR.InvokeVoidAsync("alert", $"Error approving leaderboard result: {resultResponse.ReasonPhrase}.  Please try again.");
+                return;
+            }
         }
         catch (Exception ex)
         {

@@ -251,9 +251,21 @@ public class TeamJobTests : ClientTestBase
         Assert.Equal(owner, saved.TeamOwner.Id);
         Assert.Matches("/uploads/images/.*\\.png$", saved.TeamLogoURL);
 
+        // A second team's logo is a file of its own.
+        await ChangeAsync(page, () => page.Find("input[placeholder='Team Name']"), "Second");
+        page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 4, 5 }, "second.png"));
+        await ChangeAsync(page, () => page.Find("select"), upcoming.ToString());
+        await SubmitAsync(page);
+        page.WaitForAssertion(() => Assert.Contains("Second", page.Find("tbody").TextContent));
+        Assert.NotEqual(saved.TeamLogoURL, Api.WithDb(db => db.Teams.Single(t => t.Name == "Second").TeamLogoURL));
+
+        // A logo too large to read is dropped, and the team still saves without an error.
         await ClickAsync(page, "Edit", "Picked");
         await ChangeAsync(page, () => page.Find("input[placeholder='Team Name']"), "Picked Twice");
+        page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[600000], "big.png"));
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.StartsWith("There was a problem reading the file: 'big.png'")));
         await SubmitAsync(page);
+        Assert.DoesNotContain(Alerts, a => a.StartsWith("There was a problem saving the team"));
         page.WaitForAssertion(() => Assert.Contains("Picked Twice", page.Find("tbody").TextContent));
         await EventuallyAsync(() => Assert.Equal("Picked Twice", Api.WithDb(db => db.Teams.Single(t => t.Id == saved.Id).Name)));
 

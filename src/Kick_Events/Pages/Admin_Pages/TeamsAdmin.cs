@@ -446,6 +446,7 @@ namespace Kick_Events.Pages.Admin_Pages
             // owner.
             team = new Team();
             team.TeamOwner = new Account();
+            upload = new FileUploadDTO();
         }
 
         /// <summary>
@@ -590,8 +591,10 @@ namespace Kick_Events.Pages.Admin_Pages
                         }
 
                         // After an add, team is replaced with a new TeamOwner, as in CancelEdit,
-                        // since the owner field binds to team.TeamOwner on the next render.
+                        // since the owner field binds to team.TeamOwner on the next render; the
+                        // next logo gets an upload, and so a file id, of its own.
                         team = new Team { TeamOwner = new Account() };
+                        upload = new FileUploadDTO();
                         await RefreshTeamsList();
                     }
                     else
@@ -624,22 +627,19 @@ namespace Kick_Events.Pages.Admin_Pages
             // read; a save clicked before the copy finishes sends the team without the new bytes.
             try
             {
-                // The name is set before reading so the alert in the catch can still show which
-                // file failed.
-                upload.Name = e.File.Name;
                 var ms = new MemoryStream();
                 // Reading is capped at 512000 bytes; a larger logo makes OpenReadStream throw, the
-                // catch shows an alert, and upload.FileData keeps its earlier value while
-                // upload.Name already holds the new file name.
+                // catch shows an alert, and upload keeps the earlier file's name and data.
                 await e.File.OpenReadStream(512000).CopyToAsync(ms);
                 var f = ms.ToArray();
+                upload.Name = e.File.Name;
                 upload.FileData = f;
                 var file = e.File;
                 team.TeamLogoURL = $"{Configuration["APIBaseAddress"]}/uploads/images/{upload.Id}{Path.GetExtension(file.Name)}";
             }
             catch (Exception ex)
             {
-                await jsr.InvokeVoidAsync("alert", "There was a problem reading the file: '" + upload.Name + "'. " + ex.Message);
+                await jsr.InvokeVoidAsync("alert", "There was a problem reading the file: '" + e.File.Name + "'. " + ex.Message);
             }
         }
 

@@ -86,15 +86,22 @@ namespace Kick_Events.Pages.Admin_Pages
         /// </summary>
         private async void CreateTestAccounts()
         {
-            HttpResponseMessage response = await Http.GetAsync("api/auth/generatetestusers");
-            if (response.IsSuccessStatusCode)
+            try
             {
-                // The browser's alert blocks until the user dismisses it.
-                await jsr.InvokeVoidAsync("alert", "Test accounts created.");
+                HttpResponseMessage response = await Http.GetAsync("api/auth/generatetestusers");
+                if (response.IsSuccessStatusCode)
+                {
+                    // The browser's alert blocks until the user dismisses it.
+                    await jsr.InvokeVoidAsync("alert", "Test accounts created.");
+                }
+                else
+                {
+                    await jsr.InvokeVoidAsync("alert", "Error creating test accounts.");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                await jsr.InvokeVoidAsync("alert", "Error creating test accounts.");
+                await jsr.InvokeVoidAsync("alert", "Error creating test accounts. " + ex.Message);
             }
         }
     }

@@ -175,7 +175,7 @@ namespace Kick_Events.Pages.Admin_Pages
 			{
 				// Collects the account ids that already have a submission for this match; a
 				// submission with no competitor does not count toward this.
-				List<Guid> competitorsWithScores = submittedScores.Where(x => x.Match == match && x.Competitor != null).Select(x => x.Competitor?.Id ?? Guid.Empty).ToList();
+				List<Guid> competitorsWithScores = submittedScores.Where(x => x.Match == match && x.Competitor != null).Select(x => x.Competitor?.Id ?? Guid.Empty).Distinct().ToList();
 				// Registrations with no account are left out, so they never get a placeholder row.
 				List<EventRegistration> competitorsNotSubmitted = registeredCompetitors?.Where(x => x.Account != null && competitorsWithScores.Contains(x.Account.Id) == false).ToList() ?? new List<EventRegistration>();
 

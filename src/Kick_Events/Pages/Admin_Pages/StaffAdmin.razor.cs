@@ -250,7 +250,7 @@ namespace Kick_Events.Pages.Admin_Pages
         private async void OnEdit(Staff staff)
         {
             isEdit = true;
-            staffMember = staff;
+            staffMember = new Staff { Id = staff.Id, Account = staff.Account, Category = staff.Category, Description = staff.Description };
             toPlatformUserName = staff.Account.PlatformUsername;
             toAccountId = staff.Account.Id;
             addEditButtonText = "Update Staff";

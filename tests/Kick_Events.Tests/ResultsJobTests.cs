@@ -8,6 +8,8 @@ using KickEventsApi.Data;
 using KickEventsDataTier.Enum;
 using KickEventsDataTier.Models;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -104,6 +106,13 @@ public class ResultsJobTests : ClientTestBase
     /// ends the test host), so pushes are checked in the browser instead.
     /// </summary>
     private async Task QuietHubAsync() => await (await ConnectedHubAsync()).StopAsync();
+
+    /// <summary>How many handlers the shared hub holds for a message; the hub has no public count of them.</summary>
+    private static int HubHandlers(HubConnection hub, string message)
+    {
+        var list = ((System.Collections.IDictionary)typeof(HubConnection).GetField("_handlers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hub))[message];
+        return list == null ? 0 : ((Array)list.GetType().GetMethod("GetHandlers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list, null)).Length;
+    }
 
     private Task AlertAsync(string text, int times = 1) => EventuallyAsync(() => Assert.Equal(times, Alerts.Count(a => a.Contains(text))));
 
@@ -326,6 +335,39 @@ public class ResultsJobTests : ClientTestBase
         Assert.Equal(new[] { "Alpha", "Bravo" }, page.FindAll("a[href^='/TeamProfile']").Select(a => a.TextContent).Where(n => n != "").Take(2));
         Assert.Equal(new[] { "1", "5" }, page.FindAll("span[style='font-size: 16px;']").Select(s => s.TextContent));
         Assert.Equal(new[] { "bi bi-x-lg", "bi bi-check-lg" }, page.FindAll("i").Select(i => i.GetAttribute("class")).Where(c => c != "").Take(2));
+    }
+
+    [Fact]
+    public async Task Scoreboards_hold_one_hub_handler_each_while_shown_and_none_once_left()
+    {
+        var hub = Services.GetRequiredService<HubConnection>();
+        RenderAt<LeagueScoreboard>($"/LeagueScoreboard?eventId={NewEvent(EventStyleEnum.Brackets)}");
+        var ranked = RenderAt<Scoreboard>($"/Scoreboard?eventId={NewEvent(EventStyleEnum.Ranked)}");
+        ranked.Render();
+        Assert.Equal((2, 1), (HubHandlers(hub, "SubmittedScoresUpdated"), HubHandlers(hub, "DiscordStatus")));
+
+        await DisposeComponentsAsync();
+        Assert.Equal((0, 0), (HubHandlers(hub, "SubmittedScoresUpdated"), HubHandlers(hub, "DiscordStatus")));
+    }
+
+    [Fact]
+    public async Task Scoreboards_load_their_data_when_the_hub_cannot_start()
+    {
+        Services.AddScoped(_ => new HubConnectionBuilder().WithUrl(ApiBase + "nohub", o =>
+        {
+            o.HttpMessageHandlerFactory = _ => Api.Server.CreateHandler();
+            o.Transports = HttpTransportType.LongPolling;
+        }).Build());
+        await SignInAdminAsync();
+        var bracket = NewEvent(EventStyleEnum.Brackets);
+        Assign(bracket, 1, 1, await NewTeamAsync(bracket, "Alpha"), await NewTeamAsync(bracket, "Bravo"));
+        var ranked = NewEvent(EventStyleEnum.Ranked, allowTeams: false);
+        RankedResult(ranked, await CreateAccountAsync($"nohub.{Guid.NewGuid():N}@example.com"), 1, "{}", 10, true);
+
+        var league = RenderAt<LeagueScoreboard>($"/LeagueScoreboard?eventId={bracket}");
+        league.WaitForAssertion(() => Assert.Contains("Bravo", league.Markup));
+        var scoreboard = RenderAt<Scoreboard>($"/Scoreboard?eventId={ranked}");
+        scoreboard.WaitForAssertion(() => Assert.Single(scoreboard.FindAll("h5.scoreboard-score")));
     }
 
     [Fact]

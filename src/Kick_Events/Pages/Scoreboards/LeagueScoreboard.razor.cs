@@ -19,7 +19,7 @@ using Microsoft.JSInterop;
 namespace Kick_Events.Pages.Scoreboards
 {
     [Route("/LeagueScoreboard")]
-    public class LeagueScoreboard : ComponentBase
+    public class LeagueScoreboard : ComponentBase, IDisposable
     {
 
 
@@ -42,6 +42,7 @@ namespace Kick_Events.Pages.Scoreboards
 		private Event theEvent;
 		private List<Team> ownedTeams;
 		private ClaimsPrincipal user;
+		private IDisposable scoresUpdatedHandler;
 
 
 
@@ -151,9 +152,9 @@ namespace Kick_Events.Pages.Scoreboards
 
 
 				// The handler is registered before StartAsync so that no update arriving right
-				// after the connection opens is missed. Each page initialization adds another
-				// handler to the same injected connection.
-				hubConnection.On("SubmittedScoresUpdated", () =>
+				// after the connection opens is missed. The connection is shared, so Dispose
+				// removes the handler when the page goes away.
+				scoresUpdatedHandler = hubConnection.On("SubmittedScoresUpdated", () =>
 				{
 					// Handle the update event
 					Console.WriteLine("SubmittedScoresUpdated event received.");
@@ -167,16 +168,16 @@ namespace Kick_Events.Pages.Scoreboards
 				{
 					await hubConnection.StartAsync();
 				}
-
-				// Not awaited, so OnInitializedAsync returns before the data arrives. The first
-				// render therefore shows the loading placeholder and zero rounds until
-				// StateHasChanged runs.
-				LoadData();
 			}
 			catch (Exception e)
 			{
 				Console.WriteLine(e.Message);
 			}
+
+			// Not awaited, so OnInitializedAsync returns before the data arrives. The first
+			// render therefore shows the loading placeholder and zero rounds until
+			// StateHasChanged runs. A hub that cannot start does not stop the load.
+			LoadData();
 
 
 		}
@@ -291,6 +292,11 @@ namespace Kick_Events.Pages.Scoreboards
 
 			NavigationManager.NavigateTo($"/Watch?eventId={e.Id}");
 
+		}
+
+		public void Dispose()
+		{
+			scoresUpdatedHandler?.Dispose();
 		}
 
 

@@ -16,7 +16,7 @@ using Kick_Events.Models;
 namespace Kick_Events.Pages.Scoreboards
 {
 	[Route("/Scoreboard")]
-	public partial class Scoreboard
+	public partial class Scoreboard : IDisposable
     {
 		[Inject]
 		private IJSRuntime jsr { get; set; }
@@ -51,6 +51,8 @@ namespace Kick_Events.Pages.Scoreboards
 		private List<Team> ownedTeams;
 		private List<Team> joinedTeams;
 		private bool disableDiscordSetup;
+		private IDisposable scoresUpdatedHandler;
+		private IDisposable discordStatusHandler;
 
 		[Parameter]
 		[SupplyParameterFromQuery(Name = "eventId")]
@@ -62,13 +64,14 @@ namespace Kick_Events.Pages.Scoreboards
 			{
 				user = (await authStateProvider.GetAuthenticationStateAsync()).User;
 
-				hubConnection.On("SubmittedScoresUpdated", () =>
+				// The connection is shared: each handler is added once per page and removed in Dispose.
+				scoresUpdatedHandler ??= hubConnection.On("SubmittedScoresUpdated", () =>
 				{
 					Console.WriteLine("SubmittedScoresUpdated event received.");
 					LoadData();
 				});
 
-				hubConnection.On<string>("DiscordStatus", (x) =>
+				discordStatusHandler ??= hubConnection.On<string>("DiscordStatus", (x) =>
 				{
 					discordSetupNotes = x.ToString();
 					StateHasChanged();
@@ -80,13 +83,13 @@ namespace Kick_Events.Pages.Scoreboards
 				{
 					await hubConnection.StartAsync();
 				}
-
-				LoadData();
 			}
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.Message);
 			}
+
+			LoadData();
 		}
 
 
@@ -299,6 +302,12 @@ namespace Kick_Events.Pages.Scoreboards
 				return new MarkupString($"<a target='_blank' href='/TeamProfile?teamid={item.CompetitorId}'>{name}</a>");
 			}
 			return new MarkupString($"<a target='_blank' href='/Profile?userid={item.CompetitorId}'>{name}</a>");
+		}
+
+		public void Dispose()
+		{
+			scoresUpdatedHandler?.Dispose();
+			discordStatusHandler?.Dispose();
 		}
 
 	}

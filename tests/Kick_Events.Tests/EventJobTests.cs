@@ -267,6 +267,31 @@ public class EventJobTests : ClientTestBase
     }
 
     [Fact]
+    public async Task Registered_marks_teams_larger_than_the_minimum_as_confirmed_or_awaiting_confirmation()
+    {
+        var duos = new EventType { Id = Guid.NewGuid(), Name = "Duos " + Guid.NewGuid().ToString()[..4], AllowTeams = true, MinNumberOfPlayersPerTeam = 1 };
+        Api.WithDb(db => { db.EventTypes.Add(duos); return db.SaveChanges(); });
+        var evt = AddEvent("Open size cup", DateTime.Now.AddDays(4), duos);
+        foreach (var (name, confirmed) in new[] { ("Pair", new[] { true, true }), ("Trio", new[] { true, true, false }) })
+        {
+            var team = new Team { Id = Guid.NewGuid(), Name = name, CreatedDateTime = DateTime.Now };
+            foreach (var isConfirmed in confirmed)
+            {
+                var member = await CreateAccountAsync($"{name.ToLower()}.{Guid.NewGuid():N}@example.com");
+                AddRegistration(member, evt.Id, isConfirmed);
+                team.Members.Add(new TeamMember { Id = Guid.NewGuid(), AccountId = member, TeamMemberType = TeamMemberTypeEnum.Normal, AcceptedInvite = true });
+            }
+            Api.WithDb(db => { team.Event = db.Events.Find(evt.Id); db.Teams.Add(team); return db.SaveChanges(); });
+        }
+
+        NavigateTo($"/Registered?eventId={evt.Id}");
+        var page = Render<Registered>();
+        string Marker(string team) => page.FindAll("tbody tr").Single(r => r.TextContent.Contains(team)).QuerySelector("i")?.GetAttribute("title");
+        page.WaitForAssertion(() => Assert.Equal("Confirmed Team", Marker("Pair")));
+        Assert.StartsWith("Team meets the size requirements", Marker("Trio"));
+    }
+
+    [Fact]
     public async Task Watch_shows_the_main_stream_and_the_confirmed_competitors_streams()
     {
         var cat = AddCatalogue();

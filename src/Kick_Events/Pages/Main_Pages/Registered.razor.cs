@@ -220,12 +220,12 @@ public class Registered : ComponentBase
                     int requiredSize = theEvent.EventType.MinNumberOfPlayersPerTeam;
 
                     // The markers are checked in order, and the first match wins. Worked example
-                    // with requiredSize 5. If 5 counting members are all confirmed, the team gets
-                    // green. If 3 are all confirmed, the next branch gives red. If 5 members have
-                    // 4 confirmed, the team gets yellow. If 3 members have 2 confirmed, the last
-                    // branch gives red. When Members is null, all three nullable values are null
-                    // and the lifted comparisons are false, so no marker is drawn.
-                    if (allConfirmed == true && confirmedCount == requiredSize)
+                    // with requiredSize 5. If 5 or more counting members are all confirmed, the team
+                    // gets green. If 3 are all confirmed, the next branch gives red. If 5 or more
+                    // members are not all confirmed, the team gets yellow. If 3 members have 2
+                    // confirmed, the last branch gives red. When Members is null, all three nullable
+                    // values are null and the lifted comparisons are false, so no marker is drawn.
+                    if (allConfirmed == true && confirmedCount >= requiredSize)
                     {
                         builder.AddMarkupContent(90, "<i class=\"bi bi-check-circle-fill\" style=\"color: #46b531;\" title=\"Confirmed Team\"></i>\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t");
                         builder.AddMarkupContent(91, "<span>&nbsp;</span>");
@@ -240,7 +240,7 @@ public class Registered : ComponentBase
                         builder.AddMarkupContent(96, "\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t");
                         builder.AddMarkupContent(97, "<span>&nbsp;</span>");
                     }
-                    else if (allConfirmed == false && confirmedCount <= requiredSize && memberCount == requiredSize)
+                    else if (allConfirmed == false && confirmedCount < memberCount && memberCount >= requiredSize)
                     {
                         builder.AddMarkupContent(98, "<i class=\"bi bi-x-circle-fill\" style=\"color: yellow;\" title=\"Team meets the size requirements, however not all team members have confirmed their attendance.\"></i>\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t");
                         builder.AddMarkupContent(99, "<span>&nbsp;</span>");

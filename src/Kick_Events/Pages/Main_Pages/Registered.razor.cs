@@ -370,111 +370,118 @@ public class Registered : ComponentBase
 
     /// <summary>
     /// This method is async void, so the framework never awaits it. Only the StateHasChanged at the
-    /// end makes the loaded data appear. An exception thrown here is not observed by
-    /// OnParametersSetAsync.
+    /// end makes the loaded data appear. OnParametersSetAsync does not observe an exception thrown
+    /// here, so a failed request is caught and shown as an alert.
     /// </summary>
     private async void LoadData()
     {
-        // Each load starts from the page's own heading; only a narrowed bracket list changes it.
-        titleText = "Registered";
-        theEvent = await Http.GetFromJsonAsync<Event>($"event/{eventId}");
-        if (theEvent == null)
+        try
         {
-            // This returns before loadedEventId is set, so the page keeps showing the loading
-            // placeholder. A later parameter set will try the load again.
-            await jsr.InvokeVoidAsync("alert", new object[1] { "Event not found." });
-            return;
-        }
-        if (theEvent != null && theEvent.EventType != null)
-        {
-            if (theEvent.EventType.AllowTeams)
+            // Each load starts from the page's own heading; only a narrowed bracket list changes it.
+            titleText = "Registered";
+            theEvent = await Http.GetFromJsonAsync<Event>($"event/{eventId}");
+            if (theEvent == null)
             {
-                if (theEvent.EventType.EventStyle == EventStyleEnum.Brackets)
+                // This returns before loadedEventId is set, so the page keeps showing the loading
+                // placeholder. A later parameter set will try the load again.
+                await jsr.InvokeVoidAsync("alert", new object[1] { "Event not found." });
+                return;
+            }
+            if (theEvent != null && theEvent.EventType != null)
+            {
+                if (theEvent.EventType.AllowTeams)
                 {
-                    // This starts as an empty list, so the filter below has a non-null value if
-                    // the cutoff is not reached.
-                    List<TeamAssignment> teamAssignments = new List<TeamAssignment>();
-                    //if show all isn't active, only show teams when it's 20 hours before the event.
-                    if (!showAll)
+                    if (theEvent.EventType.EventStyle == EventStyleEnum.Brackets)
                     {
-                        // This is true when the start is less than 20 hours from now, or already
-                        // past. For example, with the start at 18:00 and the time now 23:00 the
-                        // day before, the start is 19 hours away, so the filtered list is shown.
-                        // At 21:00 the day before, the start is 21 hours away, so every team is
-                        // listed.
-                        if (theEvent.StartDateTime < DateTime.Now.AddHours(20))
-                        {
-                            teamAssignments = await Http.GetFromJsonAsync<List<TeamAssignment>>($"TeamAssignment/event/{eventId}");
-                            teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
-
-                            if (teams != null && teamAssignments != null)
-                                teams = teams.Where(x => teamAssignments.Any(y => y.Team.Id == x.Id)).ToList();
-
-                            // Once the team list is narrowed to assigned teams, the heading reads
-                            // "Event Competitors" instead of "Registered Competitors".
-                            titleText = "Event";
-                        }
-                        else
-                        {
-                            // Before the cutoff, all registered teams are shown without the
-                            // assignment filter.
-                            teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
-                        }
-
-                    }
-                    else
-                    {
-                        teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
-                    }
-                }
-                else
-                {
-                    if (!showAll)
-                    {
+                        // This starts as an empty list, so the filter below has a non-null value if
+                        // the cutoff is not reached.
+                        List<TeamAssignment> teamAssignments = new List<TeamAssignment>();
                         //if show all isn't active, only show teams when it's 20 hours before the event.
-                        if (theEvent.StartDateTime < DateTime.Now.AddHours(20))
+                        if (!showAll)
                         {
-
-
-                            // Both lists are fetched before filtering. The qualified list decides
-                            // which teams show, and the full list supplies the rows.
-                            List<Team> qualifiedTeams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}/qualified");
-                            teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
-
-                            if (qualifiedTeams != null)
+                            // This is true when the start is less than 20 hours from now, or already
+                            // past. For example, with the start at 18:00 and the time now 23:00 the
+                            // day before, the start is 19 hours away, so the filtered list is shown.
+                            // At 21:00 the day before, the start is 21 hours away, so every team is
+                            // listed.
+                            if (theEvent.StartDateTime < DateTime.Now.AddHours(20))
                             {
-                                // The qualified teams are capped at NumberOfTeams, earliest
-                                // CreatedDateTime first. With 12 qualified teams and NumberOfTeams
-                                // 8, the 8 oldest are kept.
-                                qualifiedTeams = qualifiedTeams.OrderBy(x => x.CreatedDateTime).Take(theEvent.EventType.NumberOfTeams).ToList();
+                                teamAssignments = await Http.GetFromJsonAsync<List<TeamAssignment>>($"TeamAssignment/event/{eventId}");
+                                teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
+
+                                if (teams != null && teamAssignments != null)
+                                    teams = teams.Where(x => teamAssignments.Any(y => y.Team.Id == x.Id)).ToList();
+
+                                // Once the team list is narrowed to assigned teams, the heading reads
+                                // "Event Competitors" instead of "Registered Competitors".
+                                titleText = "Event";
+                            }
+                            else
+                            {
+                                // Before the cutoff, all registered teams are shown without the
+                                // assignment filter.
+                                teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
                             }
 
-                            if (teams != null && qualifiedTeams != null)
-                                teams = teams.Where(x => qualifiedTeams.Any(y => y.Id == x.Id)).ToList();
                         }
                         else
                         {
                             teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
                         }
-
                     }
                     else
                     {
-                        teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
+                        if (!showAll)
+                        {
+                            //if show all isn't active, only show teams when it's 20 hours before the event.
+                            if (theEvent.StartDateTime < DateTime.Now.AddHours(20))
+                            {
+
+
+                                // Both lists are fetched before filtering. The qualified list decides
+                                // which teams show, and the full list supplies the rows.
+                                List<Team> qualifiedTeams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}/qualified");
+                                teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
+
+                                if (qualifiedTeams != null)
+                                {
+                                    // The qualified teams are capped at NumberOfTeams, earliest
+                                    // CreatedDateTime first. With 12 qualified teams and NumberOfTeams
+                                    // 8, the 8 oldest are kept.
+                                    qualifiedTeams = qualifiedTeams.OrderBy(x => x.CreatedDateTime).Take(theEvent.EventType.NumberOfTeams).ToList();
+                                }
+
+                                if (teams != null && qualifiedTeams != null)
+                                    teams = teams.Where(x => qualifiedTeams.Any(y => y.Id == x.Id)).ToList();
+                            }
+                            else
+                            {
+                                teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
+                            }
+
+                        }
+                        else
+                        {
+                            teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
+                        }
                     }
                 }
+
             }
 
+
+            // Registrations are fetched for both solo and team events. The team markers use them to
+            // decide confirmation, so they must be present before loadedEventId is set.
+            eventRegistrations = await Http.GetFromJsonAsync<List<EventRegistrationDTO>>($"EventRegistration/event/{eventId}");
+            loadedEventId = eventId;
+            // This is needed because the render after OnParametersSetAsync ran before this async work
+            // finished.
+            StateHasChanged();
         }
-
-
-        // Registrations are fetched for both solo and team events. The team markers use them to
-        // decide confirmation, so they must be present before loadedEventId is set.
-        eventRegistrations = await Http.GetFromJsonAsync<List<EventRegistrationDTO>>($"EventRegistration/event/{eventId}");
-        loadedEventId = eventId;
-        // This is needed because the render after OnParametersSetAsync ran before this async work
-        // finished.
-        StateHasChanged();
+        catch (Exception ex)
+        {
+            await jsr.InvokeVoidAsync("alert", new object[1] { "Unable to load the event's competitors. " + ex.Message });
+        }
     }
 
     public void Register(Guid eventId)

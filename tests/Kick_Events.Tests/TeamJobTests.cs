@@ -318,6 +318,21 @@ public class TeamJobTests : ClientTestBase
     }
 
     [Fact]
+    public async Task LFG_an_owner_whose_session_ended_is_told_the_invite_could_not_be_sent()
+    {
+        await CreateAccountAsync("lfg.late.owner@example.com");
+        await CreateAccountAsync("lfg.late.agent@example.com", platformUsername: "LateAgent");
+        var evt = SeedEvent("Late Cup");
+        await CreateTeamAsync("lfg.late.owner@example.com", "Latecomers", evt);
+        await (await ClientAsAsync("lfg.late.agent@example.com")).PostAsJsonAsync("LFG/FreeAgent", new LFGFreeAgent { Event = new Event { Id = evt } });
+
+        var owner = await RenderLfgAs("lfg.late.owner@example.com", evt);
+        await Services.GetRequiredService<CustomAuthenticationStateProvider>().SetTokenAsync(null, default);
+        await ClickAsync(owner, "Invite", "LateAgent");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.StartsWith("Unable to recruit LateAgent to team.")));
+    }
+
+    [Fact]
     public async Task TeamSearch_on_the_overlay_page_finds_teams_by_the_start_of_their_name()
     {
         await CreateAccountAsync("ts.owner@example.com");

@@ -619,7 +619,17 @@ namespace Kick_Events.Pages.Main_Pages
             }
 
             // Check if the free agent is already on a team
-            var joinedTeams = await Http.GetFromJsonAsync<List<Team>>($"/Team/joined/{freeAgent.Account.Id}");
+            List<Team> joinedTeams;
+            try
+            {
+                joinedTeams = await Http.GetFromJsonAsync<List<Team>>($"/Team/joined/{freeAgent.Account.Id}");
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Exception in InviteFreeAgent: " + ex.Message);
+                await jsr.InvokeVoidAsync("alert", $"Unable to recruit {freeAgent.Account.PlatformUsername} to team. " + ex.Message);
+                return;
+            }
             // An agent counts as taken if any of their teams belongs to this event.
             if (joinedTeams != null && joinedTeams.Any(x => x.Event.Id == theEvent.Id))
             {
@@ -671,7 +681,17 @@ namespace Kick_Events.Pages.Main_Pages
         private async void ApplyToTeam(Team team)
         {
             // Check if the user is already on a team
-            var joinedTeams = await Http.GetFromJsonAsync<List<Team>>($"/Team/joined/{loggedInUser.Id}");
+            List<Team> joinedTeams;
+            try
+            {
+                joinedTeams = await Http.GetFromJsonAsync<List<Team>>($"/Team/joined/{loggedInUser.Id}");
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Exception in ApplyToTeam: " + ex.Message);
+                await jsr.InvokeVoidAsync("alert", $"Unable to apply to team. " + ex.Message);
+                return;
+            }
             // Same per-event check as for invites, run against the user's own teams.
             if (joinedTeams != null && joinedTeams.Any(x => x.Event.Id == theEvent.Id))
             {

@@ -162,15 +162,25 @@ namespace Kick_Events.Pages.Main_Pages
         };
 
         /// <summary>
-        /// Runs only after DataAnnotations validation passes. A non-success HTTP status leaves
-        /// showLogin false, so the button stays disabled.
+        /// Runs only after DataAnnotations validation passes. A refused or failed request shows a
+        /// message and enables the button again.
         /// </summary>
         private async Task OnValid()
         {
             // The forced render shows the disabled button before the awaited POST yields.
             showLogin = false;
             StateHasChanged();
-            var response = await Http.PostAsJsonAsync("/api/auth/login", user, CancellationToken.None);
+            HttpResponseMessage response;
+            try
+            {
+                response = await Http.PostAsJsonAsync("/api/auth/login", user, CancellationToken.None);
+            }
+            catch (Exception ex)
+            {
+                message = "Unable to sign in " + ex.Message;
+                showLogin = true;
+                return;
+            }
             if (response.IsSuccessStatusCode)
             {
                 var result = await response.Content.ReadFromJsonAsync<LoginResult>();
@@ -317,6 +327,11 @@ namespace Kick_Events.Pages.Main_Pages
                     showLogin = true;
                     StateHasChanged();
                 }
+            }
+            else
+            {
+                message = "Unable to sign in " + response.ReasonPhrase;
+                showLogin = true;
             }
 
         }

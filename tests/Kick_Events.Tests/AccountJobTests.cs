@@ -43,6 +43,24 @@ public class AccountJobTests : ClientTestBase
     }
 
     [Fact]
+    public async Task Login_signs_in_and_leaves_the_page_when_the_hub_cannot_start()
+    {
+        Services.AddScoped(_ => new HubConnectionBuilder().WithUrl(ApiBase + "nohub", o =>
+        {
+            o.HttpMessageHandlerFactory = _ => Api.Server.CreateHandler();
+            o.Transports = Microsoft.AspNetCore.Http.Connections.HttpTransportType.LongPolling;
+        }).Build());
+        await CreateAccountAsync("login.nohub@example.com");
+        var navigation = Services.GetRequiredService<NavigationManager>();
+        navigation.NavigateTo("/Login");
+        var page = Render<Login>();
+        await ChangeAsync(page, () => page.Find("input[type=email]"), "login.nohub@example.com");
+        await ChangeAsync(page, () => page.Find("input[type=password]"), "Passw0rd!");
+        await SubmitAsync(page);
+        page.WaitForAssertion(() => Assert.Equal("http://localhost/", navigation.Uri));
+    }
+
+    [Fact]
     public async Task Login_signs_in_shows_it_in_the_nav_bar_and_connects_the_hub_and_logout_signs_out()
     {
         var id = await CreateAccountAsync("login.player@example.com");

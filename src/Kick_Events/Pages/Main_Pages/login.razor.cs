@@ -219,7 +219,15 @@ namespace Kick_Events.Pages.Main_Pages
                     if (hubConnection.State is not HubConnectionState.Disconnected)
                         await hubConnection.StopAsync();
 
-                    await hubConnection.StartAsync();
+                    // The hub only pushes notifications, so signing in goes on without it.
+                    try
+                    {
+                        await hubConnection.StartAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("Error starting the hub connection: " + ex.Message);
+                    }
 
                     // The header is built from the provider's stored token, not from the response
                     // field.

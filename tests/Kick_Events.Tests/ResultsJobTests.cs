@@ -245,6 +245,36 @@ public class ResultsJobTests : ClientTestBase
     }
 
     [Fact]
+    public async Task Submit_results_sends_an_unknown_event_home_a_ranked_one_to_its_page_and_shows_a_match_without_an_opponent()
+    {
+        var owner = await CreateAccountAsync($"bye.{Guid.NewGuid():N}@example.com");
+        await SignInAsync(Api.WithDb(db => db.Accounts.Find(owner).Email));
+        var nav = Services.GetRequiredService<NavigationManager>();
+
+        var unknown = RenderAt<SubmitBracketResults>($"/SubmitResults?eventId={Guid.NewGuid()}");
+        unknown.WaitForState(() => unknown.RenderCount > 1);
+        Assert.Equal("http://localhost/", nav.Uri);
+
+        var ranked = NewEvent(EventStyleEnum.Ranked, allowTeams: false);
+        OpenScoring(ranked, 1);
+        var toRanked = RenderAt<SubmitBracketResults>($"/SubmitResults?eventId={ranked}");
+        toRanked.WaitForState(() => toRanked.RenderCount > 1);
+        Assert.EndsWith($"/SubmitRankedResults?eventId={ranked}", nav.Uri);
+
+        var eventId = NewEvent(EventStyleEnum.Brackets);
+        var alpha = await NewTeamAsync(eventId, "Alpha", owner);
+        Api.WithDb(db =>
+        {
+            db.TeamAssignments.Add(new TeamAssignment { Id = Guid.NewGuid(), Event = db.Events.Find(eventId), Team = db.Teams.Find(alpha), Round = 1, Match = 3, Position = 0 });
+            return db.SaveChanges();
+        });
+        OpenScoring(eventId, 1);
+        var page = RenderAt<SubmitBracketResults>($"/SubmitResults?eventId={eventId}");
+        page.WaitForAssertion(() => Assert.Contains("Match: 3", page.Markup));
+        Assert.Empty(Alerts);
+    }
+
+    [Fact]
     public async Task A_competitor_submits_ranked_fields_which_are_scored_and_an_admin_may_submit_for_an_account()
     {
         var player = await CreateAccountAsync($"ranked.{Guid.NewGuid():N}@example.com");

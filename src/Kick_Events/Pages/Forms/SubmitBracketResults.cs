@@ -84,17 +84,20 @@ namespace Kick_Events.Pages.Forms
 				
 				//get details of event
 				theEvent = await Http.GetFromJsonAsync<Event>("event/" + eventId);
-				// NavigateTo does not stop this method, so the steps below still run on a null or
-				// completed event; each later check guards on theEvent itself.
+				// A null or completed event goes home; an unknown one leaves the empty Event for
+				// the render.
 				if (theEvent == null || theEvent.EventCompleted == true)
 				{
+					theEvent ??= new Event();
 					NavigationManager.NavigateTo("/",forceLoad:false);
+					return;
 				}
 				// Ranked events are sent to the ranked submission page instead; bracket
 				// results are only taken for other event styles.
 				if (theEvent != null && theEvent.EventType != null && theEvent.EventType.EventStyle == KickEventsDataTier.Enum.EventStyleEnum.Ranked)
 				{
 					NavigationManager.NavigateTo($"/SubmitRankedResults?eventId={eventId}", forceLoad: false);
+					return;
 				}
 				if (theEvent != null && theEvent.GameAccountType != null)
 				{
@@ -166,10 +169,9 @@ namespace Kick_Events.Pages.Forms
 				//Get team B
 				TeamB = teams.Where(x => x.Event.Id == eventId && x.Round == submissionRound && x.Match == submissionMatch && x.Position == 1).Select(x => x.Team).FirstOrDefault();
 				
-				// These lines throw if either slot of the match is empty or a team has no owner
-				// loaded.
-				Console.WriteLine("Team A: " + TeamA.Name + ", Owner: " + TeamA.TeamOwner.PlatformUsername);
-				Console.WriteLine("Team B: " + TeamB.Name + ", Owner: " + TeamB.TeamOwner.PlatformUsername);
+				// Either slot of the match may be empty, or a team may have no owner loaded.
+				Console.WriteLine("Team A: " + TeamA?.Name + ", Owner: " + TeamA?.TeamOwner?.PlatformUsername);
+				Console.WriteLine("Team B: " + TeamB?.Name + ", Owner: " + TeamB?.TeamOwner?.PlatformUsername);
 				
 				
 				

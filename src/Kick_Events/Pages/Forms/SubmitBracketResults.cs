@@ -224,19 +224,26 @@ namespace Kick_Events.Pages.Forms
 			leaderboardResultsSubmission.TeamBScore = TeamBScore;
 			
 			//submit results
-			var response = await Http.PostAsJsonAsync("LeaderboardSubmission",leaderboardResultsSubmission);
-			// On failure the page stays open with the form values kept, so the player can correct
-			// them and submit again.
-			if (response.IsSuccessStatusCode)
+			try
 			{
-				await JSR.InvokeVoidAsync("alert", "Results submitted successfully.");
-				NavigationManager.NavigateTo("/", forceLoad: false);                
+				var response = await Http.PostAsJsonAsync("LeaderboardSubmission",leaderboardResultsSubmission);
+				// On failure the page stays open with the form values kept, so the player can correct
+				// them and submit again.
+				if (response.IsSuccessStatusCode)
+				{
+					await JSR.InvokeVoidAsync("alert", "Results submitted successfully.");
+					NavigationManager.NavigateTo("/", forceLoad: false);                
+				}
+				else
+				{
+					// The server's reason phrase and body are shown as-is to help the player see why
+					// the submission was refused.
+					await JSR.InvokeVoidAsync("alert", "Error submitting results: " + response.ReasonPhrase + ", " + await response.Content.ReadAsStringAsync());
+				}
 			}
-			else
+			catch (Exception e)
 			{
-				// The server's reason phrase and body are shown as-is to help the player see why
-				// the submission was refused.
-				await JSR.InvokeVoidAsync("alert", "Error submitting results: " + response.ReasonPhrase + ", " + await response.Content.ReadAsStringAsync());
+				await JSR.InvokeVoidAsync("alert", "Error submitting results: " + e.Message);
 			}
 		}
 

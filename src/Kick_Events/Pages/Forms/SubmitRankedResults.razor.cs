@@ -272,19 +272,26 @@ namespace Kick_Events.Pages.Forms
 			// Serialize the userProvidedResults.
 			rankedEventResult.SubmittedResultsJson = JsonSerializer.Serialize<Dictionary<string, decimal>>(userProvidedResults);
 
-			var response = await Http.PostAsJsonAsync<RankedEventResult>("RankedSubmission", rankedEventResult);
-			if(response.IsSuccessStatusCode)
+			try
 			{
-				await JSR.InvokeVoidAsync("alert", "Results submitted successfully.");
-                NavigationManager.NavigateTo("/"); // Redirect the user
-            }
-			else
+				var response = await Http.PostAsJsonAsync<RankedEventResult>("RankedSubmission", rankedEventResult);
+				if(response.IsSuccessStatusCode)
+				{
+					await JSR.InvokeVoidAsync("alert", "Results submitted successfully.");
+                    NavigationManager.NavigateTo("/"); // Redirect the user
+                }
+				else
+				{
+					// ReasonPhrase and the body are shown to the user as returned by the server.
+					var error = response.ReasonPhrase;
+					var errorContent = await response.Content.ReadAsStringAsync();
+                    await JSR.InvokeVoidAsync("alert", "Error submitting results: " + error + ", " + errorContent);
+                }
+			}
+			catch (Exception e)
 			{
-				// ReasonPhrase and the body are shown to the user as returned by the server.
-				var error = response.ReasonPhrase;
-				var errorContent = await response.Content.ReadAsStringAsync();
-                await JSR.InvokeVoidAsync("alert", "Error submitting results: " + error + ", " + errorContent);
-            }
+				await JSR.InvokeVoidAsync("alert", "Error submitting results: " + e.Message);
+			}
         }
 
         [Inject]

@@ -105,4 +105,32 @@ public class ApplicationFormJobTests : ClientTestBase
         if (form == typeof(Report))
             Assert.Contains($"Platform Username: plat{form.Name.ToLower()}", body);
     }
+
+    public static TheoryData<Type, string> RefusedForms => new()
+    {
+        { typeof(CasterApplication), "Caster application" },
+        { typeof(StaffApplication), "Staff application" },
+        { typeof(GamemasterApplication), "Gamemaster application" },
+        { typeof(AmbassadorApplication), "Ambassador application" },
+        { typeof(MelveNex.Pages.Forms.SponsorApplication), "Sponsor application" },
+        { typeof(Report), "user report" }
+    };
+
+    [Theory]
+    [MemberData(nameof(RefusedForms))]
+    public async Task A_form_whose_webhook_refuses_the_post_says_so_and_offers_Send_again(Type form, string what)
+    {
+        var email = $"refused.{form.Name.ToLower()}@example.com";
+        await CreateAccountAsync(email);
+        await SignInAsync(email);
+        // A webhook that no longer exists answers 404.
+        Services.GetRequiredService<IConfiguration>()["DiscordWebhookUrl"] += "/removed";
+        var page = Render(b => { b.OpenComponent(0, form); b.CloseComponent(); });
+
+        await SubmitAsync(page);
+
+        await EventuallyAsync(() => Assert.Contains($"There was an error submitting your {what}. Please try again later.", Alerts));
+        Assert.DoesNotContain(Alerts, a => a.Contains("successfully submitted"));
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Send"));
+    }
 }

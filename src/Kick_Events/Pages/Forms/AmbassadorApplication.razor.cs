@@ -397,11 +397,18 @@ public class AmbassadorApplication : ComponentBase
          
         var content = new StringContent(JsonSerializer.Serialize(embed), Encoding.UTF8, "application/json");
 
-        await httpClient.PostAsync(webhookURL, content);
+        var response = await httpClient.PostAsync(webhookURL, content);
+        // A refused post brings Send back, so the applicant can try again.
+        SubmitDisabled = response.IsSuccessStatusCode;
     }
     private async Task HandleValidSubmit()
     { 
        await SendApplication();
+       if (!SubmitDisabled)
+       {
+           await JSRuntime.InvokeVoidAsync("alert", "There was an error submitting your Ambassador application. Please try again later.");
+           return;
+       }
        NavigationManager.NavigateTo("/", forceLoad: false);
        await JSRuntime.InvokeVoidAsync("alert", "Your Ambassador application has been successfully submitted.");
     }

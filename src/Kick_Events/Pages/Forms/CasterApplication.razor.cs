@@ -140,12 +140,18 @@ namespace Kick_Events.Pages.Forms
 			}
 			else
 			{
-				
+				// A refused post brings Send back, so the applicant can try again.
+				SubmitDisabled = false;
 			}
 		}
 		private async Task HandleValidSubmit()
 		{
 			await SendApplication();
+			if (!SubmitDisabled)
+			{
+				await JSRuntime.InvokeVoidAsync("alert", "There was an error submitting your Caster application. Please try again later.");
+				return;
+			}
 			//Navigate to the home page.
 			NavigationManager.NavigateTo("/", false);
 			// Show a confirmation alert

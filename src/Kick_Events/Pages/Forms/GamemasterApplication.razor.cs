@@ -286,8 +286,8 @@ namespace Kick_Events.Pages.Forms
         /// <summary>
         /// Builds the webhook payload from the page's own bound fields, not from formData; formData
         /// is only the EditForm model and none of its properties are ever set here. SubmitDisabled
-        /// is set first so the next render swaps the Send button for a disabled "Sent" button, even
-        /// while the post is still in flight or if it fails.
+        /// is set first so the next render swaps the Send button for a disabled "Sent" button while
+        /// the post is still in flight; it stays set only when the post succeeds.
         /// </summary>
         private async Task SendApplication()
         {
@@ -320,9 +320,10 @@ namespace Kick_Events.Pages.Forms
             // property names (content, username, avatar_url, embeds) go out exactly as written.
             // They must keep those lowercase spellings to match the webhook's JSON fields.
             StringContent content = new StringContent(System.Text.Json.JsonSerializer.Serialize(message), System.Text.Encoding.UTF8, "application/json");
-            // The response is never checked, so a rejected or failed post still leaves the button
-            // showing "Sent". A network failure throws out of this handler instead.
+            // A rejected post brings Send back, so the applicant can try again. A network failure
+            // throws out of this handler instead.
             HttpResponseMessage response = await client.PostAsync(webhookUrl, content);
+            SubmitDisabled = response.IsSuccessStatusCode;
         }
 
         /// <summary>
@@ -332,6 +333,11 @@ namespace Kick_Events.Pages.Forms
         private async Task HandleValidSubmit()
         {
             await SendApplication();
+            if (!SubmitDisabled)
+            {
+                await JSRuntime.InvokeVoidAsync("alert", "There was an error submitting your Gamemaster application. Please try again later.");
+                return;
+            }
             // Navigation comes before the alert, so the user already sees the home page while the
             // blocking browser alert is open.
             NavigationManager.NavigateTo("/", false);

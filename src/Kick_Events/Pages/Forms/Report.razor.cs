@@ -117,11 +117,18 @@ namespace Kick_Events.Pages.Forms
             StringContent jsonContent = new StringContent(JsonSerializer.Serialize(payload), Encoding.UTF8, "application/json");
 
             var response = await httpClient.PostAsync(url, jsonContent);
+            // A refused post brings Send back, so the user can try again.
+            SubmitDisabled = response.IsSuccessStatusCode;
         }
 
         private async Task HandleValidSubmit()
         {
             await SendApplication();
+            if (!SubmitDisabled)
+            {
+                await JSRuntime.InvokeVoidAsync("alert", "There was an error submitting your user report. Please try again later.");
+                return;
+            }
             NavigationManager.NavigateTo("/", false, false);
             await JSRuntime.InvokeVoidAsync("alert", "Your user report has been successfully submitted.");
         }

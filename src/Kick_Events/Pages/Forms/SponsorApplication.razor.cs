@@ -97,11 +97,18 @@ public partial class SponsorApplication
         );
 
         var response = await httpClient.PostAsync(webhookURL, content); 
+        // A refused post brings Send back, so the applicant can try again.
+        SubmitDisabled = response.IsSuccessStatusCode;
     }
 
     private async Task HandleValidSubmit()
     {
         await SendApplication();
+        if (!SubmitDisabled)
+        {
+            await JSRuntime.InvokeVoidAsync("alert", "There was an error submitting your Sponsor application. Please try again later.");
+            return;
+        }
         NavigationManager.NavigateTo("/", forceLoad: false);
         await JSRuntime.InvokeVoidAsync("alert", "Your Sponsor application has been successfully submitted.");
     }

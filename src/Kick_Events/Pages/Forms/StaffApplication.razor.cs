@@ -108,13 +108,20 @@ namespace Kick_Events.Pages.Forms
 			HttpClient httpClient = new HttpClient();
 			string url = Configuration["DiscordWebhookUrl"];
 			var jsonContent = new StringContent(JsonSerializer.Serialize(requestBody), Encoding.UTF8, "application/json");
-			await httpClient.PostAsync(url, jsonContent);
+			var response = await httpClient.PostAsync(url, jsonContent);
+			// A refused post brings Send back, so the applicant can try again.
+			SubmitDisabled = response.IsSuccessStatusCode;
 		}
 
 
 		private async Task HandleValidSubmit()
 		{
 			await SendApplication();
+			if (!SubmitDisabled)
+			{
+				await JSRuntime.InvokeVoidAsync("alert", "There was an error submitting your Staff application. Please try again later.");
+				return;
+			}
 			// Redirect to the home page
 			NavigationManager.NavigateTo("/", forceLoad: false, replace: false);
 			await JSRuntime.InvokeVoidAsync("alert", "Your Staff application has been successfully submitted.");

@@ -233,6 +233,22 @@ public class EventJobTests : ClientTestBase
     }
 
     [Fact]
+    public async Task Register_offers_its_button_as_soon_as_the_last_missing_field_is_typed()
+    {
+        var cat = AddCatalogue();
+        var accountId = await CreateAccountAsync("last.field@example.com");
+        Api.WithDb(db => { db.Accounts.Find(accountId).PayPalAccount = "last@paypal.example"; return db.SaveChanges(); });
+        await SignInAsync("last.field@example.com");
+        var evt = AddEvent("Last field cup", DateTime.Now.AddDays(4), cat.Solo, cat.Platform);
+
+        NavigateTo($"/Register?eventid={evt.Id}");
+        var page = Render<Register>();
+        page.WaitForAssertion(() => Assert.Contains("gamertag for this game", page.Markup));
+        await ChangeAsync(page, () => page.FindAll(".input-group input.form-control")[1], "Last#1");
+        page.WaitForAssertion(() => Assert.NotNull(page.Find("button.btn-primary")));
+    }
+
+    [Fact]
     public async Task Register_on_a_team_event_creates_the_team_registers_its_captain_and_lists_the_team_on_Registered()
     {
         var cat = AddCatalogue();

@@ -186,13 +186,13 @@ public class ProfileJobTests : ClientTestBase
         await ChangeAsync(page, () => page.Find("input[aria-label='Discord Username']"), "discord.friend");
         await ChangeAsync(page, () => page.Find("input[placeholder='PayPal Email']"), "edda.pay@example.com");
         await ChangeAsync(page, () => GamerTag(page, "Steam edit"), "edda_steam");
-        await ChangeAsync(page, () => page.Find("input[placeholder='name@example.com']"), "edda@example.com");
-        await ChangeAsync(page, () => page.Find("input[placeholder='verify email']"), "edda@example.com");
+        await ChangeAsync(page, () => page.Find("input[placeholder='name@example.com']"), "edda@mail.example.online");
+        await ChangeAsync(page, () => page.Find("input[placeholder='verify email']"), "edda@mail.example.online");
         await SaveAsync(page);
         await EventuallyAsync(() => Assert.EndsWith("/Profile", Navigation.Uri));
 
         var saved = Api.WithDb(db => db.Accounts.Find(id));
-        Assert.Equal(("Edda", "discord.friend", "edda.pay@example.com", "edda@example.com"), (saved.FirstName, saved.DiscordName, saved.PayPalAccount, saved.Email));
+        Assert.Equal(("Edda", "discord.friend", "edda.pay@example.com", "edda@mail.example.online"), (saved.FirstName, saved.DiscordName, saved.PayPalAccount, saved.Email));
         Assert.Equal("edda_steam", Api.WithDb(db => db.UserGameAccounts.Single(g => g.Account.Id == id && g.GameAccountType.Id == steam).GameAccountName));
         var again = RenderEditProfile(gameAccountType: "Steam edit");
         again.WaitForAssertion(() => Assert.Equal("edda_steam", GamerTag(again, "Steam edit").GetAttribute("value")));
@@ -226,8 +226,13 @@ public class ProfileJobTests : ClientTestBase
         Assert.Equal("nosy@example.com", own.Find("input[placeholder='name@example.com']").GetAttribute("value"));
 
         await SignInAsync("profile.admin@example.com");
+        var evt = Guid.NewGuid();
+        Api.WithDb(db => db.Events.Add(new Event { Id = evt, Name = "Target Cup", StartDateTime = DateTime.Now.AddDays(7) }) != null && db.SaveChanges() > 0);
+        Assert.True((await (await ClientAsAsync("target@example.com")).PostAsJsonAsync("Team", new Team { Name = "Targets", Event = new Event { Id = evt } })).IsSuccessStatusCode);
         var page = RenderEditProfile(target);
         Assert.Equal("target@example.com", page.Find("input[placeholder='name@example.com']").GetAttribute("value"));
+        // The team lists are the edited account's: its team is among those it owns and those it is a member of.
+        page.WaitForAssertion(() => Assert.Equal(new[] { true, true, false }, page.FindAll("#collapseTwo table").Select(t => t.TextContent.Contains("Targets"))));
         await ChangeAsync(page, () => page.Find("input[aria-label='Last name']"), "Edited");
         await SaveAsync(page);
         await EventuallyAsync(() => Assert.EndsWith($"/Profile?userid={target}", Navigation.Uri));

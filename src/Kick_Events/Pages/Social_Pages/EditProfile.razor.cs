@@ -765,7 +765,9 @@ namespace Kick_Events.Pages.Social_Pages
         {
             try
             {
-                List<Team>? _teamsOwned = await Http.GetFromJsonAsync<List<Team>>("/Team/owned");
+                // The edited member's own teams are those of their joined teams that they own,
+                // as an owner is the accepted captain of the team.
+                List<Team>? _teamsOwned = (await Http.GetFromJsonAsync<List<Team>>($"/Team/joined/{editUserId}"))?.Where(t => t.TeamOwner?.Id == editUserId).ToList();
                 // A null body is stored as an empty list, so the owned-teams table renders with no
                 // rows.
                 if (_teamsOwned == null)
@@ -787,7 +789,7 @@ namespace Kick_Events.Pages.Social_Pages
         {
             try
             {
-                List<Team>? _teamsJoined = await Http.GetFromJsonAsync<List<Team>>("/Team/joined");
+                List<Team>? _teamsJoined = await Http.GetFromJsonAsync<List<Team>>($"/Team/joined/{editUserId}");
                 if (_teamsJoined == null)
                 {
                     teamsJoined = new List<Team>();
@@ -849,7 +851,7 @@ namespace Kick_Events.Pages.Social_Pages
             try
             {
                 //validate email address
-                System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,3})+)$");
+                System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,})+)$");
                 if (!regex.IsMatch(newEmail))
                 {
                     await jsr.InvokeVoidAsync("alert", "Email is not valid. Profile changes not saved.");
@@ -970,17 +972,24 @@ namespace Kick_Events.Pages.Social_Pages
         }
         private async void UserConfirmed(Guid er)
         {
-            // POST with no body. The URL alone identifies the registration to confirm.
-            var response = await Http.PostAsync($"/EventRegistration/{er}/confirm", null);
-            if (response.IsSuccessStatusCode)
+            try
             {
-                // Reloading refreshes IsConfirmed, so the Confirm button turns into the disabled
-                // Confirmed badge.
-                await GetProfileData();
+                // POST with no body. The URL alone identifies the registration to confirm.
+                var response = await Http.PostAsync($"/EventRegistration/{er}/confirm", null);
+                if (response.IsSuccessStatusCode)
+                {
+                    // Reloading refreshes IsConfirmed, so the Confirm button turns into the disabled
+                    // Confirmed badge.
+                    await GetProfileData();
+                }
+                else
+                {
+                    await jsr.InvokeVoidAsync("alert", "Unable to confirm event registration. " + await response.Content.ReadAsStringAsync());
+                }
             }
-            else
+            catch (Exception ex)
             {
-                await jsr.InvokeVoidAsync("alert", "Unable to confirm event registration. " + await response.Content.ReadAsStringAsync());
+                await jsr.InvokeVoidAsync("alert", "Unable to confirm event registration. " + ex.Message);
             }
         }
     }

@@ -229,6 +229,16 @@ public class ProfileJobTests : ClientTestBase
         var evt = Guid.NewGuid();
         Api.WithDb(db => db.Events.Add(new Event { Id = evt, Name = "Target Cup", StartDateTime = DateTime.Now.AddDays(7) }) != null && db.SaveChanges() > 0);
         Assert.True((await (await ClientAsAsync("target@example.com")).PostAsJsonAsync("Team", new Team { Name = "Targets", Event = new Event { Id = evt } })).IsSuccessStatusCode);
+        // The profile pages give the admin the editor of the account shown.
+        Navigation.NavigateTo($"/OldProfile?userid={target}");
+        var old = Render<OldProfile>();
+        await ClickAsync(old, "Edit Profile");
+        Assert.EndsWith($"/Profile/Edit?userid={target}", Navigation.Uri);
+        Navigation.NavigateTo($"/Profile?userid={target}");
+        var profile = Render<Profile>();
+        await ClickAsync(profile, "Edit Profile");
+        Assert.EndsWith($"/Profile/Edit?userid={target}", Navigation.Uri);
+
         var page = RenderEditProfile(target);
         Assert.Equal("target@example.com", page.Find("input[placeholder='name@example.com']").GetAttribute("value"));
         // The team lists are the edited account's: its team is among those it owns and those it is a member of.

@@ -524,12 +524,12 @@ using Microsoft.AspNetCore.Components.Authorization;
 
     protected override async Task OnParametersSetAsync()
     {
-        GetGameAccountTypes();
+        await GetGameAccountTypes();
         await GetProfileData();
     }
     protected override async Task OnInitializedAsync()
     {
-        GetGameAccountTypes();
+        await GetGameAccountTypes();
         await GetProfileData();
     }
 
@@ -597,7 +597,7 @@ using Microsoft.AspNetCore.Components.Authorization;
                 if (profileAccount.Id == Guid.Empty)
                     NavigationManager.NavigateTo("/", false);
 
-                if (userid == loggedInUser)
+                if (loggedInUser != Guid.Empty)
                 {
 
                     //Check if admin to enable editing of other profiles
@@ -628,7 +628,7 @@ using Microsoft.AspNetCore.Components.Authorization;
     }
 
     //Gets the game account types to display game accounts in profile area
-    private async void GetGameAccountTypes()
+    private async Task GetGameAccountTypes()
     {
         try
         {

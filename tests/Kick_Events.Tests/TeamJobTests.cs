@@ -158,6 +158,35 @@ public class TeamJobTests : ClientTestBase
     }
 
     [Fact]
+    public async Task TeamManagement_keeps_the_captain_and_a_members_role_when_the_change_is_refused()
+    {
+        var owner = await CreateAccountAsync("tm.refused@example.com");
+        var gone = await CreateAccountAsync("tm.gone@example.com", platformUsername: "Gone");
+        var teamId = await CreateTeamAsync("tm.refused@example.com", "Refusers", SeedEvent("Refused Cup"));
+        Api.WithDb(db => db.TeamMembers.Add(new TeamMember { Id = Guid.NewGuid(), TeamId = teamId, AccountId = gone, AcceptedInvite = true }) != null && db.SaveChanges() > 0);
+        await SignInAs("tm.refused@example.com");
+
+        // Make Captain while the name field is empty is refused; the next save keeps the captain.
+        var page = Render<TeamManagement>();
+        await ClickAsync(page, "Edit");
+        await ChangeAsync(page, () => page.Find("input[placeholder='Team Name']"), "");
+        await ClickAsync(page, "Make Captain", "Gone");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.StartsWith("There was a problem making team member: 'Gone' the captain.")));
+        await ChangeAsync(page, () => page.Find("input[placeholder='Team Name']"), "Refusers II");
+        await ClickAsync(page, "Edit Team");
+        page.WaitForAssertion(() => Button(page, "Add Team"));
+        Assert.Equal(owner, Api.WithDb(db => db.Teams.Include(t => t.TeamOwner).Single(t => t.Id == teamId).TeamOwner.Id));
+
+        // The member has left when the demotion is sent: the row keeps its role.
+        await ClickAsync(page, "Edit");
+        page.WaitForAssertion(() => Button(page, "Demote", "Gone"));
+        Api.WithDb(db => db.TeamMembers.Where(m => m.AccountId == gone).ExecuteDelete());
+        await ClickAsync(page, "Demote", "Gone");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.StartsWith("There was a problem demoting team member: 'Gone'.")));
+        page.WaitForAssertion(() => Assert.Equal("Normal", page.FindAll("tr").Single(r => r.TextContent.Contains("Gone")).QuerySelectorAll("td")[1].TextContent));
+    }
+
+    [Fact]
     public async Task TeamProfile_shows_the_captain_members_and_ringers_but_not_pending_invites()
     {
         await CreateAccountAsync("tp.captain@example.com", platformUsername: "CaptainCool");

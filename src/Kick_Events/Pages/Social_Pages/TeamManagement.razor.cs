@@ -909,34 +909,57 @@ namespace Kick_Events.Pages.Social_Pages
 		private async void PromoteMember(TeamMember member)
 		{
 			// The type is changed on the member object shown in the table before the request is
-			// sent, so the re-render shows the new type without a reload.
+			// sent, so the re-render shows the new type without a reload. A failed request sets
+			// it back.
 			member.TeamMemberType = TeamMemberTypeEnum.Normal;
 
-			var result = await Http.PatchAsJsonAsync("team/" + member.TeamId + "/members", member);
-			if (result.IsSuccessStatusCode)
+			try
 			{
-				StateHasChanged();
+				var result = await Http.PatchAsJsonAsync("team/" + member.TeamId + "/members", member);
+				if (result.IsSuccessStatusCode)
+				{
+					StateHasChanged();
+				}
+				else
+				{
+					member.TeamMemberType = TeamMemberTypeEnum.Substitute;
+					StateHasChanged();
+					await jsr.InvokeVoidAsync("alert", "There was a problem promoting team member: '" + member.Account.PlatformUsername + "'.  Error: " + result.ReasonPhrase + ", " + await result.Content.ReadAsStringAsync());
+				}
 			}
-			else
+			catch (Exception ex)
 			{
-				await jsr.InvokeVoidAsync("alert", "There was a problem promoting team member: '" + member.Account.PlatformUsername + "'.  Error: " + result.ReasonPhrase + ", " + await result.Content.ReadAsStringAsync());
+				member.TeamMemberType = TeamMemberTypeEnum.Substitute;
+				StateHasChanged();
+				await jsr.InvokeVoidAsync("alert", "There was a problem promoting team member: '" + member?.Account?.PlatformUsername + "'.  Error: " + ex.Message);
 			}
 		}
 
 		private async void DemoteMember(TeamMember member)
 		{
 			// Demotion sets the member back to Substitute through the same member PATCH endpoint
-			// used for promotion.
+			// used for promotion. A failed request sets it back to Normal.
 			member.TeamMemberType = TeamMemberTypeEnum.Substitute;
 
-			var result = await Http.PatchAsJsonAsync("team/" + member.TeamId + "/members", member);
-			if (result.IsSuccessStatusCode)
+			try
 			{
-				StateHasChanged();
+				var result = await Http.PatchAsJsonAsync("team/" + member.TeamId + "/members", member);
+				if (result.IsSuccessStatusCode)
+				{
+					StateHasChanged();
+				}
+				else
+				{
+					member.TeamMemberType = TeamMemberTypeEnum.Normal;
+					StateHasChanged();
+					await jsr.InvokeVoidAsync("alert", "There was a problem demoting team member: '" + member.Account.PlatformUsername + "'.  Error: " + result.ReasonPhrase + ", " + await result.Content.ReadAsStringAsync());
+				}
 			}
-			else
+			catch (Exception ex)
 			{
-				await jsr.InvokeVoidAsync("alert", "There was a problem demoting team member: '" + member.Account.PlatformUsername + "'.  Error: " + result.ReasonPhrase + ", " + await result.Content.ReadAsStringAsync());
+				member.TeamMemberType = TeamMemberTypeEnum.Normal;
+				StateHasChanged();
+				await jsr.InvokeVoidAsync("alert", "There was a problem demoting team member: '" + member?.Account?.PlatformUsername + "'.  Error: " + ex.Message);
 			}
 		}
 
@@ -944,17 +967,28 @@ namespace Kick_Events.Pages.Social_Pages
 		{
 
 			// Captaincy is expressed by changing the team owner and patching the team. The
-			// member's own TeamMemberType is not changed here.
+			// member's own TeamMemberType is not changed here. A failed request puts the old
+			// owner back, so a later save does not send the change.
+			var owner = teamItem.TeamOwner;
 			teamItem.TeamOwner = member.Account;
 
-			var result = await Http.PatchAsJsonAsync("team", teamItem);
-			if (result.IsSuccessStatusCode)
+			try
 			{
-				CancelEdit();
+				var result = await Http.PatchAsJsonAsync("team", teamItem);
+				if (result.IsSuccessStatusCode)
+				{
+					CancelEdit();
+				}
+				else
+				{
+					teamItem.TeamOwner = owner;
+					await jsr.InvokeVoidAsync("alert", "There was a problem making team member: '" + member?.Account?.PlatformUsername + "' the captain.  Error: " + result.ReasonPhrase + ", " + await result.Content.ReadAsStringAsync());
+				}
 			}
-			else
+			catch (Exception ex)
 			{
-				await jsr.InvokeVoidAsync("alert", "There was a problem making team member: '" + member?.Account?.PlatformUsername + "' the captain.  Error: " + result.ReasonPhrase + ", " + await result.Content.ReadAsStringAsync());
+				teamItem.TeamOwner = owner;
+				await jsr.InvokeVoidAsync("alert", "There was a problem making team member: '" + member?.Account?.PlatformUsername + "' the captain.  Error: " + ex.Message);
 			}
 		}
 

@@ -209,6 +209,12 @@ public class TeamJobTests : ClientTestBase
         Assert.Contains("RingerOne", page.Find("#collapseTwo").TextContent);
         Assert.DoesNotContain("RingerOne", page.Find("#collapseOne").TextContent);
         Assert.DoesNotContain("PendingOne", page.Markup);
+
+        // Another team's link on the same page shows that team.
+        var other = await CreateTeamAsync("tp.pending@example.com", "Seconds", SeedEvent("Second Cup"));
+        Services.GetRequiredService<NavigationManager>().NavigateTo($"/TeamProfile?teamid={other}");
+        page.WaitForAssertion(() => Assert.Contains("Seconds", page.Find("h2").TextContent));
+        Assert.Equal("PendingOne", page.Find("input").GetAttribute("value"));
     }
 
     [Fact]

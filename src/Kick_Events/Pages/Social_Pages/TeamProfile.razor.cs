@@ -13,7 +13,7 @@ namespace Kick_Events.Pages.Social_Pages
     [Route("/TeamProfile")]
     public class TeamProfile : ComponentBase
     {
-        private bool dataLoaded;
+        private Guid? loadedTeamid;
         
         [Inject]
         private HttpClient Http { get; set; }
@@ -310,12 +310,13 @@ namespace Kick_Events.Pages.Social_Pages
         }
 
         /// <summary>
-        /// The first render runs OnInitializedAsync and then OnParametersSetAsync. The dataLoaded
-        /// check stops the second one from fetching again once the first has succeeded.
+        /// The first render runs OnInitializedAsync and then OnParametersSetAsync. The loadedTeamid
+        /// check stops the second one from fetching again once the first has succeeded, and loads
+        /// again when the teamid query changes.
         /// </summary>
         protected override async Task OnParametersSetAsync()
         {
-            if (!dataLoaded)
+            if (loadedTeamid != teamid)
             {
                 await GetTeamData();
             }
@@ -323,7 +324,7 @@ namespace Kick_Events.Pages.Social_Pages
 
         protected override async Task OnInitializedAsync()
         {
-            if (!dataLoaded)
+            if (loadedTeamid != teamid)
             {
                 await GetTeamData();
             }
@@ -331,8 +332,8 @@ namespace Kick_Events.Pages.Social_Pages
         /// <summary>
         /// Loads the team, then its active members, then the event's registrations, in that order,
         /// because the registrations request needs the event id from the team. It does nothing
-        /// while teamid is the empty Guid, so dataLoaded stays false and both lifecycle hooks will
-        /// try again. A failure on any request shows an alert and leaves dataLoaded false.
+        /// while teamid is the empty Guid, so loadedTeamid is not set and both lifecycle hooks will
+        /// try again. A failure on any request shows an alert and leaves loadedTeamid unchanged.
         /// </summary>
         private async Task GetTeamData()
         {
@@ -344,7 +345,7 @@ namespace Kick_Events.Pages.Social_Pages
                     if(teamInfo == null)
                     {
                         // A team that is not found resets to an empty Team so the page renders
-                        // with no name or captain. dataLoaded is still set, so there is no retry
+                        // with no name or captain. loadedTeamid is still set, so there is no retry
                         // on later parameter sets.
                         TeamInfo = new Team();
                         await JSR.InvokeVoidAsync("alert", @"Team was not found.");
@@ -380,7 +381,7 @@ namespace Kick_Events.Pages.Social_Pages
                             eventRegistrations = new List<EventRegistrationDTO>();
                         }
                     }
-                    dataLoaded = true;
+                    loadedTeamid = teamid;
                 }
                 catch (Exception e)
                 {
@@ -407,30 +408,46 @@ namespace Kick_Events.Pages.Social_Pages
         /// </summary>
         private async void Confirm(Guid id)
         {
-            // The call is a POST with no body. The registration id in the path is the only input.
-            HttpResponseMessage response = await Http.PostAsync($"/EventRegistration/{id}/confirm", null);
-            if (response.IsSuccessStatusCode)
+            try
             {
-                await GetTeamData();
-                StateHasChanged();
+                // The call is a POST with no body. The registration id in the path is the only input.
+                HttpResponseMessage response = await Http.PostAsync($"/EventRegistration/{id}/confirm", null);
+                if (response.IsSuccessStatusCode)
+                {
+                    await GetTeamData();
+                    StateHasChanged();
+                }
+                else
+                {
+                    await JSR.InvokeVoidAsync("alert", @"Unable to complete confirmation.");
+                }
             }
-            else
+            catch (Exception e)
             {
                 await JSR.InvokeVoidAsync("alert", @"Unable to complete confirmation.");
+                Console.WriteLine(e.Message);
             }
         }
 
         private async void UnConfirm(Guid id)
         {
-            HttpResponseMessage response = await Http.PostAsync($"/EventRegistration/{id}/unconfirm", null);
-            if (response.IsSuccessStatusCode)
+            try
             {
-                await GetTeamData();
-                StateHasChanged();
+                HttpResponseMessage response = await Http.PostAsync($"/EventRegistration/{id}/unconfirm", null);
+                if (response.IsSuccessStatusCode)
+                {
+                    await GetTeamData();
+                    StateHasChanged();
+                }
+                else
+                {
+                    await JSR.InvokeVoidAsync("alert", @"Unable to complete unconfirmation.");
+                }
             }
-            else
+            catch (Exception e)
             {
                 await JSR.InvokeVoidAsync("alert", @"Unable to complete unconfirmation.");
+                Console.WriteLine(e.Message);
             }
         }
     }

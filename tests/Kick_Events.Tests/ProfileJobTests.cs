@@ -294,6 +294,10 @@ public class ProfileJobTests : ClientTestBase
         var link = Assert.Single(page.FindAll("input[readonly]"), i => i.GetAttribute("value").Contains("/Reset?u=")).GetAttribute("value");
         Assert.Equal(link, JSInterop.Invocations["navigator.clipboard.writeText"].Single().Arguments[0]);
         Assert.StartsWith($"http://127.0.0.1:5100/Reset?u={id}&s=", link);
+        // A refused clipboard is reported instead of ending the handler.
+        JSInterop.SetupVoid("navigator.clipboard.writeText", _ => true).SetException(new Microsoft.JSInterop.JSException("Write permission denied."));
+        await ClickAsync(page, "Get Reset Password Link");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.StartsWith("There was a problem getting the reset password link")));
 
         await ClickAsync(page, "Delete");
         await EventuallyAsync(() => Assert.Null(Api.WithDb(db => db.Accounts.Find(id))));

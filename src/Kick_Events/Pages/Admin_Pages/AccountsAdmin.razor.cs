@@ -680,13 +680,20 @@ public class AccountsAdmin : ComponentBase
 	/// </summary>
 	private async void GetResetPasswordLink(Guid accountId)
 	{
-		var result = await (await Http.PostAsJsonAsync("account/forgotpasswordlink", accountId.ToString())).Content.ReadAsStringAsync();
-		pwdresetlink = result;
-		StateHasChanged();
-		// navigator.clipboard.writeText is a browser API. Its promise is awaited through interop
-		// before the confirmation alert is shown.
-		await jsr.InvokeVoidAsync("navigator.clipboard.writeText", result);
-		await jsr.InvokeVoidAsync("alert", $"Reset Password Link Copied to Clipboard");
+		try
+		{
+			var result = await (await Http.PostAsJsonAsync("account/forgotpasswordlink", accountId.ToString())).Content.ReadAsStringAsync();
+			pwdresetlink = result;
+			StateHasChanged();
+			// navigator.clipboard.writeText is a browser API. Its promise is awaited through interop
+			// before the confirmation alert is shown.
+			await jsr.InvokeVoidAsync("navigator.clipboard.writeText", result);
+			await jsr.InvokeVoidAsync("alert", $"Reset Password Link Copied to Clipboard");
+		}
+		catch (Exception ex)
+		{
+			await jsr.InvokeVoidAsync("alert", $"There was a problem getting the reset password link.  {ex.Message}");
+		}
 	}
 
 	/// <summary>

@@ -71,7 +71,8 @@ namespace Kick_Events.Pages.Admin_Pages
         protected override async Task OnInitializedAsync()
         {
 
-            // Runs once on init; any failed GET throws here and leaves the list empty.
+            // Runs once on init; a failed GET of the games, events or registrations throws here and
+            // leaves the list empty.
             var games = await Http.GetFromJsonAsync<List<Game>>("game");
 
             if (games != null)
@@ -112,7 +113,9 @@ namespace Kick_Events.Pages.Admin_Pages
                                     // "#" in a gamer tag is turned into "-" so the tag fits in a
                                     // single path segment; "Name#1234" is requested as
                                     // "GameStats/Overwatch/Name-1234".
-                                    var result = await Http.GetFromJsonAsync<OverwatchStatsResult>($"GameStats/Overwatch/" + reg.GamerTag.Replace("#", "-"));
+                                    var response = await Http.GetAsync($"GameStats/Overwatch/" + reg.GamerTag.Replace("#", "-"));
+                                    // A refused lookup, such as not found, leaves the player with an empty row.
+                                    var result = response.IsSuccessStatusCode ? await response.Content.ReadFromJsonAsync<OverwatchStatsResult>() : null;
 
                                     if (result == null)
                                     {

@@ -79,6 +79,8 @@ public class EventJobTests : ClientTestBase
         await ChangeAsync(page, () => page.Find("input[placeholder='Event Name']"), "Spring Cup");
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 1, 2, 3 }, "logo.png"));
         await ChangeAsync(page, () => page.FindAll("select.form-select")[0], cat.Solo.Id.ToString());
+        // With no platform yet the platform list shows an empty choice, not the first platform.
+        Assert.Equal("", page.FindAll("select.form-select")[1].QuerySelector("option").GetAttribute("value"));
         await ChangeAsync(page, () => page.FindAll("select.form-select")[1], cat.Platform.Id.ToString());
         await ChangeAsync(page, () => page.Find("input[type=datetime-local]"), "2031-05-01T18:30:00");
         await ChangeAsync(page, () => page.Find("textarea[placeholder='Event Rules']"), "<b>No cheating</b>");
@@ -100,6 +102,12 @@ public class EventJobTests : ClientTestBase
         Assert.DoesNotContain(Guid.Empty.ToString(), saved.EventLogoURL);
         Assert.Equal(adminId, Api.WithDb(db => Assert.Single(db.EventStaff.Where(s => s.EventId == saved.Id)).AccountId));
 
+        // A logo picked and then cancelled is neither uploaded nor kept on the event.
+        var folder = Path.Combine(Api.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.IWebHostEnvironment>().WebRootPath, "uploads", "images");
+        var images = Directory.GetFiles(folder).Length;
+        await ClickAsync(page, () => page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup")).QuerySelector("button"));
+        page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 4, 5, 6 }, "other.png"));
+        await ClickAsync(page, "Cancel");
         await ClickAsync(page, () => page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup")).QuerySelector("button"));
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("form button"), b => b.TextContent == "Update Event"));
         await ChangeAsync(page, () => page.Find("input[placeholder='Event Name']"), "Spring Cup Finals");
@@ -107,6 +115,8 @@ public class EventJobTests : ClientTestBase
         // The row shows the typed name at once; the form returns to adding once the PATCH is saved.
         page.WaitForAssertion(() => Assert.DoesNotContain(page.FindAll("form button"), b => b.TextContent == "Update Event"));
         Assert.True(Api.WithDb(db => db.Events.Any(e => e.Id == saved.Id && e.Name == "Spring Cup Finals" && e.EventType.Id == cat.Solo.Id)));
+        Assert.Equal(saved.EventLogoURL, Api.WithDb(db => db.Events.Find(saved.Id).EventLogoURL));
+        Assert.Equal(images, Directory.GetFiles(folder).Length);
 
         await ClickAsync(page, () => page.FindAll("tr").First(r => r.TextContent.Contains("Spring Cup Finals")).QuerySelectorAll("button").Single(b => b.TextContent == "Delete"));
         page.WaitForAssertion(() => Assert.DoesNotContain("Spring Cup Finals", page.Markup));

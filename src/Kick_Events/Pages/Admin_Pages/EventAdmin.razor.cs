@@ -383,6 +383,8 @@ namespace Kick_Events.Pages.Admin_Pages
 				builder.AddAttribute(77, "class", "form-select");
 				builder.AddAttribute(78, "value", eventItem.GameAccountType?.Id);
 				builder.AddAttribute(79, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnGameAccountTypesChanged));
+				// An event with no platform shows this empty option, so picking the first platform is a change.
+				builder.AddMarkupContent(79, "<option value>--None--</option>");
 				foreach (GameAccountType accountType in gameAccountTypes)
 				{
 					builder.OpenElement(80, "option");
@@ -551,7 +553,8 @@ namespace Kick_Events.Pages.Admin_Pages
 				builder.OpenElement(180, "button");
 				builder.AddAttribute(181, "type", "button");
 				builder.AddAttribute(182, "class", "btn btn-primary px-4 mx-1 rounded-5 col-auto");
-				builder.AddAttribute(183, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelEdit));
+				// The list is loaded again, so the rows drop the unsaved edits the form wrote into them.
+				builder.AddAttribute(183, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { CancelEdit(); await RefreshEventsList(); }));
 				builder.AddContent(184, "Cancel");
 				builder.CloseElement();
 			}
@@ -650,8 +653,8 @@ namespace Kick_Events.Pages.Admin_Pages
 			}
 		}
 		/// <summary>
-		/// Returns the panel to add mode with a new empty event, empty staff and no tags ticked. It
-		/// does not clear the pending logo upload.
+		/// Returns the panel to add mode with a new empty event, empty staff, no tags ticked and a new
+		/// logo upload.
 		/// </summary>
 		private void CancelEdit()
 		{
@@ -660,6 +663,7 @@ namespace Kick_Events.Pages.Admin_Pages
 			addEditHeaderText = "Add";
 			eventItem = new();
 			eventStaff = new();
+			upload = new();
 
 			if (tags != null)
 			{

@@ -65,6 +65,12 @@ public class CatalogueJobTests : ClientTestBase
         await ChangeAsync(page, () => page.Find("input[placeholder='Tag Name']"), "Shooters");
         await SubmitAsync(page);
         page.WaitForAssertion(() => Assert.Contains("Add Tag", page.Markup));
+        // Cancel submits nothing, and the row shows the stored name again.
+        await ClickAsync(page, "Edit", "Weekly");
+        await ChangeAsync(page, () => page.Find("input[placeholder='Tag Name']"), "Monthly");
+        Assert.Equal("button", Button(page, "Cancel").GetAttribute("type"));
+        await ClickAsync(page, "Cancel");
+        page.WaitForAssertion(() => Assert.Contains("Weekly", page.Find("tbody").TextContent));
         var reloaded = Render<TagsAdmin>();
         reloaded.WaitForAssertion(() => Assert.Equal(new[] { "Shooters Game", "Weekly Event" },
             reloaded.FindAll("tbody tr").Select(r => string.Join(" ", r.QuerySelectorAll("td").Take(2).Select(td => td.TextContent)))));

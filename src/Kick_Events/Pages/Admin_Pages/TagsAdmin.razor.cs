@@ -217,9 +217,11 @@ public class TagsAdmin : ComponentBase
             if (isEdit)
             {
                 form.OpenElement(107, "button");
+                form.AddAttribute(108, "type", "button");
                 form.AddAttribute(108, "class", "btn btn-red px-4 mx-1 my-1 rounded-5 col-auto");
-                // Cancel needs its own onclick to leave edit mode without saving.
-                form.AddAttribute(109, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelEdit));
+                // Cancel needs its own onclick to leave edit mode without saving. The list is loaded
+                // again, so the rows drop the unsaved edits the form wrote into them.
+                form.AddAttribute(109, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { CancelEdit(); await RefreshTagsList(); }));
                 form.AddContent(110, "Cancel");
                 form.CloseElement();
             }
@@ -236,7 +238,7 @@ public class TagsAdmin : ComponentBase
 
     /// <summary>
     /// The form edits the same object that sits in tags, so typed changes show in the table before
-    /// saving. The list is only reloaded from the server after a successful save or delete.
+    /// saving. The list is only reloaded from the server after a successful save or delete, or a Cancel.
     /// </summary>
     private void OnEdit(Tag tag)
     {

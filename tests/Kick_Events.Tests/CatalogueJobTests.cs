@@ -117,12 +117,19 @@ public class CatalogueJobTests : ClientTestBase
         // The form edits the listed game itself, so the saved state is read from the stand-in.
         await EventuallyAsync(() => Assert.False(Api.WithDb(db => db.Widgets.Any())));
         Assert.Equal("Trios", Api.WithDb(db => db.Games.Single().Description));
+        await ClickAsync(reloaded, "Edit", "Apex");
+        await ChangeAsync(reloaded, () => reloaded.Find("input[placeholder='Game Name']"), "Apex Legends");
+        Assert.Equal("button", Button(reloaded, "Cancel").GetAttribute("type"));
+        await ClickAsync(reloaded, "Cancel");
+        reloaded.WaitForAssertion(() => Assert.DoesNotContain("Apex Legends", reloaded.Find("tbody").TextContent));
 
         // A game that an event type is built on stays, and the page shows why.
         Api.WithDb(db => { db.EventTypes.Add(new EventType { Id = Guid.NewGuid(), Name = "Cup", Game = db.Games.Single() }); return db.SaveChanges(); });
         await ClickAsync(reloaded, "Delete", "Apex");
         await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("Cup")));
         Assert.True(Api.WithDb(db => db.Games.Any()));
+        // The refused game does not take over the empty form.
+        Assert.Empty(reloaded.Find("input[placeholder='Game Name']").GetAttribute("value") ?? "");
 
         Api.WithDb(db => db.EventTypes.ExecuteDelete());
         await ClickAsync(reloaded, "Delete", "Apex");

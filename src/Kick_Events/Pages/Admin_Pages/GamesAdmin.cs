@@ -302,8 +302,10 @@ namespace Kick_Events.Pages.Admin_Pages
 				if (isEdit)
 				{
 					form.OpenElement(143, "button");
+					form.AddAttribute(144, "type", "button");
 					form.AddAttribute(144, "class", "btn btn-primary px-4 mx-4 my-1 rounded-5 col-auto");
-					form.AddAttribute(145, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(CancelEdit)));
+					// The list is loaded again, so the rows drop the unsaved edits the form wrote into them.
+					form.AddAttribute(145, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { CancelEdit(); await RefreshGamesList(); }));
 					form.AddContent(146, "Cancel");
 					form.CloseElement();
 				}
@@ -404,9 +406,6 @@ namespace Kick_Events.Pages.Admin_Pages
 			{
 				return;
 			}
-
-			// store the typing in field
-			this.game = game;
 
 			// Widgets are removed before the game itself. The logo is removed only after the game
 			// deletion succeeds, so a failed game delete keeps the logo.

@@ -179,7 +179,29 @@ public class CatalogueJobTests : ClientTestBase
         Assert.Equal("Ranked Duo", Api.WithDb(db => db.EventTypes.Single().Name));
         Assert.Equal(new[] { "Map" }, Api.WithDb(db => db.Widgets.Where(w => w.EventType.Id == typeId).Select(w => w.Name).ToList()));
 
+        // A refused delete leaves the form empty for the next type.
+        Api.WithDb(db => { db.Events.Add(new Event { Id = Guid.NewGuid(), Name = "Duo Cup", EventType = db.EventTypes.Find(typeId) }); return db.SaveChanges(); });
         await ClickAsync(reloaded, "Delete", "Ranked Duo");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("Duo Cup")));
+        Assert.Empty(reloaded.Find("input[placeholder='Event Type Name']").GetAttribute("value") ?? "");
+        Api.WithDb(db => db.Events.Where(e => e.Name == "Duo Cup").ExecuteDelete());
+        await ChangeAsync(reloaded, () => reloaded.Find("input[placeholder='Event Type Name']"), "Casual");
+        await ChangeAsync(reloaded, () => reloaded.FindAll("form select")[0], gameId.ToString());
+        await SubmitAsync(reloaded);
+        reloaded.WaitForAssertion(() => Assert.Contains("Casual", reloaded.Find("tbody").TextContent));
+
+        // Cancel submits nothing and drops the edit; a delete while another type is edited keeps that edit.
+        await ClickAsync(reloaded, "Edit", "Casual");
+        await ChangeAsync(reloaded, () => reloaded.Find("input[placeholder='Event Type Name']"), "Casual Cup");
+        Assert.Equal("button", Button(reloaded, "Cancel").GetAttribute("type"));
+        await ClickAsync(reloaded, "Cancel");
+        reloaded.WaitForAssertion(() => Assert.DoesNotContain("Casual Cup", reloaded.Find("tbody").TextContent));
+        await ClickAsync(reloaded, "Edit", "Casual");
+        await ChangeAsync(reloaded, () => reloaded.Find("input[placeholder='Event Type Name']"), "Casual Cup");
+        await ClickAsync(reloaded, "Delete", "Ranked Duo");
+        reloaded.WaitForAssertion(() => Assert.Single(reloaded.Find("tbody").Children));
+        Assert.Equal("Casual Cup", reloaded.Find("input[placeholder='Event Type Name']").GetAttribute("value"));
+        await ClickAsync(reloaded, "Delete", "Casual");
         reloaded.WaitForAssertion(() => Assert.Empty(reloaded.Find("tbody").Children));
         Assert.False(Api.WithDb(db => db.EventTypes.Any() || db.RankedFields.Any() || db.Widgets.Any()));
     }

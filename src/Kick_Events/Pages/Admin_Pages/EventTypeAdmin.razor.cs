@@ -485,8 +485,10 @@ namespace Kick_Events.Pages.Admin_Pages
 			if (isEdit)
 			{
 				formBuilder.OpenElement(237, "button");
+				formBuilder.AddAttribute(238, "type", "button");
 				formBuilder.AddAttribute(238, "class", "btn btn-primary px-4 mx-4 mb-3 rounded-5 col-auto");
-				formBuilder.AddAttribute(239, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelEdit));
+				// The list is loaded again, so the rows drop the unsaved edits the form wrote into them.
+				formBuilder.AddAttribute(239, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { CancelEdit(); await RefreshEventTypesList(); }));
 				formBuilder.AddContent(240, "Cancel");
 				formBuilder.CloseElement();
 			}
@@ -620,7 +622,6 @@ namespace Kick_Events.Pages.Admin_Pages
                 return;
             }
 
-            this.eventType = eventType;
             try
             {
                 Console.WriteLine($"Attempting to delete event type: {eventType.Id}");
@@ -632,7 +633,7 @@ namespace Kick_Events.Pages.Admin_Pages
 
                     // Clears the form in case the deleted type was being edited, then reloads the
                     // list from the server.
-                    CancelEdit();
+                    if (this.eventType.Id == eventType.Id) CancelEdit();
                     await RefreshEventTypesList();
                 }
                 else

@@ -230,9 +230,21 @@ public class CatalogueJobTests : ClientTestBase
         await ChangeAsync(page, () => page.Find("textarea[placeholder='Game Description']"), "Valve");
         await SubmitAsync(page);
         await EventuallyAsync(() => Assert.Equal("Valve", Api.WithDb(db => db.GameAccountTypes.Single(t => t.Name == "Steam").Description)));
+        // Cancel submits nothing, and the row shows the stored description again.
+        await ClickAsync(page, "Edit", "Riot");
+        await ChangeAsync(page, () => page.Find("textarea[placeholder='Game Description']"), "Riot Games");
+        Assert.Equal("button", Button(page, "Cancel").GetAttribute("type"));
+        await ClickAsync(page, "Cancel");
+        page.WaitForAssertion(() => Assert.DoesNotContain("Riot Games", page.Find("tbody").TextContent));
         var reloaded = Render<GamesAccountTypes>();
         reloaded.WaitForAssertion(() => Assert.Contains("Valve", Row(reloaded, "Steam").TextContent));
 
+        // A refused delete leaves the form empty.
+        Api.WithDb(db => { db.Events.Add(new Event { Id = Guid.NewGuid(), Name = "Riot Cup", GameAccountType = db.GameAccountTypes.Single(t => t.Name == "Riot") }); return db.SaveChanges(); });
+        await ClickAsync(reloaded, "Delete", "Riot");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("used by game accounts or events")));
+        Assert.Empty(reloaded.Find("input[placeholder='Game Account Type Name']").GetAttribute("value") ?? "");
+        Api.WithDb(db => db.Events.Where(e => e.Name == "Riot Cup").ExecuteDelete());
         await ClickAsync(reloaded, "Delete", "Riot");
         reloaded.WaitForAssertion(() => Assert.Single(reloaded.Find("tbody").Children));
         Assert.False(File.Exists(icons["Riot"]));

@@ -243,8 +243,10 @@ public class GamesAccountTypes : ComponentBase {
 			form.CloseElement();
 			if (isEdit) {
 				form.OpenElement(119, "button");
+				form.AddAttribute(120, "type", "button");
 				form.AddAttribute(120, "class", "btn btn-primary px-4 mx-4 mb-3 rounded-5 col-auto");
-				form.AddAttribute(121, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelEdit));
+				// The list is loaded again, so the rows drop the unsaved edits the form wrote into them.
+				form.AddAttribute(121, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { CancelEdit(); await RefreshGameAccountTypeList(); }));
 				form.AddContent(122, "Cancel");
 				form.CloseElement();
 			}
@@ -284,7 +286,6 @@ public class GamesAccountTypes : ComponentBase {
             return;
         }
 
-        this.gameAccountType = gameAccountType;
 		try {
 
 			HttpResponseMessage response = await Http.DeleteAsync($"gameaccounttype/{gameAccountType.Id}");

@@ -107,6 +107,15 @@ public class CatalogueJobTests : ClientTestBase
         Assert.StartsWith(ApiBase, game.GameLogoURL);
         Assert.Equal(Png, File.ReadAllBytes(logo));
 
+        // A second game with a logo in the same session neither overwrites nor takes the first one's.
+        await ChangeAsync(page, () => page.Find("input[placeholder='Game Name']"), "Valorant");
+        page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 9, 9 }, "valorant.png"));
+        await SubmitAsync(page);
+        page.WaitForAssertion(() => Assert.Contains("Valorant", page.Find("tbody").TextContent));
+        await ClickAsync(page, "Delete", "Valorant");
+        page.WaitForAssertion(() => Assert.DoesNotContain("Valorant", page.Find("tbody").TextContent));
+        Assert.Equal(Png, File.ReadAllBytes(logo));
+
         var reloaded = Render<GamesAdmin>();
         reloaded.WaitForAssertion(() => Assert.Contains("Battle Royale", Row(reloaded, "Apex").TextContent));
         await ClickAsync(reloaded, "Edit", "Apex");

@@ -65,6 +65,12 @@ public class CatalogueJobTests : ClientTestBase
         await ChangeAsync(page, () => page.Find("input[placeholder='Tag Name']"), "Shooters");
         await SubmitAsync(page);
         page.WaitForAssertion(() => Assert.Contains("Add Tag", page.Markup));
+        // Cancel submits nothing, and the row shows the stored name again.
+        await ClickAsync(page, "Edit", "Weekly");
+        await ChangeAsync(page, () => page.Find("input[placeholder='Tag Name']"), "Monthly");
+        Assert.Equal("button", Button(page, "Cancel").GetAttribute("type"));
+        await ClickAsync(page, "Cancel");
+        page.WaitForAssertion(() => Assert.Contains("Weekly", page.Find("tbody").TextContent));
         var reloaded = Render<TagsAdmin>();
         reloaded.WaitForAssertion(() => Assert.Equal(new[] { "Shooters Game", "Weekly Event" },
             reloaded.FindAll("tbody tr").Select(r => string.Join(" ", r.QuerySelectorAll("td").Take(2).Select(td => td.TextContent)))));
@@ -101,6 +107,15 @@ public class CatalogueJobTests : ClientTestBase
         Assert.StartsWith(ApiBase, game.GameLogoURL);
         Assert.Equal(Png, File.ReadAllBytes(logo));
 
+        // A second game with a logo in the same session neither overwrites nor takes the first one's.
+        await ChangeAsync(page, () => page.Find("input[placeholder='Game Name']"), "Valorant");
+        page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[] { 9, 9 }, "valorant.png"));
+        await SubmitAsync(page);
+        page.WaitForAssertion(() => Assert.Contains("Valorant", page.Find("tbody").TextContent));
+        await ClickAsync(page, "Delete", "Valorant");
+        page.WaitForAssertion(() => Assert.DoesNotContain("Valorant", page.Find("tbody").TextContent));
+        Assert.Equal(Png, File.ReadAllBytes(logo));
+
         var reloaded = Render<GamesAdmin>();
         reloaded.WaitForAssertion(() => Assert.Contains("Battle Royale", Row(reloaded, "Apex").TextContent));
         await ClickAsync(reloaded, "Edit", "Apex");
@@ -111,12 +126,19 @@ public class CatalogueJobTests : ClientTestBase
         // The form edits the listed game itself, so the saved state is read from the stand-in.
         await EventuallyAsync(() => Assert.False(Api.WithDb(db => db.Widgets.Any())));
         Assert.Equal("Trios", Api.WithDb(db => db.Games.Single().Description));
+        await ClickAsync(reloaded, "Edit", "Apex");
+        await ChangeAsync(reloaded, () => reloaded.Find("input[placeholder='Game Name']"), "Apex Legends");
+        Assert.Equal("button", Button(reloaded, "Cancel").GetAttribute("type"));
+        await ClickAsync(reloaded, "Cancel");
+        reloaded.WaitForAssertion(() => Assert.DoesNotContain("Apex Legends", reloaded.Find("tbody").TextContent));
 
         // A game that an event type is built on stays, and the page shows why.
         Api.WithDb(db => { db.EventTypes.Add(new EventType { Id = Guid.NewGuid(), Name = "Cup", Game = db.Games.Single() }); return db.SaveChanges(); });
         await ClickAsync(reloaded, "Delete", "Apex");
         await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("Cup")));
         Assert.True(Api.WithDb(db => db.Games.Any()));
+        // The refused game does not take over the empty form.
+        Assert.Empty(reloaded.Find("input[placeholder='Game Name']").GetAttribute("value") ?? "");
 
         Api.WithDb(db => db.EventTypes.ExecuteDelete());
         await ClickAsync(reloaded, "Delete", "Apex");
@@ -166,7 +188,29 @@ public class CatalogueJobTests : ClientTestBase
         Assert.Equal("Ranked Duo", Api.WithDb(db => db.EventTypes.Single().Name));
         Assert.Equal(new[] { "Map" }, Api.WithDb(db => db.Widgets.Where(w => w.EventType.Id == typeId).Select(w => w.Name).ToList()));
 
+        // A refused delete leaves the form empty for the next type.
+        Api.WithDb(db => { db.Events.Add(new Event { Id = Guid.NewGuid(), Name = "Duo Cup", EventType = db.EventTypes.Find(typeId) }); return db.SaveChanges(); });
         await ClickAsync(reloaded, "Delete", "Ranked Duo");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("Duo Cup")));
+        Assert.Empty(reloaded.Find("input[placeholder='Event Type Name']").GetAttribute("value") ?? "");
+        Api.WithDb(db => db.Events.Where(e => e.Name == "Duo Cup").ExecuteDelete());
+        await ChangeAsync(reloaded, () => reloaded.Find("input[placeholder='Event Type Name']"), "Casual");
+        await ChangeAsync(reloaded, () => reloaded.FindAll("form select")[0], gameId.ToString());
+        await SubmitAsync(reloaded);
+        reloaded.WaitForAssertion(() => Assert.Contains("Casual", reloaded.Find("tbody").TextContent));
+
+        // Cancel submits nothing and drops the edit; a delete while another type is edited keeps that edit.
+        await ClickAsync(reloaded, "Edit", "Casual");
+        await ChangeAsync(reloaded, () => reloaded.Find("input[placeholder='Event Type Name']"), "Casual Cup");
+        Assert.Equal("button", Button(reloaded, "Cancel").GetAttribute("type"));
+        await ClickAsync(reloaded, "Cancel");
+        reloaded.WaitForAssertion(() => Assert.DoesNotContain("Casual Cup", reloaded.Find("tbody").TextContent));
+        await ClickAsync(reloaded, "Edit", "Casual");
+        await ChangeAsync(reloaded, () => reloaded.Find("input[placeholder='Event Type Name']"), "Casual Cup");
+        await ClickAsync(reloaded, "Delete", "Ranked Duo");
+        reloaded.WaitForAssertion(() => Assert.Single(reloaded.Find("tbody").Children));
+        Assert.Equal("Casual Cup", reloaded.Find("input[placeholder='Event Type Name']").GetAttribute("value"));
+        await ClickAsync(reloaded, "Delete", "Casual");
         reloaded.WaitForAssertion(() => Assert.Empty(reloaded.Find("tbody").Children));
         Assert.False(Api.WithDb(db => db.EventTypes.Any() || db.RankedFields.Any() || db.Widgets.Any()));
     }
@@ -195,9 +239,21 @@ public class CatalogueJobTests : ClientTestBase
         await ChangeAsync(page, () => page.Find("textarea[placeholder='Game Description']"), "Valve");
         await SubmitAsync(page);
         await EventuallyAsync(() => Assert.Equal("Valve", Api.WithDb(db => db.GameAccountTypes.Single(t => t.Name == "Steam").Description)));
+        // Cancel submits nothing, and the row shows the stored description again.
+        await ClickAsync(page, "Edit", "Riot");
+        await ChangeAsync(page, () => page.Find("textarea[placeholder='Game Description']"), "Riot Games");
+        Assert.Equal("button", Button(page, "Cancel").GetAttribute("type"));
+        await ClickAsync(page, "Cancel");
+        page.WaitForAssertion(() => Assert.DoesNotContain("Riot Games", page.Find("tbody").TextContent));
         var reloaded = Render<GamesAccountTypes>();
         reloaded.WaitForAssertion(() => Assert.Contains("Valve", Row(reloaded, "Steam").TextContent));
 
+        // A refused delete leaves the form empty.
+        Api.WithDb(db => { db.Events.Add(new Event { Id = Guid.NewGuid(), Name = "Riot Cup", GameAccountType = db.GameAccountTypes.Single(t => t.Name == "Riot") }); return db.SaveChanges(); });
+        await ClickAsync(reloaded, "Delete", "Riot");
+        await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("used by game accounts or events")));
+        Assert.Empty(reloaded.Find("input[placeholder='Game Account Type Name']").GetAttribute("value") ?? "");
+        Api.WithDb(db => db.Events.Where(e => e.Name == "Riot Cup").ExecuteDelete());
         await ClickAsync(reloaded, "Delete", "Riot");
         reloaded.WaitForAssertion(() => Assert.Single(reloaded.Find("tbody").Children));
         Assert.False(File.Exists(icons["Riot"]));

@@ -1,3 +1,4 @@
+using Ganss.Xss;
 using KickEventsDataTier.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -32,7 +33,7 @@ namespace Kick_Events.Shared
 			builder.OpenElement(15, "div");
 			builder.AddAttribute(16, "class", "accordion-body");
 			builder.OpenElement(17, "p");
-			builder.AddContent(18, new MarkupString(Event?.EventRules ?? ""));
+			builder.AddContent(18, new MarkupString(new HtmlSanitizer().Sanitize(Event?.EventRules ?? "")));
 			builder.AddMarkupContent(19, "\r\n\t\t\t\t\t\t\t<br><br>\r\n\t\t\t\t\t\t\tI have thoroughly reviewed and comprehended the rules governing the event to which I am applying. I am fully aware that any violations of these rules or violations of the user agreement policies will result in my removal from the tournament and subsequent disqualification. I also understand that by applying to this event, I am not guaranteed a spot in the event. Teams will be selected on a first come first serve basis and announced in Discord and added to the event scoreboard on the website.\r\n\t\t\t\t\t\t");
 			builder.CloseElement();
 			builder.CloseElement();

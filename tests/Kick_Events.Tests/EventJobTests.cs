@@ -165,6 +165,15 @@ public class EventJobTests : ClientTestBase
     }
 
     [Fact]
+    public void Live_renders_nothing_for_a_channel_the_channel_API_does_not_know()
+    {
+        var live = Render<Kick_Events.Shared.Live>(p => p.Add(l => l.channel, "nosuchchannel"));
+        // The second render follows the finished lookup.
+        live.WaitForAssertion(() => Assert.Equal(2, live.RenderCount));
+        Assert.Empty(live.Markup.Trim());
+    }
+
+    [Fact]
     public async Task EventPanel_buttons_lead_to_pages_that_exist_and_confirm_attendance_in_the_window()
     {
         var cat = AddCatalogue();

@@ -99,40 +99,47 @@ namespace Kick_Events.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            // Any HTTP failure throws here and the component never sets streamIsLive, so no banner
-            // renders.
-            var streamResult = await Http.GetStringAsync(Configuration["KickChannelsAPI"] + channel);
-
-            // parse json
-            var streamJson = JsonDocument.Parse(streamResult);
-
-            // check if livestream is not null or empty
-            if (streamJson.RootElement.GetProperty("livestream").ValueKind != JsonValueKind.Null)
+            try
             {
-                // Each field is checked for JSON null before reading, because GetString and
-                // GetBoolean throw on the wrong kind.
-                if (streamJson.RootElement.GetProperty("livestream").GetProperty("session_title").ValueKind != JsonValueKind.Null)
-                {
-                    streamTitle = streamJson.RootElement.GetProperty("livestream").GetProperty("session_title").GetString();
-                }
+                // Any HTTP failure or missing field throws and is caught below; streamIsLive stays
+                // false, so no banner renders.
+                var streamResult = await Http.GetStringAsync(Configuration["KickChannelsAPI"] + channel);
 
-                if (streamJson.RootElement.GetProperty("livestream").GetProperty("is_live").ValueKind != JsonValueKind.Null)
+                // parse json
+                var streamJson = JsonDocument.Parse(streamResult);
+
+                // check if livestream is not null or empty
+                if (streamJson.RootElement.GetProperty("livestream").ValueKind != JsonValueKind.Null)
                 {
-                    streamIsLive = streamJson.RootElement.GetProperty("livestream").GetProperty("is_live").GetBoolean();
-                }
+                    // Each field is checked for JSON null before reading, because GetString and
+                    // GetBoolean throw on the wrong kind.
+                    if (streamJson.RootElement.GetProperty("livestream").GetProperty("session_title").ValueKind != JsonValueKind.Null)
+                    {
+                        streamTitle = streamJson.RootElement.GetProperty("livestream").GetProperty("session_title").GetString();
+                    }
+
+                    if (streamJson.RootElement.GetProperty("livestream").GetProperty("is_live").ValueKind != JsonValueKind.Null)
+                    {
+                        streamIsLive = streamJson.RootElement.GetProperty("livestream").GetProperty("is_live").GetBoolean();
+                    }
                 
-                if (streamJson.RootElement.GetProperty("livestream").GetProperty("categories").ValueKind != JsonValueKind.Null)
+                    if (streamJson.RootElement.GetProperty("livestream").GetProperty("categories").ValueKind != JsonValueKind.Null)
+                    {
+                        // Each category is expected to be an object with a "name" string. Names are
+                        // joined, for example "Chess, Just Chatting".
+                        List<string> categories = streamJson.RootElement.GetProperty("livestream").GetProperty("categories").EnumerateArray().Select(x => x.GetProperty("name").GetString()).ToList();
+                        streamCategory = String.Join(", ", categories);
+                    }
+                }
+                else
                 {
-                    // Each category is expected to be an object with a "name" string. Names are
-                    // joined, for example "Chess, Just Chatting".
-                    List<string> categories = streamJson.RootElement.GetProperty("livestream").GetProperty("categories").EnumerateArray().Select(x => x.GetProperty("name").GetString()).ToList();
-                    streamCategory = String.Join(", ", categories);
+                    // A null livestream means the channel is offline.
+                    streamIsLive = false;
                 }
             }
-            else
+            catch (Exception)
             {
-                // A null livestream means the channel is offline.
-                streamIsLive = false;
+                Console.WriteLine("Unable to get the channel's livestream.");
             }
         }
     }

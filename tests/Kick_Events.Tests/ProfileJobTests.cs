@@ -255,6 +255,9 @@ public class ProfileJobTests : ClientTestBase
         // After a pick, the next search asks the stand-in again.
         await InputAsync(nav, Search, "zorb");
         nav.WaitForAssertion(() => Assert.Equal(new[] { "ZorbaTv" }, Options()));
+        // Edited to another start without clearing the box, it asks the stand-in again.
+        await InputAsync(nav, Search, "zorr");
+        nav.WaitForAssertion(() => Assert.Equal(new[] { "ZorroPlays" }, Options()));
     }
 
     [Fact]

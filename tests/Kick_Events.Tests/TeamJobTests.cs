@@ -332,5 +332,10 @@ public class TeamJobTests : ClientTestBase
         await ClickAsync(page, () => page.Find("li.option"));
         page.WaitForAssertion(() => Assert.Empty(page.FindAll("li.option")));
         Assert.Equal("Owls Nest", page.Find("div[b-q6f5c6o9b4] input").GetAttribute("value"));
+        // Edited to another start without clearing the box, it asks the stand-in again.
+        await InputAsync(page, () => page.Find("div[b-q6f5c6o9b4] input"), "nigh");
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Night Owls" }, page.FindAll("li.option").Select(li => li.TextContent)));
+        await InputAsync(page, () => page.Find("div[b-q6f5c6o9b4] input"), "eagl");
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Eagles" }, page.FindAll("li.option").Select(li => li.TextContent)));
     }
 }

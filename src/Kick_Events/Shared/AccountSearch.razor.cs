@@ -26,10 +26,11 @@ namespace Kick_Events.Shared
         /// </summary>
         private List<Account>? filteredAccounts;
         /// <summary>
-        /// Server result for the current search. While it is null, the next long enough input
-        /// queries the server again.
+        /// Server result for lastFilterFromDB. While it is null, or the input no longer starts
+        /// with that text, the next long enough input queries the server again.
         /// </summary>
         private List<Account>? lastAccountListFromDB;
+        private string? lastFilterFromDB;
         private string _searchText = string.Empty;
         private string? filter;
         [Inject]
@@ -163,12 +164,13 @@ namespace Kick_Events.Shared
                 filteredAccounts = null;
                 lastAccountListFromDB = null;
             }
-            else if (filter?.Length > 3 && lastAccountListFromDB == null)
+            else if (filter?.Length > 3 && (lastAccountListFromDB == null || !filter.StartsWith(lastFilterFromDB)))
             {
-                // Reached only with more than 3 characters (e.g. "abcd") and no stored result, so
-                // the server is asked once per search.
+                // Reached only with more than 3 characters (e.g. "abcd") and no stored result for
+                // the start of this text, so the server is asked once per search.
                 var accounts = await Http.GetFromJsonAsync<List<Account>>("Account/AccountFilter/" + filter);
                 lastAccountListFromDB = accounts;
+                lastFilterFromDB = filter;
                 filteredAccounts = lastAccountListFromDB;
             }
             else

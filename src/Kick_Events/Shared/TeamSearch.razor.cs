@@ -24,10 +24,11 @@ namespace Kick_Events.Shared
         /// </summary>
         private List<Team>? filteredTeams;
         /// <summary>
-        /// Server result for the current search. While it is null, the next long enough input
-        /// queries the server again.
+        /// Server result for lastFilterFromDB. While it is null, or the input no longer starts
+        /// with that text, the next long enough input queries the server again.
         /// </summary>
         private List<Team>? lastTeamListFromDB;
+        private string? lastFilterFromDB;
         private string? filter;
         [Inject]
         private HttpClient Http { get; set; }
@@ -139,12 +140,13 @@ namespace Kick_Events.Shared
                 filteredTeams = null;
                 lastTeamListFromDB = null;
             }
-            else if (filter?.Length > 3 && lastTeamListFromDB == null)
+            else if (filter?.Length > 3 && (lastTeamListFromDB == null || !filter.StartsWith(lastFilterFromDB)))
             {
-                // Only with more than 3 characters and no stored result, so one request per
-                // search.
+                // Only with more than 3 characters and no stored result for the start of this
+                // text, so one request per search.
                 var teams = await Http.GetFromJsonAsync<List<Team>>("Team/TeamFilter/" + filter);
                 lastTeamListFromDB = teams;
+                lastFilterFromDB = filter;
                 filteredTeams = lastTeamListFromDB;
             }
             else

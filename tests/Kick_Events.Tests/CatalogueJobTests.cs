@@ -106,7 +106,14 @@ public class CatalogueJobTests : ClientTestBase
         await ClickAsync(reloaded, "Edit", "Apex");
         reloaded.WaitForAssertion(() => Assert.Contains("Players", reloaded.Find("form table").TextContent));
         await ChangeAsync(reloaded, () => reloaded.Find("textarea[placeholder='Game Description']"), "Trios");
+        // Cancel puts back what was typed over; a delete during an edit leaves nothing for Add to insert again.
+        await ClickAsync(reloaded, () => reloaded.FindAll("form table button").First(b => b.TextContent == "Edit"));
+        await ChangeAsync(reloaded, () => reloaded.Find("form table tbody tr:last-child td:nth-child(1) input"), "Squad size");
+        await ClickAsync(reloaded, () => reloaded.FindAll("form table button").First(b => b.TextContent == "Cancel"));
+        reloaded.WaitForAssertion(() => Assert.Contains("Players", reloaded.Find("form table tbody tr").TextContent));
+        await ClickAsync(reloaded, () => reloaded.FindAll("form table button").First(b => b.TextContent == "Edit"));
         await ClickAsync(reloaded, () => reloaded.FindAll("form table button").First(b => b.TextContent == "Delete"));
+        await ClickAsync(reloaded, () => reloaded.FindAll("form table button").First(b => b.TextContent == "Add"));
         await SubmitAsync(reloaded);
         // The form edits the listed game itself, so the saved state is read from the stand-in.
         await EventuallyAsync(() => Assert.False(Api.WithDb(db => db.Widgets.Any())));
@@ -160,7 +167,16 @@ public class CatalogueJobTests : ClientTestBase
         reloaded.WaitForAssertion(() => Assert.Contains("Placement", reloaded.FindAll("form table")[1].TextContent));
         Assert.Contains("Map", reloaded.FindAll("form table")[0].TextContent);
         await ChangeAsync(reloaded, () => reloaded.Find("input[placeholder='Event Type Name']"), "Ranked Duo");
+        // Cancel puts back what was typed over; a delete during an edit leaves nothing for Add to insert again.
+        var placement = () => reloaded.FindAll("form table")[1].QuerySelectorAll("tbody tr").First(r => r.TextContent.Contains("Placement")).QuerySelector("button");
+        await ClickAsync(reloaded, placement);
+        await ChangeAsync(reloaded, () => reloaded.FindAll("form table")[1].QuerySelector("tbody tr:last-child td:nth-child(1) input"), "Finish");
+        await ClickAsync(reloaded, () => reloaded.FindAll("form table")[1].QuerySelectorAll("button").First(b => b.TextContent == "Cancel"));
+        reloaded.WaitForAssertion(() => Assert.DoesNotContain("Finish", reloaded.FindAll("form table")[1].TextContent));
+        await ClickAsync(reloaded, placement);
         await ClickAsync(reloaded, () => reloaded.FindAll("form table")[1].QuerySelectorAll("tr").First(r => r.TextContent.Contains("Kills")).QuerySelectorAll("button")[1]);
+        await ClickAsync(reloaded, () => reloaded.FindAll("form table")[1].QuerySelectorAll("button").First(b => b.TextContent == "Add"));
+        reloaded.WaitForAssertion(() => Assert.Single(reloaded.FindAll("form table")[1].QuerySelectorAll("tbody tr"), r => r.TextContent.Contains("Placement")));
         await SubmitAsync(reloaded);
         await EventuallyAsync(() => Assert.Equal(new[] { "Placement" }, Api.WithDb(db => db.RankedFields.Select(f => f.FieldName).ToList())));
         Assert.Equal("Ranked Duo", Api.WithDb(db => db.EventTypes.Single().Name));

@@ -87,6 +87,11 @@ public class EventJobTests : ClientTestBase
         await InputAsync(page, () => page.Find("td .autocomplete input"), "SiteA");
         await ClickAsync(page, () => page.Find("li.option"));
         await ClickAsync(page, () => page.FindAll("td button").Single(b => b.TextContent == "Add"));
+        // Cancel puts back the staff type changed during an edit.
+        await ClickAsync(page, "Edit", "SiteA");
+        await ChangeAsync(page, () => page.Find("td select"), "GameAnalyst");
+        await ClickAsync(page, () => page.FindAll("td button").Single(b => b.TextContent == "Cancel"));
+        page.WaitForAssertion(() => Assert.Contains("Play-by-Play", page.FindAll("tr").Last(r => r.TextContent.Contains("SiteA")).TextContent));
         await SubmitAsync(page);
 
         page.WaitForAssertion(() => Assert.Contains("Spring Cup", page.Find(".col-8").TextContent));

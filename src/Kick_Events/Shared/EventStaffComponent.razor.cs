@@ -22,6 +22,7 @@ namespace Kick_Events.Shared
 		private EventStaffDTO item { get; set; } = new EventStaffDTO();
 		private string addEditButtonText = "Add";
 		private bool isEdit = false;
+		private (string, Guid, StaffTypeEnum) savedValues;
 
 		[Parameter]
 		public List<EventStaffDTO>? EventStaff { get; set; }
@@ -156,6 +157,7 @@ namespace Kick_Events.Shared
 		private void OnEdit(EventStaffDTO w)
 		{
 			item = w;
+			savedValues = (w.KickName, w.AccountId, w.StaffType);
 			addEditButtonText = "Update";
 			isEdit = true;
 		}
@@ -169,6 +171,7 @@ namespace Kick_Events.Shared
 			}
 
 			EventStaff.Remove(w);
+			item = new EventStaffDTO();
 			isEdit = false;
 			addEditButtonText = "Add";
 			StateHasChanged();
@@ -194,6 +197,7 @@ namespace Kick_Events.Shared
 
 		private void CancelEdit()
 		{
+			(item.KickName, item.AccountId, item.StaffType) = savedValues;
 			item = new EventStaffDTO();
 			addEditButtonText = "Add";
 			isEdit = false;

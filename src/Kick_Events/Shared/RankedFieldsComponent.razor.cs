@@ -24,6 +24,11 @@ namespace Kick_Events.Shared
             { get; set; } = new KickEventsDataTier.Models.RankedEventTypeResultFields();
 
         /// <summary>
+        /// Values of the row being edited, put back on Cancel.
+        /// </summary>
+        private (string, string, int) savedValues;
+
+        /// <summary>
         /// Inject the HttpClient instance.
         /// </summary>
         [Inject]
@@ -210,8 +215,10 @@ namespace Kick_Events.Shared
         private void OnEdit(RankedEventTypeResultFields w)
         {
             // item now refers to the same object that is in Fields. Typing in the input row
-            // changes that grid row directly, as each keystroke is applied.
+            // changes that grid row directly, as each keystroke is applied; Cancel puts the saved
+            // values back.
             item = w;
+            savedValues = (w.FieldName, w.FieldDescription, w.DisplayOrder);
 
             addEditButtonText = "Update";
 
@@ -244,6 +251,7 @@ namespace Kick_Events.Shared
             // edited.
             Fields!.Remove(w);
 
+            item = new RankedEventTypeResultFields();
             isEdit = false;
             addEditButtonText = "Add";
 
@@ -293,6 +301,7 @@ namespace Kick_Events.Shared
         /// </summary>
         private void CancelEdit()
         {
+            (item.FieldName, item.FieldDescription, item.DisplayOrder) = savedValues;
             item = new RankedEventTypeResultFields();
 
             addEditButtonText = "Add";

@@ -25,6 +25,11 @@ namespace Kick_Events.Shared
 
 		private Widget item { get; set; } = new Widget();
 
+		/// <summary>
+		/// Values of the widget being edited, put back on Cancel.
+		/// </summary>
+		private (string, string, int) savedValues;
+
 		[Parameter]
 		public List<Widget> Widgets { get; set; }
 
@@ -187,8 +192,9 @@ namespace Kick_Events.Shared
 		private void OnEdit(Widget w)
 		{
 			// The entry row binds to this same instance, so typing into it changes the listed
-			// widget at once; there is no copy to roll back to.
+			// widget at once; Cancel puts the saved values back.
 			item = w;
+			savedValues = (w.Name, w.Value, w.Order);
 			addEditButtonText = "Update";
 			isEdit = true;
 		}
@@ -205,6 +211,7 @@ namespace Kick_Events.Shared
 			// Removal is by reference, since Widget here is compared with the default list
 			// equality; edit mode is cleared in case the deleted widget was being edited.
 			Widgets.Remove(w);
+			item = new Widget();
 			isEdit = false;
 			addEditButtonText = "Add";
 			// Needed because this runs after an awaited JS call, after the event's automatic
@@ -236,8 +243,8 @@ namespace Kick_Events.Shared
 
 		private void CancelEdit()
 		{
-			// Replacing the instance only detaches it; any text already typed has already changed
-			// the listed widget.
+			// The listed widget gets its saved values back before the instance is detached.
+			(item.Name, item.Value, item.Order) = savedValues;
 			item = new Widget();
 			addEditButtonText = "Add";
 			isEdit = false;

@@ -59,8 +59,8 @@ namespace Kick_Events.Shared
 			builder.OpenElement(3, "tbody");
 			builder.AddAttribute(4, "class", "table-group-divider");
 
-			// Widgets must be set before the first render, or this loop throws.
-			foreach (var w in Widgets)
+			// An unset Widgets shows no rows.
+			foreach (var w in Widgets ?? new List<Widget>())
 			{
 				builder.OpenElement(5, "tr");
 				builder.AddAttribute(6, "class", "align-middle");

@@ -412,12 +412,13 @@ namespace Kick_Events.Shared
         private void teamBChanged()
         {
             System.Console.WriteLine($"Team B changed for " + detailString);
-            // Clearing team B returns early, so TeamAssignmentsChanged is not raised for this
+            // Clearing team B returns early, so TeamAssignmentsChanged is raised here for this
             // removal.
             if (TeamBId == Guid.Empty)
             {
                 System.Console.WriteLine($"Removed all team assignments for event, round and position 1.  " + detailString);
                 TeamAssignments.RemoveAll(x => x.Event.Id == TheEvent.Id && x.Round == Round && x.Match == Match && x.Position == 1);
+                TeamAssignmentsChanged.InvokeAsync(TeamAssignments);
                 return;
             }
 

@@ -51,23 +51,22 @@ public class NotificationPrompt : ComponentBase
     }
 
     /// <summary>
-    /// async void: the click handler cannot await this, and any exception outside the try block is
-    /// not caught here.
+    /// async void: the click handler cannot await this, so every failure is caught here.
     /// </summary>
     private async void EnableNotifications()
     {
         if (ProfileAccount is Account)
         {
-            var subscription = await jsr.InvokeAsync<NotificationSubscription>("blazorPushNotifications.requestSubscription");
-
-            if (subscription is not null)
+            try
             {
-                // The server gets the account Id as a string on the subscription, tying the
-                // browser endpoint to this member.
-                subscription.UserId = ProfileAccount.Id.ToString();
+                var subscription = await jsr.InvokeAsync<NotificationSubscription>("blazorPushNotifications.requestSubscription");
 
-                try
+                if (subscription is not null)
                 {
+                    // The server gets the account Id as a string on the subscription, tying the
+                    // browser endpoint to this member.
+                    subscription.UserId = ProfileAccount.Id.ToString();
+
                     var response = await Http.PutAsJsonAsync("notification/subscribe", subscription);
                     response.EnsureSuccessStatusCode();
                     // The flag is set only after a success status, so a failed PUT leaves the
@@ -75,10 +74,10 @@ public class NotificationPrompt : ComponentBase
                     isNotificationEnabled = true;
                     StateHasChanged();
                 }
-                catch (Exception ex)
-                {
-                    Console.WriteLine("Error subscribing to notifications: " + ex.Message);
-                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error subscribing to notifications: " + ex.Message);
             }
         }
     }

@@ -196,7 +196,7 @@ public class NotifPopup : ComponentBase
 	}
 
 	/// <summary>
-	/// Show goes on before this finishes, and a failed GET is not caught here.
+	/// Show goes on before this finishes; a failed GET is alerted here and keeps the old list.
 	/// </summary>
 	private async Task RefreshNotifications()
 	{
@@ -209,9 +209,16 @@ public class NotifPopup : ComponentBase
 		//Reauthorize the client with the token
 		Http.DefaultRequestHeaders.Add("Authorization", "Bearer " + this.bearer);
 
-		List<Notification>? response = await Http.GetFromJsonAsync<List<Notification>>("notification");
-		// The response can be null, and the next render then fails on notifications.Count.
-		notifications = response;
+		try
+		{
+			List<Notification>? response = await Http.GetFromJsonAsync<List<Notification>>("notification");
+			// The response can be null, and the next render then fails on notifications.Count.
+			notifications = response;
+		}
+		catch (Exception ex)
+		{
+			await jsr.InvokeVoidAsync("alert", "Unable to get notifications.  " + ex.Message);
+		}
 
 		StateHasChanged();
 	}

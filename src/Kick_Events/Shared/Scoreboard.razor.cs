@@ -13,7 +13,7 @@ namespace Kick_Events.Shared
     /// Tournament scoreboard that reloads player results every 30 seconds. It shows the top three
     /// on a podium and everyone else in a numbered table.
     /// </summary>
-    public class Scoreboard : ComponentBase
+    public class Scoreboard : ComponentBase, IDisposable
     {
         private const string PortraitStyle = "border-radius: 50%; width: 140px; height: 140px; object-fit: cover;";
 
@@ -197,37 +197,45 @@ namespace Kick_Events.Shared
         {
             // Reset before fetching so the next render numbers the table from 4 again.
             placement = 4;
-            using HttpClient client = new HttpClient();
-            string st = await client.GetStringAsync("https://script.googleusercontent.com/macros/echo?user_content_key=YOUR_USER_CONTENT_KEY&lib=YOUR_LIBRARY_ID");
-
-            List<ScoreBoardItem> l = new List<ScoreBoardItem>();
-
-            // An empty response leaves the list empty, and all places fall back to placeholders.
-            if (!String.IsNullOrEmpty(st))
+            try
             {
-                l = JsonSerializer.Deserialize<List<ScoreBoardItem>>(st);
+                using HttpClient client = new HttpClient();
+                string st = await client.GetStringAsync("https://script.googleusercontent.com/macros/echo?user_content_key=YOUR_USER_CONTENT_KEY&lib=YOUR_LIBRARY_ID");
 
+                List<ScoreBoardItem> l = new List<ScoreBoardItem>();
+
+                // An empty response leaves the list empty, and all places fall back to placeholders.
+                if (!String.IsNullOrEmpty(st))
+                {
+                    l = JsonSerializer.Deserialize<List<ScoreBoardItem>>(st);
+
+                }
+
+                // Score arrives as a string and is parsed for a numeric sort, so "10" ranks above "9".
+                // A Score that is not an integer makes Parse throw, and the displayed places are left
+                // unchanged.
+                l = l.OrderByDescending(x => Int32.Parse(x.Score)).ToList();
+
+                // FirstOrDefault returns null on a short list. The fallback keeps each podium item
+                // non-null so rendering can read PlayerName.
+                firstPlaceItem = l.FirstOrDefault() ?? new ScoreBoardItem();
+
+                secondPlaceItem = l.Skip(1).FirstOrDefault() ?? new ScoreBoardItem();
+
+                thirdPlaceItem = l.Skip(2).FirstOrDefault() ?? new ScoreBoardItem();
+
+                // With three or fewer players this is empty and the table has only its header.
+                restOfPlacement = l.Skip(3).ToList();
+
+                // Required because the update comes from a timer callback or after an await, not from
+                // a UI event that would render on its own; InvokeAsync runs it on the renderer's
+                // dispatcher.
+                await InvokeAsync(StateHasChanged);
             }
-
-            // Score arrives as a string and is parsed for a numeric sort, so "10" ranks above "9".
-            // A Score that is not an integer makes Parse throw, and the displayed places are left
-            // unchanged.
-            l = l.OrderByDescending(x => Int32.Parse(x.Score)).ToList();
-
-            // FirstOrDefault returns null on a short list. The fallback keeps each podium item
-            // non-null so rendering can read PlayerName.
-            firstPlaceItem = l.FirstOrDefault() ?? new ScoreBoardItem();
-
-            secondPlaceItem = l.Skip(1).FirstOrDefault() ?? new ScoreBoardItem();
-
-            thirdPlaceItem = l.Skip(2).FirstOrDefault() ?? new ScoreBoardItem();
-
-            // With three or fewer players this is empty and the table has only its header.
-            restOfPlacement = l.Skip(3).ToList();
-
-            // Required because the update comes from a timer callback or after an await, not from
-            // a UI event that would render on its own.
-            StateHasChanged();
+            catch (Exception ex)
+            {
+                Console.WriteLine("Unable to refresh the scoreboard: " + ex.Message);
+            }
         }
 
         private void RefreshTimerElapsed(Object o, EventArgs e)
@@ -251,6 +259,14 @@ namespace Kick_Events.Shared
 
             GetData();
 
+        }
+
+        /// <summary>
+        /// Stops the refresh timer when the component goes away.
+        /// </summary>
+        public void Dispose()
+        {
+            refreshTimer.Dispose();
         }
 
         private void NavigateToTR()

@@ -89,6 +89,11 @@ public class EventJobTests : ClientTestBase
         await InputAsync(page, () => page.Find("td .autocomplete input"), "SiteA");
         await ClickAsync(page, () => page.Find("li.option"));
         await ClickAsync(page, () => page.FindAll("td button").Single(b => b.TextContent == "Add"));
+        // Cancel puts back the staff type changed during an edit.
+        await ClickAsync(page, "Edit", "SiteA");
+        await ChangeAsync(page, () => page.Find("td select"), "GameAnalyst");
+        await ClickAsync(page, () => page.FindAll("td button").Single(b => b.TextContent == "Cancel"));
+        page.WaitForAssertion(() => Assert.Contains("Play-by-Play", page.FindAll("tr").Last(r => r.TextContent.Contains("SiteA")).TextContent));
         await SubmitAsync(page);
 
         page.WaitForAssertion(() => Assert.Contains("Spring Cup", page.Find(".col-8").TextContent));
@@ -172,6 +177,15 @@ public class EventJobTests : ClientTestBase
         NavigateTo($"/Rules?eventid={Guid.NewGuid()}");
         Render<RulesPage>();
         await EventuallyAsync(() => Assert.Contains(Alerts, a => a.Contains("Event was not found.")));
+    }
+
+    [Fact]
+    public void Live_renders_nothing_for_a_channel_the_channel_API_does_not_know()
+    {
+        var live = Render<Kick_Events.Shared.Live>(p => p.Add(l => l.channel, "nosuchchannel"));
+        // The second render follows the finished lookup.
+        live.WaitForAssertion(() => Assert.Equal(2, live.RenderCount));
+        Assert.Empty(live.Markup.Trim());
     }
 
     [Fact]

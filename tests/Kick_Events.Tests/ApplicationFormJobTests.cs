@@ -85,6 +85,8 @@ public class ApplicationFormJobTests : ClientTestBase
         // Send only submits the form, so a form the browser's validation stops posts nothing.
         if (page.FindAll("form").Count > 0)
             Assert.False(page.FindAll("button").Single(b => b.TextContent.Trim() == "Send").HasAttribute("blazor:onclick"));
+        // An unanswered question's placeholder is empty, so its required select stops the form.
+        Assert.All(page.FindAll("select[required] option").Where(o => o.TextContent == "Select..."), o => Assert.Equal("", o.GetAttribute("value")));
 
         const string fields = "input:not([disabled]):not([type=checkbox]), textarea";
         for (var i = 0; i < page.FindAll(fields).Count; i++)

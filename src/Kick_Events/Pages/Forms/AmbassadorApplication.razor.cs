@@ -191,7 +191,7 @@ public class AmbassadorApplication : ComponentBase
             form.AddAttribute(97, "ValueExpression", (Expression<Func<string>>)(() => CastingExperience));
             form.AddAttribute(98, "ChildContent", (RenderFragment)(options =>
             {
-                options.AddMarkupContent(99, "<option selected>Select...</option>\n");
+                options.AddMarkupContent(99, "<option selected value=\"\">Select...</option>\n");
                 options.AddMarkupContent(100, "<option value=\"Kick\">Kick</option>\n");
                 options.AddMarkupContent(101, "<option value=\"Twitch\">Twitch</option>\n");
                 options.AddMarkupContent(102, "<option value=\"YouTube\">YouTube</option>\n");

@@ -225,7 +225,7 @@ public class ClipSubmission : ComponentBase
         builder.AddComponentParameter(sequence + 5, "ValueExpression", valueExpression);
         builder.AddComponentParameter(sequence + 6, "ChildContent", (RenderFragment)(content =>
         {
-            content.AddMarkupContent(0, "<option selected>Select...</option>");
+            content.AddMarkupContent(0, "<option selected value=\"\">Select...</option>");
             foreach (var option in options)
             {
                 content.OpenElement(1, "option");

@@ -220,10 +220,9 @@ namespace Kick_Events.Pages.Forms
             // loop reuses sequence 1 to 3, which is the usual pattern for loop content.
             builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(optionsBuilder =>
             {
-                // The placeholder option has no value attribute, so choosing it binds its text
-                // "Select..." rather than an empty string. The required attribute therefore does
-                // not catch it.
-                optionsBuilder.AddMarkupContent(0, "<option selected>Select...</option>");
+                // The placeholder option has an empty value, so the required attribute stops a
+                // form whose question is still on "Select...".
+                optionsBuilder.AddMarkupContent(0, "<option selected value=\"\">Select...</option>");
                 foreach (var option in options)
                 {
                     optionsBuilder.OpenElement(1, "option");

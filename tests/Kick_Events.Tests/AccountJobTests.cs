@@ -45,11 +45,7 @@ public class AccountJobTests : ClientTestBase
     [Fact]
     public async Task Login_signs_in_and_leaves_the_page_when_the_hub_cannot_start()
     {
-        Services.AddScoped(_ => new HubConnectionBuilder().WithUrl(ApiBase + "nohub", o =>
-        {
-            o.HttpMessageHandlerFactory = _ => Api.Server.CreateHandler();
-            o.Transports = Microsoft.AspNetCore.Http.Connections.HttpTransportType.LongPolling;
-        }).Build());
+        UseUnreachableHub();
         await CreateAccountAsync("login.nohub@example.com");
         var navigation = Services.GetRequiredService<NavigationManager>();
         navigation.NavigateTo("/Login");

@@ -9,7 +9,6 @@ using KickEventsApi.Data;
 using KickEventsDataTier.Enum;
 using KickEventsDataTier.Models;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -387,11 +386,7 @@ public class ResultsJobTests : ClientTestBase
     [Fact]
     public async Task Scoreboards_load_their_data_when_the_hub_cannot_start()
     {
-        Services.AddScoped(_ => new HubConnectionBuilder().WithUrl(ApiBase + "nohub", o =>
-        {
-            o.HttpMessageHandlerFactory = _ => Api.Server.CreateHandler();
-            o.Transports = HttpTransportType.LongPolling;
-        }).Build());
+        UseUnreachableHub();
         await SignInAdminAsync();
         var bracket = NewEvent(EventStyleEnum.Brackets);
         Assign(bracket, 1, 1, await NewTeamAsync(bracket, "Alpha"), await NewTeamAsync(bracket, "Bravo"));

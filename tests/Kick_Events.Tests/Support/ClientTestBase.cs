@@ -105,6 +105,14 @@ public abstract class ClientTestBase : BunitContext, IClassFixture<ApiFactory>, 
 
     protected IEnumerable<string> Alerts => JSInterop.Invocations["alert"].Select(i => i.Arguments[0]?.ToString()).ToList();
 
+    /// <summary>Replaces the shared hub with one whose address the stand-in does not serve, so starting it fails.</summary>
+    protected void UseUnreachableHub() =>
+        Services.AddScoped(_ => new HubConnectionBuilder().WithUrl(ApiBase + "nohub", o =>
+        {
+            o.HttpMessageHandlerFactory = _ => Api.Server.CreateHandler();
+            o.Transports = Microsoft.AspNetCore.Http.Connections.HttpTransportType.LongPolling;
+        }).Build());
+
     /// <summary>The hub connection the pages share, once a page has connected it.</summary>
     protected async Task<HubConnection> ConnectedHubAsync()
     {

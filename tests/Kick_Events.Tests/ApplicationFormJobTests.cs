@@ -110,17 +110,18 @@ public class ApplicationFormJobTests : ClientTestBase
 
     public static TheoryData<Type, string> RefusedForms => new()
     {
-        { typeof(CasterApplication), "Caster application" },
-        { typeof(StaffApplication), "Staff application" },
-        { typeof(GamemasterApplication), "Gamemaster application" },
-        { typeof(AmbassadorApplication), "Ambassador application" },
-        { typeof(MelveNex.Pages.Forms.SponsorApplication), "Sponsor application" },
-        { typeof(Report), "user report" }
+        { typeof(CasterApplication), "There was an error submitting your Caster application. Please try again later." },
+        { typeof(StaffApplication), "There was an error submitting your Staff application. Please try again later." },
+        { typeof(GamemasterApplication), "There was an error submitting your Gamemaster application. Please try again later." },
+        { typeof(AmbassadorApplication), "There was an error submitting your Ambassador application. Please try again later." },
+        { typeof(MelveNex.Pages.Forms.SponsorApplication), "There was an error submitting your Sponsor application. Please try again later." },
+        { typeof(Report), "There was an error submitting your user report. Please try again later." },
+        { typeof(ClipSubmission), "There was an error submitting your clip. Please notify CALVIFEN Support via email: support@clipdesk.example" }
     };
 
     [Theory]
     [MemberData(nameof(RefusedForms))]
-    public async Task A_form_whose_webhook_refuses_the_post_says_so_and_offers_Send_again(Type form, string what)
+    public async Task A_form_whose_webhook_refuses_the_post_or_cannot_be_reached_says_so_and_offers_Send_again(Type form, string error)
     {
         var email = $"refused.{form.Name.ToLower()}@example.com";
         await CreateAccountAsync(email);
@@ -128,11 +129,23 @@ public class ApplicationFormJobTests : ClientTestBase
         // A webhook that no longer exists answers 404.
         Services.GetRequiredService<IConfiguration>()["DiscordWebhookUrl"] += "/removed";
         var page = Render(b => { b.OpenComponent(0, form); b.CloseComponent(); });
+        async Task SendAsync()
+        {
+            if (page.FindAll("form").Count > 0)
+                await SubmitAsync(page);
+            else
+                await ClickAsync(page, () => page.FindAll("button").Single(b => b.TextContent.Trim() == "Send"));
+        }
 
-        await SubmitAsync(page);
+        await SendAsync();
+        await EventuallyAsync(() => Assert.Contains(error, Alerts));
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Send" && !b.HasAttribute("disabled")));
 
-        await EventuallyAsync(() => Assert.Contains($"There was an error submitting your {what}. Please try again later.", Alerts));
+        // A webhook that cannot be reached at all is told the same way.
+        relay.Stop();
+        await SendAsync();
+        await EventuallyAsync(() => Assert.Equal(2, Alerts.Count(a => a == error)));
         Assert.DoesNotContain(Alerts, a => a.Contains("successfully submitted"));
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Send"));
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Send" && !b.HasAttribute("disabled")));
     }
 }

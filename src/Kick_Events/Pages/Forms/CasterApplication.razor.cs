@@ -131,7 +131,17 @@ namespace Kick_Events.Pages.Forms
 			var httpClient = new HttpClient();
 			var httpClientWebhookEvents = (Configuration["DiscordWebhookUrl"]);
 			var httpClientSendMessage = new StringContent(JsonSerializer.Serialize(message), Encoding.UTF8, "application/json");
-			var httpResponse = await httpClient.PostAsync(httpClientWebhookEvents, httpClientSendMessage);
+			HttpResponseMessage httpResponse;
+			try
+			{
+				httpResponse = await httpClient.PostAsync(httpClientWebhookEvents, httpClientSendMessage);
+			}
+			catch (HttpRequestException)
+			{
+				// A post that never reaches the webhook brings Send back as well.
+				SubmitDisabled = false;
+				return;
+			}
 
 			if (httpResponse.IsSuccessStatusCode)
 			{

@@ -283,7 +283,16 @@ public class ClipSubmission : ComponentBase
         var httpClient = new HttpClient();  
             var discordWebhookUrl = Configuration["DiscordWebhookUrl"];
             var content = new StringContent(JsonSerializer.Serialize(postData), Encoding.UTF8, "application/json");
-            var response = await httpClient.PostAsync(discordWebhookUrl, content);
+            HttpResponseMessage response;
+            try
+            {
+                response = await httpClient.PostAsync(discordWebhookUrl, content);
+            }
+            catch (HttpRequestException)
+            {
+                // A post that never reaches the webhook is told as a refused one below.
+                response = new HttpResponseMessage(System.Net.HttpStatusCode.ServiceUnavailable);
+            }
 
             if (response.IsSuccessStatusCode)
             {
@@ -292,6 +301,8 @@ public class ClipSubmission : ComponentBase
 			 }
             else
             {
+                // A refused post brings Send back, so the clip can be sent again.
+                SubmitDisabled = false;
                 await JSRuntime.InvokeVoidAsync("alert", "There was an error submitting your clip. Please notify CALVIFEN Support via email: support@clipdesk.example");
             }
     }

@@ -319,10 +319,16 @@ namespace Kick_Events.Pages.Forms
             // property names (content, username, avatar_url, embeds) go out exactly as written.
             // They must keep those lowercase spellings to match the webhook's JSON fields.
             StringContent content = new StringContent(System.Text.Json.JsonSerializer.Serialize(message), System.Text.Encoding.UTF8, "application/json");
-            // A rejected post brings Send back, so the applicant can try again. A network failure
-            // throws out of this handler instead.
-            HttpResponseMessage response = await client.PostAsync(webhookUrl, content);
-            SubmitDisabled = response.IsSuccessStatusCode;
+            // A refused or failed post brings Send back, so the applicant can try again.
+            try
+            {
+                HttpResponseMessage response = await client.PostAsync(webhookUrl, content);
+                SubmitDisabled = response.IsSuccessStatusCode;
+            }
+            catch (HttpRequestException)
+            {
+                SubmitDisabled = false;
+            }
         }
 
         /// <summary>

@@ -116,9 +116,16 @@ namespace Kick_Events.Pages.Forms
             string url = Configuration["DiscordWebhookUrl"];
             StringContent jsonContent = new StringContent(JsonSerializer.Serialize(payload), Encoding.UTF8, "application/json");
 
-            var response = await httpClient.PostAsync(url, jsonContent);
-            // A refused post brings Send back, so the user can try again.
-            SubmitDisabled = response.IsSuccessStatusCode;
+            // A refused or failed post brings Send back, so the user can try again.
+            try
+            {
+                var response = await httpClient.PostAsync(url, jsonContent);
+                SubmitDisabled = response.IsSuccessStatusCode;
+            }
+            catch (HttpRequestException)
+            {
+                SubmitDisabled = false;
+            }
         }
 
         private async Task HandleValidSubmit()

@@ -96,9 +96,16 @@ public partial class SponsorApplication
         "application/json"
         );
 
-        var response = await httpClient.PostAsync(webhookURL, content); 
-        // A refused post brings Send back, so the applicant can try again.
-        SubmitDisabled = response.IsSuccessStatusCode;
+        // A refused or failed post brings Send back, so the applicant can try again.
+        try
+        {
+            var response = await httpClient.PostAsync(webhookURL, content);
+            SubmitDisabled = response.IsSuccessStatusCode;
+        }
+        catch (HttpRequestException)
+        {
+            SubmitDisabled = false;
+        }
     }
 
     private async Task HandleValidSubmit()

@@ -108,9 +108,16 @@ namespace Kick_Events.Pages.Forms
 			HttpClient httpClient = new HttpClient();
 			string url = Configuration["DiscordWebhookUrl"];
 			var jsonContent = new StringContent(JsonSerializer.Serialize(requestBody), Encoding.UTF8, "application/json");
-			var response = await httpClient.PostAsync(url, jsonContent);
-			// A refused post brings Send back, so the applicant can try again.
-			SubmitDisabled = response.IsSuccessStatusCode;
+			// A refused or failed post brings Send back, so the applicant can try again.
+			try
+			{
+				var response = await httpClient.PostAsync(url, jsonContent);
+				SubmitDisabled = response.IsSuccessStatusCode;
+			}
+			catch (HttpRequestException)
+			{
+				SubmitDisabled = false;
+			}
 		}
 
 

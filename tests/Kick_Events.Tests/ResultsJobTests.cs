@@ -161,6 +161,7 @@ public class ResultsJobTests : ClientTestBase
         await SignInAdminAsync();
         // Started earlier today: still upcoming, so still run from /Admin/Live. Six teams take three rounds.
         var eventId = NewEvent(EventStyleEnum.Brackets, teams: 6, start: DateTime.Today);
+        var noTeams = NewEvent(EventStyleEnum.Brackets, teams: 0, start: DateTime.Today);
         var alpha = await NewTeamAsync(eventId, "Alpha");
         var bravo = await NewTeamAsync(eventId, "Bravo");
         Assign(eventId, 1, 1, alpha, bravo);
@@ -194,6 +195,10 @@ public class ResultsJobTests : ClientTestBase
         var result = Api.WithDb(db => db.LeaderboardResults.Single(r => r.Event.Id == eventId));
         Assert.Equal((2, 0), (result.TeamAScore, result.TeamBScore));
         Assert.False(Api.WithDb(db => db.LeaderboardSubmissions.Any(s => s.Event.Id == eventId)));
+
+        // A bracket type with no teams has no rounds.
+        await ChangeAsync(page, () => page.Find("select"), noTeams.ToString());
+        page.WaitForAssertion(() => Assert.Contains("Total Rounds: 0", page.Markup));
     }
 
     [Fact]
@@ -348,6 +353,10 @@ public class ResultsJobTests : ClientTestBase
         await ClickAsync(page, "Delete", "present");
         Assert.Contains(Alerts, a => a.StartsWith("Deleted submission for present"));
         Assert.Null(Api.WithDb(db => db.RankedEventResults.Find(submitted)));
+
+        // An unknown event is sent back to the live admin page.
+        RenderAt<RankedCompetitorsMissingScore>($"/RankedCompetitorScores?eventId={Guid.NewGuid()}");
+        await EventuallyAsync(() => Assert.Equal("http://localhost/Admin/Live", Services.GetRequiredService<NavigationManager>().Uri));
     }
 
     [Fact]

@@ -219,9 +219,8 @@ public partial class LiveAdmin
             {
 				// Rounds in a single-elimination bracket are log2 of the team count, rounded up: 8
 				// teams gives 3 rounds, 6 teams gives 3 (log2 6 is about 2.58). A team count of 0
-				// makes Math.Log return negative infinity, and the cast result is then not a
-				// usable round count.
-				eventMaxRankedMatchOrBracketRounds = (int)Math.Ceiling(Math.Log(selectedEvent.EventType.NumberOfTeams, 2)); 
+				// has no rounds, like a single team.
+				eventMaxRankedMatchOrBracketRounds = selectedEvent.EventType.NumberOfTeams > 0 ? (int)Math.Ceiling(Math.Log(selectedEvent.EventType.NumberOfTeams, 2)) : 0;
 			}
 			else if (selectedEvent != null && selectedEvent.EventType != null)
             {

@@ -150,14 +150,29 @@ namespace Kick_Events.Pages.Admin_Pages
 			submittedScores = new List<RankedEventResult>();
 			registeredCompetitors = null;
 
-			eventConfig = await Http.GetFromJsonAsync<LiveEventConfig>($"liveeventconfig/event/{eventId}");
+			try
+			{
+				eventConfig = await Http.GetFromJsonAsync<LiveEventConfig>($"liveeventconfig/event/{eventId}");
+			}
+			catch (HttpRequestException)
+			{
+				// A missing or unknown event answers with an error status, handled as no config.
+				eventConfig = null;
+			}
 			if(eventConfig == null)
 			{
 				NavigationManager.NavigateTo("/Admin/Live");
 				return;
 			}
 
-			eventDetails = await Http.GetFromJsonAsync<Event>($"event/{eventId}");
+			try
+			{
+				eventDetails = await Http.GetFromJsonAsync<Event>($"event/{eventId}");
+			}
+			catch (HttpRequestException)
+			{
+				eventDetails = null;
+			}
 			if (eventDetails == null)
 			{
 				NavigationManager.NavigateTo("/Admin/Live");

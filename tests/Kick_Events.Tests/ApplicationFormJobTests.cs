@@ -58,6 +58,15 @@ public class ApplicationFormJobTests : ClientTestBase
         base.Dispose(disposing);
     }
 
+    /// <summary>Send submits the form where there is one; ClipSubmission has a plain Send button.</summary>
+    private static async Task SendAsync<T>(IRenderedComponent<T> page) where T : IComponent
+    {
+        if (page.FindAll("form").Count > 0)
+            await SubmitAsync(page);
+        else
+            await ClickAsync(page, () => page.FindAll("button").Single(b => b.TextContent.Trim() == "Send"));
+    }
+
     private List<string> Received() => Api.WithDb(db => db.WebhookMessages.Where(m => m.Channel == "applications").OrderBy(m => m.ReceivedUtc).Select(m => m.Body).ToList());
 
     public static TheoryData<Type, string> Forms => new()
@@ -93,10 +102,7 @@ public class ApplicationFormJobTests : ClientTestBase
             await ChangeAsync(page, () => page.FindAll(fields)[i], "Typed answer");
         for (var i = 0; i < page.FindAll("select").Count; i++)
             await ChangeAsync(page, () => page.FindAll("select")[i], page.FindAll("select")[i].QuerySelectorAll("option")[1].GetAttribute("value"));
-        if (page.FindAll("form").Count > 0)
-            await SubmitAsync(page);
-        else
-            await ClickAsync(page, () => page.FindAll("button").Single(b => b.TextContent.Trim() == "Send"));
+        await SendAsync(page);
 
         await EventuallyAsync(() => Assert.Equal(before + 1, Received().Count));
         var body = Received().Last();
@@ -129,21 +135,14 @@ public class ApplicationFormJobTests : ClientTestBase
         // A webhook that no longer exists answers 404.
         Services.GetRequiredService<IConfiguration>()["DiscordWebhookUrl"] += "/removed";
         var page = Render(b => { b.OpenComponent(0, form); b.CloseComponent(); });
-        async Task SendAsync()
-        {
-            if (page.FindAll("form").Count > 0)
-                await SubmitAsync(page);
-            else
-                await ClickAsync(page, () => page.FindAll("button").Single(b => b.TextContent.Trim() == "Send"));
-        }
 
-        await SendAsync();
+        await SendAsync(page);
         await EventuallyAsync(() => Assert.Contains(error, Alerts));
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Send" && !b.HasAttribute("disabled")));
 
         // A webhook that cannot be reached at all is told the same way.
         relay.Stop();
-        await SendAsync();
+        await SendAsync(page);
         await EventuallyAsync(() => Assert.Equal(2, Alerts.Count(a => a == error)));
         Assert.DoesNotContain(Alerts, a => a.Contains("successfully submitted"));
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Send" && !b.HasAttribute("disabled")));

@@ -137,14 +137,14 @@ namespace Kick_Events.Pages.Admin_Pages
                 case 0:
                     if (toAccountId != null)
                     {
-                        newNotification.ToId = (Guid)toAccountId;
+                        newNotification.ToId = toAccountId;
                         newNotification.ToType = NewNotificationToType.User;
                     }
                     break;
                 case 1:
                     if (toTeamId != null)
                     {
-                        newNotification.ToId = (Guid)toTeamId;
+                        newNotification.ToId = toTeamId;
                         newNotification.ToType = NewNotificationToType.Team;
                     }
                     break;

@@ -194,7 +194,7 @@ namespace Kick_Events.Pages.Admin_Pages
 			// OnSave runs only after DataAnnotationsValidator passes on the bound game.
 			builder.OpenComponent<EditForm>(69);
 			builder.AddComponentParameter(70, "Model", game);
-			builder.AddComponentParameter(71, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(OnSave)));
+			builder.AddComponentParameter(71, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, OnSave));
 			builder.AddAttribute(72, "ChildContent", (RenderFragment<EditContext>)(context => form =>
 			{
 				form.OpenComponent<DataAnnotationsValidator>(73);
@@ -253,7 +253,7 @@ namespace Kick_Events.Pages.Admin_Pages
 				form.OpenComponent<InputFile>(112);
 				form.AddComponentParameter(113, "class", "form-control");
 				form.AddComponentParameter(114, "type", "file");
-				form.AddComponentParameter(115, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, new Action<InputFileChangeEventArgs>(LoadFile)));
+				form.AddComponentParameter(115, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, LoadFile));
 				form.CloseComponent();
 				form.AddMarkupContent(116, "\r\n\t\t\t\t\t\t\t\t<br>");
 				form.CloseElement();

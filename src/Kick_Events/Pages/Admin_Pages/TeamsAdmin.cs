@@ -165,11 +165,11 @@ namespace Kick_Events.Pages.Admin_Pages
             builder.OpenComponent<InputCheckbox>(16);
             builder.AddAttribute(17, "Value", showAllTeams);
             // A new value is stored before the reload so RefreshTeamsList reads the new filter.
-            builder.AddAttribute(18, "ValueChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(async value =>
+            builder.AddAttribute(18, "ValueChanged", EventCallback.Factory.Create<bool>(this, async value =>
             {
                 showAllTeams = value;
                 await RefreshTeamsList();
-            })));
+            }));
             builder.AddAttribute(19, "ValueExpression", (Expression<Func<bool>>)(() => showAllTeams));
             builder.CloseComponent();
             builder.AddMarkupContent(20, "<br>\n");
@@ -267,7 +267,7 @@ namespace Kick_Events.Pages.Admin_Pages
             builder.OpenComponent<EditForm>(75);
             builder.AddAttribute(76, "Model", team);
             // OnSave only runs when DataAnnotationsValidator finds the team model valid.
-            builder.AddAttribute(77, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(OnSave)));
+            builder.AddAttribute(77, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, OnSave));
             builder.AddAttribute(78, "ChildContent", (RenderFragment<EditContext>)(context => form =>
             {
                 form.OpenComponent<DataAnnotationsValidator>(79);

@@ -148,7 +148,7 @@ namespace Kick_Events.Pages.Admin_Pages
 			builder.AddAttribute(65, "style", "background-color: #171717;");
 
 			builder.OpenComponent<EditForm>(66);
-			builder.AddComponentParameter(67, "Model", (object)youTubeVideos);
+			builder.AddComponentParameter(67, "Model", youTubeVideos);
 			builder.AddComponentParameter(68, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, OnSave));
 			// The form fields bind to the single youTubeVideo being added or edited, not to the
 			// list.

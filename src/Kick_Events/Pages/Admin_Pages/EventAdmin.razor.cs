@@ -991,16 +991,14 @@ namespace Kick_Events.Pages.Admin_Pages
 				// OpenReadStream throws when the file is larger than 512000 bytes. That exception
 				// is caught below and only written to the console.
 				await e.File.OpenReadStream(512000).CopyToAsync(ms);
-				var bytes = ms.ToArray();
-				upload.FileData = bytes;
+				upload.FileData = ms.ToArray();
 
 				//Add the URL to the model
-				IBrowserFile file = e.File;
 				// The logo URL is built from the API base address, upload.Id and the picked file's
 				// extension. For example, "logo.png" becomes
 				// "{APIBaseAddress}/uploads/images/{upload.Id}.png". It is set on the model before
 				// anything is uploaded.
-				eventItem.EventLogoURL = $"{Configuration["APIBaseAddress"]}/uploads/images/{upload.Id}{Path.GetExtension(file.Name)}";
+				eventItem.EventLogoURL = $"{Configuration["APIBaseAddress"]}/uploads/images/{upload.Id}{Path.GetExtension(e.File.Name)}";
 
 			}
 			catch (Exception ex)

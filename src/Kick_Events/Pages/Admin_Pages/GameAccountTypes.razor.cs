@@ -449,8 +449,7 @@ public class GamesAccountTypes : ComponentBase {
 			// This must stay equal to the check above. OpenReadStream throws once more than
 			// maxAllowedSize bytes are read.
 			await e.File.OpenReadStream(maxAllowedSize: 3_000_000).CopyToAsync(ms);    // Max Banner Size is 3MB
-			var imageArray = ms.ToArray();
-			upload.FileData = imageArray;
+			upload.FileData = ms.ToArray();
 			// The file part of the URL is upload.Id plus the chosen file's extension, so OnDelete
 			// can recover the id with Path.GetFileNameWithoutExtension. For example, Id "abc" and
 			// "logo.png" give ".../uploads/images/abc.png", and deleting that type later calls

@@ -704,9 +704,8 @@ namespace Kick_Events.Pages.Admin_Pages
 				await e.File.OpenReadStream(maxFileSize).CopyToAsync(ms);
 
 				// store the bytes in the DTO
-				byte[] fin = ms.ToArray();
 				// OnSave sends the file only when Name is set and FileData is not empty.
-				upload.FileData = fin;
+				upload.FileData = ms.ToArray();
 
 				// The URL ends in the upload Id plus the original extension, for example
 				// ".../uploads/images/{Id}.png". OnDelete recovers the Id by stripping the folder

@@ -634,8 +634,7 @@ namespace Kick_Events.Pages.Admin_Pages
                 var f = ms.ToArray();
                 upload.Name = e.File.Name;
                 upload.FileData = f;
-                var file = e.File;
-                team.TeamLogoURL = $"{Configuration["APIBaseAddress"]}/uploads/images/{upload.Id}{Path.GetExtension(file.Name)}";
+                team.TeamLogoURL = $"{Configuration["APIBaseAddress"]}/uploads/images/{upload.Id}{Path.GetExtension(e.File.Name)}";
             }
             catch (Exception ex)
             {

@@ -566,9 +566,7 @@ namespace Kick_Events.Pages.Admin_Pages
 			{
 				// If this request fails, the previous widgets list is kept. The ranked fields are
 				// still fetched.
-				var widgetsResult = await Http.GetFromJsonAsync<List<Widget>>($"widget/eventtype/{eventType.Id}");
-
-				widgets = widgetsResult;
+				widgets = await Http.GetFromJsonAsync<List<Widget>>($"widget/eventtype/{eventType.Id}");
 				StateHasChanged();
 			}
 			catch (Exception ex)
@@ -580,8 +578,7 @@ namespace Kick_Events.Pages.Admin_Pages
 			// alert on failure.
 			try
 			{
-				var rankedResult = await Http.GetFromJsonAsync<List<RankedEventTypeResultFields>>($"eventtype/{eventType.Id}/rankedfields");
-				rankedFields = rankedResult;
+				rankedFields = await Http.GetFromJsonAsync<List<RankedEventTypeResultFields>>($"eventtype/{eventType.Id}/rankedfields");
 				StateHasChanged();
 			}
 			catch(Exception ex)
@@ -694,11 +691,9 @@ namespace Kick_Events.Pages.Admin_Pages
 
                     if (response.IsSuccessStatusCode)
                     {
-                        var result = await response.Content.ReadFromJsonAsync<EventType>();
-
                         // Swaps in the server's copy, so the follow-up routes and each item's
                         // EventType use the saved values.
-                        eventType = result;
+                        eventType = await response.Content.ReadFromJsonAsync<EventType>();
 
 
 						//updating widgets
@@ -763,10 +758,9 @@ namespace Kick_Events.Pages.Admin_Pages
 					{
 						Console.WriteLine("Event type: " + eventType.Name + " added successfully.");
 
-						var result = await response.Content.ReadFromJsonAsync<EventType>();
 						// The server's reply carries the new Id. The widget and ranked-field
 						// routes below need that Id.
-						eventType = result;
+						eventType = await response.Content.ReadFromJsonAsync<EventType>();
 
 						//associate widgets
 						if(widgets != null && widgets.Count > 0)

@@ -561,8 +561,7 @@ namespace Kick_Events.Pages.Admin_Pages
 
 						// The game is replaced with the server's copy so the following tag and
 						// widget requests use the Id assigned by the server.
-						var responseData = await response.Content.ReadFromJsonAsync<Game>();
-						game = responseData;
+						game = await response.Content.ReadFromJsonAsync<Game>();
 
 						// send the file if it is there
 						if (!string.IsNullOrEmpty(upload.Name) && upload.FileData.Length > 0)

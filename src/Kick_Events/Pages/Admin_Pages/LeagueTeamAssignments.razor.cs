@@ -149,8 +149,7 @@ namespace Kick_Events.Pages.Admin_Pages
             // is not a power of two, the cast truncates, so 12 gives 3.
             rounds = (int)Math.Log(totalTeams, 2); // Calculates how many rounds are required for minimum teams
 
-            var teamAssignmentsResult = await Http.GetFromJsonAsync<List<TeamAssignment>>($"TeamAssignment/event/{eventId}");
-            teamAssignments = teamAssignmentsResult ?? new List<TeamAssignment>();
+            teamAssignments = await Http.GetFromJsonAsync<List<TeamAssignment>>($"TeamAssignment/event/{eventId}") ?? new List<TeamAssignment>();
 
             var teamsResult = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
 
@@ -168,8 +167,7 @@ namespace Kick_Events.Pages.Admin_Pages
 
             }
 
-            var matchResultsResult = await Http.GetFromJsonAsync<List<LeaderboardResult>>($"LeaderboardResult/event/{eventId}");
-            matchResults = matchResultsResult ?? new List<LeaderboardResult>();
+            matchResults = await Http.GetFromJsonAsync<List<LeaderboardResult>>($"LeaderboardResult/event/{eventId}") ?? new List<LeaderboardResult>();
 
 
             StateHasChanged();
@@ -269,10 +267,7 @@ namespace Kick_Events.Pages.Admin_Pages
                     httpClient.Timeout = TimeSpan.FromHours(1);
 
                     var results = await httpClient.PostAsync($"Discord/Tournament/Setup?eventId={eventId}", null);
-                    var resultsString = await results.Content.ReadAsStringAsync();
-
-
-                    discordSetupNotes = resultsString;
+                    discordSetupNotes = await results.Content.ReadAsStringAsync();
                     // Server text uses newlines. These are converted so the raw-markup notes panel
                     // shows line breaks.
                     discordSetupNotes = discordSetupNotes.Replace(Environment.NewLine, "<br/>");

@@ -165,14 +165,12 @@ public partial class LiveAdmin
 
                 if (gameAnalystId != Guid.Empty)
 				{
-					var gameAnalyst = await Http.GetFromJsonAsync<Account>($"account/{gameAnalystId}");
-					GameAnalyst = gameAnalyst;
+					GameAnalyst = await Http.GetFromJsonAsync<Account>($"account/{gameAnalystId}");
 				}
 
 				if (playByPlayId != Guid.Empty)
 				{
-					var playByPlay = await Http.GetFromJsonAsync<Account>($"account/{playByPlayId}");
-					PlayByPlay = playByPlay;
+					PlayByPlay = await Http.GetFromJsonAsync<Account>($"account/{playByPlayId}");
 				}
 			}
 
@@ -184,8 +182,7 @@ public partial class LiveAdmin
                 // A 404 means no config exists yet for this event; one is created below in the
                 // NotStarted state with round 0. Other HTTP errors leave liveEventConfig null, and
                 // the check after this catch reports it.
-                var config = await Http.GetFromJsonAsync<LiveEventConfig>($"liveeventconfig/event/{selectedEvent.Id}");
-                liveEventConfig = config;
+                liveEventConfig = await Http.GetFromJsonAsync<LiveEventConfig>($"liveeventconfig/event/{selectedEvent.Id}");
             }
             catch(HttpRequestException ex)
             {
@@ -360,18 +357,14 @@ public partial class LiveAdmin
 
         if (selectedEvent.EventType.EventStyle == EventStyleEnum.Brackets)
         {
-            var submissions = await Http.GetFromJsonAsync<List<LeaderboardResultsSubmission>>(
+            bracketResultSubmissions = await Http.GetFromJsonAsync<List<LeaderboardResultsSubmission>>(
                 $"LeaderboardSubmission/event/{selectedEvent.Id}");
-
-            bracketResultSubmissions = submissions;
         }
         else
         {
 
-			var submissionResults = await Http.GetFromJsonAsync<List<RankedEventResult>>(
+			rankedEventResults = await Http.GetFromJsonAsync<List<RankedEventResult>>(
 				$"RankedSubmission/event/{selectedEvent.Id}");
-
-            rankedEventResults = submissionResults;
             if (rankedEventResults != null)
             {
                 rankedEventResults = rankedEventResults.Where(x => x.IsApproved == false).ToList();

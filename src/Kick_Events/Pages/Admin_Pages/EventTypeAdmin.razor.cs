@@ -704,10 +704,10 @@ namespace Kick_Events.Pages.Admin_Pages
 								widget.EventType = eventType;
 							}
 
-							var widgetTask = await Http.PostAsJsonAsync($"widget/replaceeventtype/{eventType.Id}", widgets);
-							if (!widgetTask.IsSuccessStatusCode)
+							var widgetResponse = await Http.PostAsJsonAsync($"widget/replaceeventtype/{eventType.Id}", widgets);
+							if (!widgetResponse.IsSuccessStatusCode)
 							{
-								await jsr.InvokeVoidAsync("alert", "There was a problem associating the widgets with the event type.  Error: " + widgetTask.ReasonPhrase + ", " + await widgetTask.Content.ReadAsStringAsync());
+								await jsr.InvokeVoidAsync("alert", "There was a problem associating the widgets with the event type.  Error: " + widgetResponse.ReasonPhrase + ", " + await widgetResponse.Content.ReadAsStringAsync());
 							}
 						}
 
@@ -772,11 +772,11 @@ namespace Kick_Events.Pages.Admin_Pages
 
 							}
 
-							var widgetTask = await Http.PostAsJsonAsync($"widget/replaceeventtype/{eventType.Id}" , widgets);
-							if(!widgetTask.IsSuccessStatusCode)
+							var widgetResponse = await Http.PostAsJsonAsync($"widget/replaceeventtype/{eventType.Id}" , widgets);
+							if(!widgetResponse.IsSuccessStatusCode)
 							{
-								Console.WriteLine("Error: " + widgetTask.ReasonPhrase);
-								await jsr.InvokeVoidAsync("alert", "There was a problem associating the widgets with the event type.  Error: " + widgetTask.ReasonPhrase + ", " + await widgetTask.Content.ReadAsStringAsync());
+								Console.WriteLine("Error: " + widgetResponse.ReasonPhrase);
+								await jsr.InvokeVoidAsync("alert", "There was a problem associating the widgets with the event type.  Error: " + widgetResponse.ReasonPhrase + ", " + await widgetResponse.Content.ReadAsStringAsync());
 							}
 						}
 

@@ -467,7 +467,7 @@ public partial class LiveAdmin
 		}
 
 
-        var result2 = new LeaderboardResult
+        var leaderboardResult = new LeaderboardResult
         {
             ApprovedBy = userAccount,
             ApprovedDateTime = DateTime.Now,
@@ -486,7 +486,7 @@ public partial class LiveAdmin
 
             // A refused POST, like a thrown exception, stops the flow before the submissions are
             // deleted.
-            var resultResponse = await Http.PostAsJsonAsync($"LeaderboardResult", result2);
+            var resultResponse = await Http.PostAsJsonAsync($"LeaderboardResult", leaderboardResult);
 
             if (!resultResponse.IsSuccessStatusCode)
             {

@@ -215,11 +215,11 @@ namespace Kick_Events.Pages.Admin_Pages
 				}
 
 
-				foreach (var submittedScore in competitorsWithScores)
+				foreach (var competitorId in competitorsWithScores)
 				{
 					// Only the first submission for each competitor and match is shown, even if
 					// the competitor has more than one.
-					var submittedScoreDetails = submittedScores.FirstOrDefault(x => x.Match == match && x.Competitor?.Id == submittedScore);
+					var submittedScoreDetails = submittedScores.FirstOrDefault(x => x.Match == match && x.Competitor?.Id == competitorId);
 
 					if (submittedScoreDetails != null) competitorScores.Add(submittedScoreDetails);
 				}
@@ -301,19 +301,19 @@ namespace Kick_Events.Pages.Admin_Pages
 
 		}
 
-		private async Task DeleteScore(RankedEventResult scoreToUpdate)
+		private async Task DeleteScore(RankedEventResult scoreToDelete)
 		{
 			// A placeholder row sends a delete for Guid.Empty, and what happens then depends on
 			// the server's response.
-			var deleteResult = await Http.DeleteAsync($"rankedsubmission/{scoreToUpdate.Id}");
+			var deleteResult = await Http.DeleteAsync($"rankedsubmission/{scoreToDelete.Id}");
 			if (deleteResult.IsSuccessStatusCode)
 			{
-				await jsr.InvokeVoidAsync("alert", $"Deleted submission for {scoreToUpdate.Competitor.PlatformUsername}: {scoreToUpdate.SubmittedResultsJson}");
+				await jsr.InvokeVoidAsync("alert", $"Deleted submission for {scoreToDelete.Competitor.PlatformUsername}: {scoreToDelete.SubmittedResultsJson}");
 			}
 
 			else
 			{
-				await jsr.InvokeVoidAsync("alert", $"Failed to delete for {scoreToUpdate.Competitor.PlatformUsername}: {scoreToUpdate.SubmittedResultsJson}");
+				await jsr.InvokeVoidAsync("alert", $"Failed to delete for {scoreToDelete.Competitor.PlatformUsername}: {scoreToDelete.SubmittedResultsJson}");
 			}
 
 			LoadData();

@@ -740,12 +740,12 @@ namespace Kick_Events.Pages.Admin_Pages
             if (!string.IsNullOrEmpty(e.Value?.ToString()))
             {
                 // Guid.Parse throws on text that is not a Guid, and nothing here catches it.
-                Guid gameId = Guid.Parse(e.Value?.ToString() ?? Guid.Empty.ToString());
-                if(gameId != Guid.Empty)
+                Guid accountId = Guid.Parse(e.Value?.ToString() ?? Guid.Empty.ToString());
+                if(accountId != Guid.Empty)
                 {
                     // FirstOrDefault returns null when the id is not in accounts, which leaves the
                     // team without an owner.
-                    team.TeamOwner = accounts.FirstOrDefault(g => g.Id == gameId);
+                    team.TeamOwner = accounts.FirstOrDefault(g => g.Id == accountId);
                 }
                 else
                 {
@@ -776,12 +776,12 @@ namespace Kick_Events.Pages.Admin_Pages
             // branch and only shows an alert; the team keeps its earlier event.
             if (!string.IsNullOrEmpty(e.Value?.ToString()))
             {
-                Guid gameId = Guid.Parse(e.Value.ToString() ?? Guid.Empty.ToString());
-                if (gameId != Guid.Empty)
+                Guid eventId = Guid.Parse(e.Value.ToString() ?? Guid.Empty.ToString());
+                if (eventId != Guid.Empty)
                 {
                     // Only events in the cached upcoming list can be found; an id outside that
                     // list sets the team's event to null.
-                    team.Event = events.FirstOrDefault(g => g.Id == gameId);
+                    team.Event = events.FirstOrDefault(g => g.Id == eventId);
                 }
                 else
                 {

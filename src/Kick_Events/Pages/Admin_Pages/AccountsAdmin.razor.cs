@@ -133,35 +133,35 @@ public class AccountsAdmin : ComponentBase
 		{
 			columns.OpenComponent<PropertyColumn<Account, string>>(44);
 			columns.AddComponentParameter(45, "Property", (Expression<Func<Account, string>>)(p => p.Email));
-			columns.AddComponentParameter(46, "Sortable", (bool?)true);
+			columns.AddComponentParameter(46, "Sortable", true);
 			columns.AddComponentParameter(47, "Class", "email-col");
 			columns.CloseComponent();
 			columns.AddMarkupContent(48, "\n");
 
 			columns.OpenComponent<PropertyColumn<Account, string>>(49);
 			columns.AddComponentParameter(50, "Property", (Expression<Func<Account, string>>)(p => p.FirstName));
-			columns.AddComponentParameter(51, "Sortable", (bool?)true);
+			columns.AddComponentParameter(51, "Sortable", true);
 			columns.AddComponentParameter(52, "Class", "first-name-col");
 			columns.CloseComponent();
 			columns.AddMarkupContent(53, "\n");
 
 			columns.OpenComponent<PropertyColumn<Account, string>>(54);
 			columns.AddComponentParameter(55, "Property", (Expression<Func<Account, string>>)(p => p.LastName));
-			columns.AddComponentParameter(56, "Sortable", (bool?)true);
+			columns.AddComponentParameter(56, "Sortable", true);
 			columns.AddComponentParameter(57, "Class", "last-name-col");
 			columns.CloseComponent();
 			columns.AddMarkupContent(58, "\n");
 
 			columns.OpenComponent<PropertyColumn<Account, string>>(59);
 			columns.AddComponentParameter(60, "Property", (Expression<Func<Account, string>>)(p => p.PlatformUsername));
-			columns.AddComponentParameter(61, "Sortable", (bool?)true);
+			columns.AddComponentParameter(61, "Sortable", true);
 			columns.AddComponentParameter(62, "Class", "platform-username-col");
 			columns.CloseComponent();
 			columns.AddMarkupContent(63, "\n");
 
 			columns.OpenComponent<PropertyColumn<Account, AccountPermissionRolesEnum>>(64);
 			columns.AddComponentParameter(65, "Property", (Expression<Func<Account, AccountPermissionRolesEnum>>)(p => p.Role));
-			columns.AddComponentParameter(66, "Sortable", (bool?)true);
+			columns.AddComponentParameter(66, "Sortable", true);
 			columns.AddComponentParameter(67, "Class", "role-col");
 			columns.AddComponentParameter(68, "Title", "Role");
 			columns.CloseComponent();

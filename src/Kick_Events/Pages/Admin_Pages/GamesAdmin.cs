@@ -194,7 +194,7 @@ namespace Kick_Events.Pages.Admin_Pages
 			// OnSave runs only after DataAnnotationsValidator passes on the bound game.
 			builder.OpenComponent<EditForm>(69);
 			builder.AddComponentParameter(70, "Model", game);
-			builder.AddComponentParameter(71, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(OnSave)));
+			builder.AddComponentParameter(71, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, OnSave));
 			builder.AddAttribute(72, "ChildContent", (RenderFragment<EditContext>)(context => form =>
 			{
 				form.OpenComponent<DataAnnotationsValidator>(73);
@@ -253,7 +253,7 @@ namespace Kick_Events.Pages.Admin_Pages
 				form.OpenComponent<InputFile>(112);
 				form.AddComponentParameter(113, "class", "form-control");
 				form.AddComponentParameter(114, "type", "file");
-				form.AddComponentParameter(115, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, new Action<InputFileChangeEventArgs>(LoadFile)));
+				form.AddComponentParameter(115, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, LoadFile));
 				form.CloseComponent();
 				form.AddMarkupContent(116, "\r\n\t\t\t\t\t\t\t\t<br>");
 				form.CloseElement();
@@ -561,8 +561,7 @@ namespace Kick_Events.Pages.Admin_Pages
 
 						// The game is replaced with the server's copy so the following tag and
 						// widget requests use the Id assigned by the server.
-						var responseData = await response.Content.ReadFromJsonAsync<Game>();
-						game = responseData;
+						game = await response.Content.ReadFromJsonAsync<Game>();
 
 						// send the file if it is there
 						if (!string.IsNullOrEmpty(upload.Name) && upload.FileData.Length > 0)
@@ -704,9 +703,8 @@ namespace Kick_Events.Pages.Admin_Pages
 				await e.File.OpenReadStream(maxFileSize).CopyToAsync(ms);
 
 				// store the bytes in the DTO
-				byte[] fin = ms.ToArray();
 				// OnSave sends the file only when Name is set and FileData is not empty.
-				upload.FileData = fin;
+				upload.FileData = ms.ToArray();
 
 				// The URL ends in the upload Id plus the original extension, for example
 				// ".../uploads/images/{Id}.png". OnDelete recovers the Id by stripping the folder

@@ -165,11 +165,11 @@ namespace Kick_Events.Pages.Admin_Pages
             builder.OpenComponent<InputCheckbox>(16);
             builder.AddAttribute(17, "Value", showAllTeams);
             // A new value is stored before the reload so RefreshTeamsList reads the new filter.
-            builder.AddAttribute(18, "ValueChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(async value =>
+            builder.AddAttribute(18, "ValueChanged", EventCallback.Factory.Create<bool>(this, async value =>
             {
                 showAllTeams = value;
                 await RefreshTeamsList();
-            })));
+            }));
             builder.AddAttribute(19, "ValueExpression", (Expression<Func<bool>>)(() => showAllTeams));
             builder.CloseComponent();
             builder.AddMarkupContent(20, "<br>\n");
@@ -267,7 +267,7 @@ namespace Kick_Events.Pages.Admin_Pages
             builder.OpenComponent<EditForm>(75);
             builder.AddAttribute(76, "Model", team);
             // OnSave only runs when DataAnnotationsValidator finds the team model valid.
-            builder.AddAttribute(77, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(OnSave)));
+            builder.AddAttribute(77, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, OnSave));
             builder.AddAttribute(78, "ChildContent", (RenderFragment<EditContext>)(context => form =>
             {
                 form.OpenComponent<DataAnnotationsValidator>(79);
@@ -634,8 +634,7 @@ namespace Kick_Events.Pages.Admin_Pages
                 var f = ms.ToArray();
                 upload.Name = e.File.Name;
                 upload.FileData = f;
-                var file = e.File;
-                team.TeamLogoURL = $"{Configuration["APIBaseAddress"]}/uploads/images/{upload.Id}{Path.GetExtension(file.Name)}";
+                team.TeamLogoURL = $"{Configuration["APIBaseAddress"]}/uploads/images/{upload.Id}{Path.GetExtension(e.File.Name)}";
             }
             catch (Exception ex)
             {
@@ -741,12 +740,12 @@ namespace Kick_Events.Pages.Admin_Pages
             if (!string.IsNullOrEmpty(e.Value?.ToString()))
             {
                 // Guid.Parse throws on text that is not a Guid, and nothing here catches it.
-                Guid gameId = Guid.Parse(e.Value?.ToString() ?? Guid.Empty.ToString());
-                if(gameId != Guid.Empty)
+                Guid accountId = Guid.Parse(e.Value?.ToString() ?? Guid.Empty.ToString());
+                if(accountId != Guid.Empty)
                 {
                     // FirstOrDefault returns null when the id is not in accounts, which leaves the
                     // team without an owner.
-                    team.TeamOwner = accounts.FirstOrDefault(g => g.Id == gameId);
+                    team.TeamOwner = accounts.FirstOrDefault(g => g.Id == accountId);
                 }
                 else
                 {
@@ -777,12 +776,12 @@ namespace Kick_Events.Pages.Admin_Pages
             // branch and only shows an alert; the team keeps its earlier event.
             if (!string.IsNullOrEmpty(e.Value?.ToString()))
             {
-                Guid gameId = Guid.Parse(e.Value.ToString() ?? Guid.Empty.ToString());
-                if (gameId != Guid.Empty)
+                Guid eventId = Guid.Parse(e.Value.ToString() ?? Guid.Empty.ToString());
+                if (eventId != Guid.Empty)
                 {
                     // Only events in the cached upcoming list can be found; an id outside that
                     // list sets the team's event to null.
-                    team.Event = events.FirstOrDefault(g => g.Id == gameId);
+                    team.Event = events.FirstOrDefault(g => g.Id == eventId);
                 }
                 else
                 {

@@ -133,10 +133,10 @@ namespace Kick_Events.Pages.Forms
 					try
 					{
 						// account is not null here because both branches above return when it is.
-						var dataResult = await Http.GetFromJsonAsync<Team>("team/joined/" + account.Id + "/event/" + theEvent.Id);
-						if (dataResult != null)
+						var joinedTeam = await Http.GetFromJsonAsync<Team>("team/joined/" + account.Id + "/event/" + theEvent.Id);
+						if (joinedTeam != null)
 						{
-							team = dataResult;
+							team = joinedTeam;
 						}
 						else
 						{
@@ -154,10 +154,10 @@ namespace Kick_Events.Pages.Forms
 				}
 
 				// We also have to confirm if we should even be accepting scoring from the user.
-				var dataResult2 = await Http.GetFromJsonAsync<LiveEventConfig>("LiveEventConfig/event/" + this.eventId);
-				if (dataResult2 != null)
+				var liveConfig = await Http.GetFromJsonAsync<LiveEventConfig>("LiveEventConfig/event/" + this.eventId);
+				if (liveConfig != null)
 				{
-					eventConfig = dataResult2;
+					eventConfig = liveConfig;
 				}
 				else
 				{
@@ -182,10 +182,10 @@ namespace Kick_Events.Pages.Forms
 
 				// If no ranked fields come back an empty list is used, so the form shows no stat
 				// inputs and submits an empty results object.
-				var result2 = await Http.GetFromJsonAsync<List<RankedEventTypeResultFields>>("EventType/" + theEvent.EventType.Id + "/RankedFields");
-				if (result2 != null)
+				var rankedFields = await Http.GetFromJsonAsync<List<RankedEventTypeResultFields>>("EventType/" + theEvent.EventType.Id + "/RankedFields");
+				if (rankedFields != null)
 				{
-                    rankedFieldsForEvent = result2;
+                    rankedFieldsForEvent = rankedFields;
                 }
 				else
 				{

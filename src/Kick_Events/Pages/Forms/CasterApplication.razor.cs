@@ -129,12 +129,12 @@ namespace Kick_Events.Pages.Forms
 				} 
 			};
 			var httpClient = new HttpClient();
-			var httpClientWebhookEvents = (Configuration["DiscordWebhookUrl"]);
-			var httpClientSendMessage = new StringContent(JsonSerializer.Serialize(message), Encoding.UTF8, "application/json");
+			var webhookUrl = (Configuration["DiscordWebhookUrl"]);
+			var content = new StringContent(JsonSerializer.Serialize(message), Encoding.UTF8, "application/json");
 			HttpResponseMessage httpResponse;
 			try
 			{
-				httpResponse = await httpClient.PostAsync(httpClientWebhookEvents, httpClientSendMessage);
+				httpResponse = await httpClient.PostAsync(webhookUrl, content);
 			}
 			catch (HttpRequestException)
 			{

@@ -172,14 +172,12 @@ namespace Kick_Events.Pages.Forms
 		{
 			// Fetch account data, first from the cache, if there is nothing in the cache then get it from our API.
 			// Check cache first
-			Account ProfileAccount = await cacheService.GetCacheItemAsync<Account>("/Account/me");
-			profileAccount = ProfileAccount;
+			profileAccount = await cacheService.GetCacheItemAsync<Account>("/Account/me");
 
 			// If not in cache, call API
 			if (profileAccount == null)
 			{
-				ProfileAccount = await Http.GetFromJsonAsync<Account>("/Account/me");
-				profileAccount = ProfileAccount;
+				profileAccount = await Http.GetFromJsonAsync<Account>("/Account/me");
 
 				// If not null, cache it
 				if (profileAccount != null)

@@ -689,8 +689,7 @@ namespace Kick_Events.Pages.Forms
                     {
                         // This is loaded only after GetEventDetails, because the request needs the
                         // event's GameAccountType.Id.
-                        var gameAccount = await Http.GetFromJsonAsync<UserGameAccount>($"/UserGameAccounts/user/{profileAccount.Id}/gameaccounttype/{theEvent.GameAccountType.Id}");
-                        userGameAccount = gameAccount;
+                        userGameAccount = await Http.GetFromJsonAsync<UserGameAccount>($"/UserGameAccounts/user/{profileAccount.Id}/gameaccounttype/{theEvent.GameAccountType.Id}");
                     }
                     catch (HttpRequestException ex)
                     {

@@ -129,12 +129,12 @@ namespace Kick_Events.Pages.Forms
 				} 
 			};
 			var httpClient = new HttpClient();
-			var httpClientWebhookEvents = (Configuration["DiscordWebhookUrl"]);
-			var httpClientSendMessage = new StringContent(JsonSerializer.Serialize(message), Encoding.UTF8, "application/json");
+			var webhookUrl = (Configuration["DiscordWebhookUrl"]);
+			var content = new StringContent(JsonSerializer.Serialize(message), Encoding.UTF8, "application/json");
 			HttpResponseMessage httpResponse;
 			try
 			{
-				httpResponse = await httpClient.PostAsync(httpClientWebhookEvents, httpClientSendMessage);
+				httpResponse = await httpClient.PostAsync(webhookUrl, content);
 			}
 			catch (HttpRequestException)
 			{
@@ -172,14 +172,12 @@ namespace Kick_Events.Pages.Forms
 		{
 			// Fetch account data, first from the cache, if there is nothing in the cache then get it from our API.
 			// Check cache first
-			Account ProfileAccount = await cacheService.GetCacheItemAsync<Account>("/Account/me");
-			profileAccount = ProfileAccount;
+			profileAccount = await cacheService.GetCacheItemAsync<Account>("/Account/me");
 
 			// If not in cache, call API
 			if (profileAccount == null)
 			{
-				ProfileAccount = await Http.GetFromJsonAsync<Account>("/Account/me");
-				profileAccount = ProfileAccount;
+				profileAccount = await Http.GetFromJsonAsync<Account>("/Account/me");
 
 				// If not null, cache it
 				if (profileAccount != null)

@@ -192,8 +192,7 @@ namespace Kick_Events.Pages.Scoreboards
 			try
 			{
 				// Call the API to retrieve bracket data
-				Event ev = await Http.GetFromJsonAsync<Event>($"event/{eventId}");
-				theEvent = ev;
+				theEvent = await Http.GetFromJsonAsync<Event>($"event/{eventId}");
 				if (theEvent == null)
 				{
 					await jsr.InvokeVoidAsync("alert", "Event not found.");
@@ -218,9 +217,7 @@ namespace Kick_Events.Pages.Scoreboards
 					var userIdClaim = user.Claims.FirstOrDefault(c => c.Type == "jti");
 					var userId = new Guid(userIdClaim.Value);
 
-					List<Team> tempOwnedTeams = await Http.GetFromJsonAsync<List<Team>>("team/owned");
-
-					ownedTeams = tempOwnedTeams;
+					ownedTeams = await Http.GetFromJsonAsync<List<Team>>("team/owned");
 
 					var registrationResponse = await Http.GetStringAsync($"EventRegistration/Account/{userId}/Event/{eventId}");
 
@@ -244,18 +241,12 @@ namespace Kick_Events.Pages.Scoreboards
 				// 12 teams gives 3 rounds.
 				rounds = (int)Math.Log(totalTeams, 2);
 				// parse data into bracket initializing components
-				List<TeamAssignment> tempTeamAssignment = await Http.GetFromJsonAsync<List<TeamAssignment>>($"TeamAssignment/event/{eventId}");
-
-				teamAssignments = tempTeamAssignment;
+				teamAssignments = await Http.GetFromJsonAsync<List<TeamAssignment>>($"TeamAssignment/event/{eventId}");
 
 
-				List<Team> tempTeam = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
+				teams = await Http.GetFromJsonAsync<List<Team>>($"Team/event/{eventId}");
 
-				teams = tempTeam;
-
-				List<LeaderboardResult> tempResults = await Http.GetFromJsonAsync<List<LeaderboardResult>>($"LeaderboardResult/event/{eventId}");
-
-				matchResults = tempResults;
+				matchResults = await Http.GetFromJsonAsync<List<LeaderboardResult>>($"LeaderboardResult/event/{eventId}");
 
 				// Called once, after all requests finish. Either every list is updated and
 				// rendered together, or an exception skips this step.

@@ -517,8 +517,8 @@ namespace Kick_Events.Pages.Main_Pages
 
             // Empty Event and Account objects are sent instead of null when either has not loaded,
             // so the request body always has both properties.
-            LFGFreeAgent f = new LFGFreeAgent() { Event = theEvent ?? new Event(), Account = loggedInUser ?? new Account() };
-            var result = await Http.PostAsJsonAsync("LFG/FreeAgent", f);
+            LFGFreeAgent freeAgent = new LFGFreeAgent() { Event = theEvent ?? new Event(), Account = loggedInUser ?? new Account() };
+            var result = await Http.PostAsJsonAsync("LFG/FreeAgent", freeAgent);
 
             if (result.IsSuccessStatusCode)
             {
@@ -588,8 +588,8 @@ namespace Kick_Events.Pages.Main_Pages
 
             // The body carries the event and a new Team object; the team itself is not taken from
             // ownedTeam here.
-            LFGOpenTeam f = new LFGOpenTeam() { Event = theEvent ?? new Event(), Team = new Team() };
-            var result = await Http.PostAsJsonAsync("LFG/OpenTeam", f);
+            LFGOpenTeam openTeam = new LFGOpenTeam() { Event = theEvent ?? new Event(), Team = new Team() };
+            var result = await Http.PostAsJsonAsync("LFG/OpenTeam", openTeam);
 
             if (result.IsSuccessStatusCode)
             {

@@ -25,18 +25,18 @@ public partial class SignUp : ComponentBase
         confirmpwd = string.Empty,
         PlatformUsername = string.Empty,
         ProfilePicURL = string.Empty,
-        StreamingPlatform = 0
+        StreamingPlatform = StreamingPlatformEnum.Kick
     };
     private string message = string.Empty;
     private bool isDisabled = false;
     
     private async Task OnValid()
     {
-        if (reg.StreamingPlatform == 0)
+        if (reg.StreamingPlatform == StreamingPlatformEnum.Kick)
         {
             try
             {
-                // Only the platform at enum value 0 gets a profile lookup; the username is
+                // Only a Kick account gets a profile lookup; the username is
                 // appended unescaped, so an empty handle requests the bare channels path.
                 KickEventsDataTier.Models.Kick.Channel response = await Http.GetFromJsonAsync<Channel>($"{Configuration["KickChannelsAPI"]}" + reg.PlatformUsername);
                 if (response != null)

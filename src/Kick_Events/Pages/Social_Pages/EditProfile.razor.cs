@@ -650,16 +650,16 @@ namespace Kick_Events.Pages.Social_Pages
                     profileAccount = _profileAccount;
 
                     // Get UserGameAccounts for user
-                    var response2 = await Http.GetFromJsonAsync<List<UserGameAccount>>( $"/UserGameAccounts/user/{editUserId}");
+                    var savedGameAccounts = await Http.GetFromJsonAsync<List<UserGameAccount>>( $"/UserGameAccounts/user/{editUserId}");
                     // A null body becomes an empty list, so the render loop and the PATCH never
                     // see null.
-                    if (response2 is null)
+                    if (savedGameAccounts is null)
                     {
                         userGameAccounts = new List<UserGameAccount>();
                     }
                     else
                     {
-                        userGameAccounts = response2;
+                        userGameAccounts = savedGameAccounts;
                     }
 
                     // Update state
@@ -685,14 +685,14 @@ namespace Kick_Events.Pages.Social_Pages
                 }
 
                 // Load EventRegistrations
-                var response3 = await Http.GetFromJsonAsync<List<EventRegistrationDTO>>($"/EventRegistration/Account/{editUserId}/upcoming");
-                if (response3 is null)
+                var upcomingRegistrations = await Http.GetFromJsonAsync<List<EventRegistrationDTO>>($"/EventRegistration/Account/{editUserId}/upcoming");
+                if (upcomingRegistrations is null)
                 {
                     eventRegistrations = new List<EventRegistrationDTO>();
                 }
                 else
                 {
-                    eventRegistrations = response3;
+                    eventRegistrations = upcomingRegistrations;
                 }
 
                 // Update state
@@ -891,8 +891,8 @@ namespace Kick_Events.Pages.Social_Pages
                 }
 
                 // Save profile account data
-                var response2 = await Http.PatchAsJsonAsync<Account>("account", profileAccount);
-                if (response2.IsSuccessStatusCode)
+                var accountResponse = await Http.PatchAsJsonAsync<Account>("account", profileAccount);
+                if (accountResponse.IsSuccessStatusCode)
                 {
                     // The cached /account/me entry is refreshed only when members edit their own
                     // account, so an admin's cache never holds another member's data.
@@ -906,10 +906,10 @@ namespace Kick_Events.Pages.Social_Pages
                     if (newPassword != string.Empty && newPassword == newPasswordConfirm)
                     {
                         PasswordChangeModel pwdInfo = new PasswordChangeModel() { email = profileAccount.Email, confirmpwd = newPasswordConfirm, newpwd = newPassword };
-                        var response3 = await Http.PostAsJsonAsync<PasswordChangeModel>("account/changepassword", pwdInfo);
-                        if (!response3.IsSuccessStatusCode)
+                        var passwordResponse = await Http.PostAsJsonAsync<PasswordChangeModel>("account/changepassword", pwdInfo);
+                        if (!passwordResponse.IsSuccessStatusCode)
                         {
-                            string msg = await response3.Content.ReadAsStringAsync();
+                            string msg = await passwordResponse.Content.ReadAsStringAsync();
                             await jsr.InvokeVoidAsync("alert", "Unable to change password. " + msg + ". Profile changes not saved.");
                             return;
                         }
@@ -939,7 +939,7 @@ namespace Kick_Events.Pages.Social_Pages
                 }
                 else
                 {
-                    string msg = await response2.Content.ReadAsStringAsync();
+                    string msg = await accountResponse.Content.ReadAsStringAsync();
                     await jsr.InvokeVoidAsync("alert", "Unable to save profile changes. " + msg);
                     return;
                 }

@@ -671,10 +671,9 @@ namespace Kick_Events.Pages.Social_Pages
 				else
 				{
 					// Fetch teams you own
-					var list = await Http.GetFromJsonAsync<List<Team>>("/Team/owned/upcomingevent");
+					teams = await Http.GetFromJsonAsync<List<Team>>("/Team/owned/upcomingevent");
 					// Non-managers get only owned teams with an upcoming event. No confirmation
 					// data is computed for them, and the manager-only columns are hidden anyway.
-					teams = list;
 
 					if (teams == null)
 					{
@@ -699,13 +698,11 @@ namespace Kick_Events.Pages.Social_Pages
 		{
 			try
 			{
-				var list = await cacheService.GetCacheItemAsync<List<Event>>("Event/upcoming/team");
-				events = list;
+				events = await cacheService.GetCacheItemAsync<List<Event>>("Event/upcoming/team");
 
 				if (events == null)
 				{
-					list = await Http.GetFromJsonAsync<List<Event>>("Event/upcoming/team");
-					events = list;
+					events = await Http.GetFromJsonAsync<List<Event>>("Event/upcoming/team");
 
 					if (events != null)
 					{
@@ -836,13 +833,11 @@ namespace Kick_Events.Pages.Social_Pages
 		protected override async Task OnInitializedAsync()
 		{
 			// Get current user
-			var item = await cacheService.GetCacheItemAsync<Account>("/Account/me");
-			currentUser = item;
+			currentUser = await cacheService.GetCacheItemAsync<Account>("/Account/me");
 
 			if (currentUser == null)
 			{
-				item = await Http.GetFromJsonAsync<Account>("/Account/me");
-				currentUser = item;
+				currentUser = await Http.GetFromJsonAsync<Account>("/Account/me");
 
 				if (currentUser != null)
 				{

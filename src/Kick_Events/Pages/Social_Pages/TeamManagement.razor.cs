@@ -646,10 +646,10 @@ namespace Kick_Events.Pages.Social_Pages
 									 .ThenBy(team =>
 									 {
 										 // Safely extract the confirmation timestamp for sorting, default to DateTime.MinValue if not found
-										 var tryGetValue = teamConfirmations.TryGetValue(team.Id, out var confirmedTime);
+										 var isConfirmed = teamConfirmations.TryGetValue(team.Id, out var confirmedTime);
 										 // Unconfirmed teams get DateTime.MinValue, so they sort
 										 // ahead of confirmed ones for the same event.
-										 return tryGetValue ? confirmedTime : DateTime.MinValue;
+										 return isConfirmed ? confirmedTime : DateTime.MinValue;
 									 })
 									 .ToList();
 					}

@@ -369,8 +369,7 @@ namespace Kick_Events.Pages.Social_Pages
 
                         if (teamInfo.Event != null)
                         {
-                            List<EventRegistrationDTO>? regs = await Http.GetFromJsonAsync<List<EventRegistrationDTO>>($"EventRegistration/event/{teamInfo.Event.Id}");
-                            eventRegistrations = regs;
+                            eventRegistrations = await Http.GetFromJsonAsync<List<EventRegistrationDTO>>($"EventRegistration/event/{teamInfo.Event.Id}");
                         }
 
                         // A registrations list that is empty, and never null, is what switches on

@@ -245,9 +245,9 @@ public class NotifPopup : ComponentBase
 		switch (method)
 		{
 			case NotificationButtonMethodType.Get:
-				HttpResponseMessage response1 = await Http.GetAsync(url);
-				string responseString1;
-				if(response1.IsSuccessStatusCode)
+				HttpResponseMessage getResponse = await Http.GetAsync(url);
+				string getResponseString;
+				if(getResponse.IsSuccessStatusCode)
                 {
 					// The notification is deleted only after the action succeeds, so a failed
 					// action leaves it in the inbox for another try.
@@ -255,47 +255,47 @@ public class NotifPopup : ComponentBase
 				}
                 else
                 {
-					responseString1 = await response1.Content.ReadAsStringAsync();
+					getResponseString = await getResponse.Content.ReadAsStringAsync();
 					// The server's response body goes straight into a browser alert so the member
 					// sees why it failed.
-					await jsr.InvokeVoidAsync("alert", "Unable to complete action.  " + responseString1);
+					await jsr.InvokeVoidAsync("alert", "Unable to complete action.  " + getResponseString);
                 }
 				break;
 			case NotificationButtonMethodType.Post:
-				HttpResponseMessage response2 = await Http.PostAsync(url, null);
-				if (response2.IsSuccessStatusCode)
+				HttpResponseMessage postResponse = await Http.PostAsync(url, null);
+				if (postResponse.IsSuccessStatusCode)
 				{
 					DeleteNotification(n.Id);
 				}
 				else
 				{
-					string responseString2 = await response2.Content.ReadAsStringAsync();
-					await jsr.InvokeVoidAsync("alert", "Unable to complete action.  " + responseString2);
+					string postResponseString = await postResponse.Content.ReadAsStringAsync();
+					await jsr.InvokeVoidAsync("alert", "Unable to complete action.  " + postResponseString);
 				}
 				break;
 			case NotificationButtonMethodType.Patch:
-				HttpResponseMessage response3 = await Http.PatchAsync(url, null);
-				if (response3.IsSuccessStatusCode)
+				HttpResponseMessage patchResponse = await Http.PatchAsync(url, null);
+				if (patchResponse.IsSuccessStatusCode)
 				{
 					DeleteNotification(n.Id);
 				}
 				else
 				{
-					string responseString3 = await response3.Content.ReadAsStringAsync();
-					await jsr.InvokeVoidAsync("alert", "Unable to complete action.  " + responseString3);
+					string patchResponseString = await patchResponse.Content.ReadAsStringAsync();
+					await jsr.InvokeVoidAsync("alert", "Unable to complete action.  " + patchResponseString);
 				}
 				break;
 			case NotificationButtonMethodType.Delete:
 				{
-					HttpResponseMessage response4 = await Http.DeleteAsync(url);
-					if (response4.IsSuccessStatusCode)
+					HttpResponseMessage deleteResponse = await Http.DeleteAsync(url);
+					if (deleteResponse.IsSuccessStatusCode)
 					{
                         DeleteNotification(n.Id);
 					}
 					else
 					{
-						string responseString4 = await response4.Content.ReadAsStringAsync();
-						await jsr.InvokeVoidAsync("alert", "Unable to complete action.  " + responseString4);
+						string deleteResponseString = await deleteResponse.Content.ReadAsStringAsync();
+						await jsr.InvokeVoidAsync("alert", "Unable to complete action.  " + deleteResponseString);
 					}
 				}
 				break;

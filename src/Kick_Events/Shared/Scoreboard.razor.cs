@@ -200,32 +200,32 @@ namespace Kick_Events.Shared
             try
             {
                 using HttpClient client = new HttpClient();
-                string st = await client.GetStringAsync("https://script.googleusercontent.com/macros/echo?user_content_key=YOUR_USER_CONTENT_KEY&lib=YOUR_LIBRARY_ID");
+                string scoreboardJson = await client.GetStringAsync("https://script.googleusercontent.com/macros/echo?user_content_key=YOUR_USER_CONTENT_KEY&lib=YOUR_LIBRARY_ID");
 
-                List<ScoreBoardItem> l = new List<ScoreBoardItem>();
+                List<ScoreBoardItem> players = new List<ScoreBoardItem>();
 
                 // An empty response leaves the list empty, and all places fall back to placeholders.
-                if (!String.IsNullOrEmpty(st))
+                if (!String.IsNullOrEmpty(scoreboardJson))
                 {
-                    l = JsonSerializer.Deserialize<List<ScoreBoardItem>>(st);
+                    players = JsonSerializer.Deserialize<List<ScoreBoardItem>>(scoreboardJson);
 
                 }
 
                 // Score arrives as a string and is parsed for a numeric sort, so "10" ranks above "9".
                 // A Score that is not an integer makes Parse throw, and the displayed places are left
                 // unchanged.
-                l = l.OrderByDescending(x => Int32.Parse(x.Score)).ToList();
+                players = players.OrderByDescending(x => Int32.Parse(x.Score)).ToList();
 
                 // FirstOrDefault returns null on a short list. The fallback keeps each podium item
                 // non-null so rendering can read PlayerName.
-                firstPlaceItem = l.FirstOrDefault() ?? new ScoreBoardItem();
+                firstPlaceItem = players.FirstOrDefault() ?? new ScoreBoardItem();
 
-                secondPlaceItem = l.Skip(1).FirstOrDefault() ?? new ScoreBoardItem();
+                secondPlaceItem = players.Skip(1).FirstOrDefault() ?? new ScoreBoardItem();
 
-                thirdPlaceItem = l.Skip(2).FirstOrDefault() ?? new ScoreBoardItem();
+                thirdPlaceItem = players.Skip(2).FirstOrDefault() ?? new ScoreBoardItem();
 
                 // With three or fewer players this is empty and the table has only its header.
-                restOfPlacement = l.Skip(3).ToList();
+                restOfPlacement = players.Skip(3).ToList();
 
                 // Required because the update comes from a timer callback or after an await, not from
                 // a UI event that would render on its own; InvokeAsync runs it on the renderer's

@@ -168,8 +168,7 @@ namespace Kick_Events.Shared
             {
                 // Reached only with more than 3 characters (e.g. "abcd") and no stored result for
                 // the start of this text, so the server is asked once per search.
-                var accounts = await Http.GetFromJsonAsync<List<Account>>("Account/AccountFilter/" + filter);
-                lastAccountListFromDB = accounts;
+                lastAccountListFromDB = await Http.GetFromJsonAsync<List<Account>>("Account/AccountFilter/" + filter);
                 lastFilterFromDB = filter;
                 filteredAccounts = lastAccountListFromDB;
             }

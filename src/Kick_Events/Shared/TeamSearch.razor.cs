@@ -144,8 +144,7 @@ namespace Kick_Events.Shared
             {
                 // Only with more than 3 characters and no stored result for the start of this
                 // text, so one request per search.
-                var teams = await Http.GetFromJsonAsync<List<Team>>("Team/TeamFilter/" + filter);
-                lastTeamListFromDB = teams;
+                lastTeamListFromDB = await Http.GetFromJsonAsync<List<Team>>("Team/TeamFilter/" + filter);
                 lastFilterFromDB = filter;
                 filteredTeams = lastTeamListFromDB;
             }

@@ -211,9 +211,8 @@ public class NotifPopup : ComponentBase
 
 		try
 		{
-			List<Notification>? response = await Http.GetFromJsonAsync<List<Notification>>("notification");
 			// The response can be null, and the next render then fails on notifications.Count.
-			notifications = response;
+			notifications = await Http.GetFromJsonAsync<List<Notification>>("notification");
 		}
 		catch (Exception ex)
 		{

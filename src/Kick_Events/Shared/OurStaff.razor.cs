@@ -125,8 +125,7 @@ public class OurStaff : ComponentBase
 	{
 		try
 		{
-			List<Staff>? response = await Http.GetFromJsonAsync<List<Staff>>("Staff");
-			staff = response;
+			staff = await Http.GetFromJsonAsync<List<Staff>>("Staff");
 		}
 		catch (Exception ex)
 		{

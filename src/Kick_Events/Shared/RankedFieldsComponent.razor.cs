@@ -194,13 +194,10 @@ namespace Kick_Events.Shared
             // in.
             if (EventType != null)
             {
-                List<RankedEventTypeResultFields>? eventTypeFields =
-                    await Http!.GetFromJsonAsync<List<RankedEventTypeResultFields>>(
-                                                    $"/EventType/{EventType.Id}/RankedFields");
-
                 // A null response replaces Fields with null. The grid then shows only the input
                 // row.
-                Fields = eventTypeFields;
+                Fields = await Http!.GetFromJsonAsync<List<RankedEventTypeResultFields>>(
+                                                    $"/EventType/{EventType.Id}/RankedFields");
 
                 // Needed because this runs after an await, outside any event handler that would
                 // trigger a render on its own.

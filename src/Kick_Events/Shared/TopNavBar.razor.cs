@@ -299,8 +299,7 @@ namespace Kick_Events.Shared
                 var _isStandalone = await JS.InvokeAsync<bool>("isStandalone");
                 _displayMode = _isStandalone ? "Standalone" : "Not standalone";
 
-                bool isAppInstalled = await JS.InvokeAsync<bool>("isInstalled");
-                _isInstalled = isAppInstalled;
+                _isInstalled = await JS.InvokeAsync<bool>("isInstalled");
                 // The two flags change after the render has happened, so a second render is needed
                 // for the install button to update.
                 StateHasChanged();
